@@ -1,0 +1,11 @@
+namespace PrileTia.Endgods.Domain.Enum
+{
+    /// <summary>
+    /// Numbered from zero; add new kinds at the end.
+    /// </summary>
+    public enum BattleComboType
+    {
+        Hero = 0,
+        Trap
+    }
+}

@@ -1,0 +1,12 @@
+namespace PrileTia.Endgods.Domain.Enum
+{
+    /// <summary>
+    /// Implicitly numbered from zero.
+    /// </summary>
+    public enum IAPType
+    {
+        GOLD,
+        GEM,
+        BUNDLE
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace PrileTia.Endgods.Domain.HeroInfo
+{
+    /// <summary>
+    /// Numbered from zero.
+    /// </summary>
+    [Serializable]
+    public enum HitForceType
+    {
+        Force,
+        Explosion,
+    }
+}

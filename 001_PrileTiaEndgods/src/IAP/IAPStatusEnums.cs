@@ -1,0 +1,13 @@
+namespace PrileTia.Endgods.IAP
+{
+    /// <summary>
+    /// SUCCESS is zero, the default value.
+    /// </summary>
+    public enum IAPStatusEnums
+    {
+        SUCCESS,
+        INVALID,
+        PENDING,
+        FAILED
+    }
+}

@@ -1,0 +1,9 @@
+using PrileTia.Endgods.BattleLogic;
+namespace PrileTia.Endgods.Net.Photon.Dto{
+
+   public class BattleProjectileSpawnEventMsg : BaseEventMsg
+   {
+      public BattleProjectileSpawnedEventArgs Args;
+   }
+
+}

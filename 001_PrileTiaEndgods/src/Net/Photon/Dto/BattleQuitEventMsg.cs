@@ -1,0 +1,6 @@
+using PrileTia.Endgods.BattleLogic;
+namespace PrileTia.Endgods.Net.Photon.Dto{
+   public class BattleQuitEventMsg : BaseEventMsg
+   {
+   }
+}

@@ -1,0 +1,7 @@
+using PrileTia.Endgods.BattleLogic;
+namespace PrileTia.Endgods.Net.Photon.Dto{
+   public class BattleQuitRequestMsg : BaseRequestMsg
+   {
+   }
+
+}

@@ -1,0 +1,8 @@
+using PrileTia.Endgods.BattleLogic;
+namespace PrileTia.Endgods.Net.Photon.Dto{
+
+   public class BattleSpawnResponseMsg : BaseResponseMsg
+   {
+      
+   }
+}

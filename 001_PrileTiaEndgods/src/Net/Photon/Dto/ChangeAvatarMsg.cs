@@ -1,0 +1,11 @@
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class ChangeAvatarRequest : BaseRequestMsg
+    {
+        public int AvatarId;
+    }
+
+    public class ChangeAvatarResponse : BaseResponseMsg
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class ChangeHeroSkinRequest : BaseRequestMsg
+    {
+        public int HeroID;
+        public int SkinID;
+    }
+
+    public class ChangeHeroSkinResponse : BaseResponseMsg
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class ChangeUserPortraitRequest : BaseRequestMsg
+    {
+        public int PortraitID;
+    }
+
+    public class ChangeUserPortraitResponse : BaseResponseMsg
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using PrileTia.Endgods.IAP;
+
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class IAPPhotonResponse : BaseResponseMsg
+    {
+    }
+}

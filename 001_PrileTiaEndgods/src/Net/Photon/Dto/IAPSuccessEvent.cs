@@ -1,0 +1,9 @@
+using PrileTia.Endgods.IAP;
+
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class IAPSuccessEvent : BaseEventMsg
+    {
+        public IAPItem itemValue { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using PrileTia.Endgods.UserType;
+
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class InvalidateUserDataEvent : BaseEventMsg
+    {
+        public UpdateDataType UpdateDataType;
+    }
+}

@@ -1,0 +1,6 @@
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class RecieveGiftResponse : BaseRequestMsg
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class UnlockHeroConditionRequest : BaseRequestMsg
+    {
+        public int HeroId;
+    }
+}

@@ -1,0 +1,9 @@
+using static PrileTia.Endgods.Domain.HeroInfo;
+
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+   public class UnlockHeroConditionResponse : BaseResponseMsg
+   {
+      public HeroUnlockConditions condition;
+   }
+}

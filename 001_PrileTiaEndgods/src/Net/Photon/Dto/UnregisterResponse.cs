@@ -1,0 +1,4 @@
+namespace PrileTia.Endgods.Net.Photon.Dto
+{
+    public class UnregisterResponse : BaseResponseMsg { }
+}

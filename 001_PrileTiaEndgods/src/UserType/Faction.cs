@@ -1,0 +1,13 @@
+namespace PrileTia.Endgods.UserType
+{
+	/// <summary>
+	/// HEAVEN 0 and HELL 1 are implicit; NONE is -1 so a default of 0 means HEAVEN, not none.
+	/// </summary>
+	public enum Faction
+	{
+		HEAVEN,
+		HELL,
+		NONE = -1,
+		BOTH = 2
+	}
+}

@@ -1,0 +1,15 @@
+namespace PrileTia.Endgods.UserType
+{
+	/// <summary>
+	/// Positional values from HERO 0 to FRAME 5; append new kinds only.
+	/// </summary>
+	public enum ItemType
+	{
+		HERO,
+		SKIN,
+		PORTRAIT,
+		GEM,
+		GOLD,
+		FRAME
+	}
+}

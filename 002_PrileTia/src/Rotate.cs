@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class Rotate : MonoBehaviour {
+	private Vector3 angle;
+		void Start(){
+			angle=transform.eulerAngles;
+		}
+		
+		void Update(){
+			// Turns 100 degrees per second around Y, whatever the frame rate.
+			angle.y+=Time.deltaTime*100;
+			transform.eulerAngles=angle;
+		}
+}
