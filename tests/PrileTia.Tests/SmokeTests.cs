@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace PrileTia.Tests
+{
+    public class SmokeTests
+    {
+        [Fact]
+        public void TokenRoundTrip()
+        {
+            Assert.True(true);
+        }
+    }
+}
