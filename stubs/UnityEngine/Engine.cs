@@ -18,7 +18,7 @@ namespace UnityEngine
         static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
         static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
         static readonly List<KeyValuePair<string, Action>> s_Scenes = new List<KeyValuePair<string, Action>>();
-        static readonly Dictionary<string, MethodInfo> s_MethodCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_MethodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         static readonly List<string> s_OpenedUrls = new List<string>();
         static bool s_InFrame;
         static bool s_Paused;
@@ -116,13 +116,13 @@ namespace UnityEngine
             {
                 GameObject g = t.gameObject;
                 g.m_IsAsset = true;
-                s_GameObjects.Remove(g);
+                RemoveRef(s_GameObjects, g);
                 foreach (Component c in g.m_Components)
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
                     if ((object)mb != null)
                     {
-                        s_Behaviours.Remove(mb);
+                        RemoveRef(s_Behaviours, mb);
                         StopCoroutines(mb, null, null, null);
                     }
                 }
@@ -143,6 +143,13 @@ namespace UnityEngine
         #endregion
 
         #region Registry
+        /// <summary>Removes by reference: Object.Equals treats every destroyed object as null.</summary>
+        internal static void RemoveRef<T>(List<T> list, T item) where T : class
+        {
+            int i = list.FindIndex(x => ReferenceEquals(x, item));
+            if (i >= 0) list.RemoveAt(i);
+        }
+
         internal static void RegisterGameObject(GameObject go) { s_GameObjects.Add(go); }
         internal static void RegisterBehaviour(MonoBehaviour mb) { s_Behaviours.Add(mb); }
 
@@ -175,9 +182,15 @@ namespace UnityEngine
         /// parameter, preferring the given parameter count.</summary>
         internal static MethodInfo FindMethod(Type type, string name, int preferredParams)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + preferredParams;
+            Dictionary<string, MethodInfo> byName;
+            if (!s_MethodCache.TryGetValue(type, out byName))
+            {
+                byName = new Dictionary<string, MethodInfo>();
+                s_MethodCache[type] = byName;
+            }
+            string key = preferredParams == 0 ? name : name + "/" + preferredParams;
             MethodInfo found;
-            if (s_MethodCache.TryGetValue(key, out found)) return found;
+            if (byName.TryGetValue(key, out found)) return found;
             MethodInfo other = null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
             {
@@ -190,7 +203,7 @@ namespace UnityEngine
                 }
             }
             if (found == null) found = other;
-            s_MethodCache[key] = found;
+            byName[key] = found;
             return found;
         }
 
@@ -261,8 +274,14 @@ namespace UnityEngine
         /// <summary>Sends the activation messages through a subtree whose activeInHierarchy just changed.</summary>
         internal static void PropagateActivation(GameObject go, bool active)
         {
+            PropagateActivation(go, active, true);
+        }
+
+        static void PropagateActivation(GameObject go, bool active, bool root)
+        {
             if (go.m_Destroyed || go.m_IsAsset || go.m_Building) return;
-            if (!go.m_ActiveSelf) return;
+            // Below the object that changed, an inactive child keeps its whole subtree as it was.
+            if (!root && !go.m_ActiveSelf) return;
             foreach (Component c in go.m_Components.ToArray())
             {
                 MonoBehaviour mb = c as MonoBehaviour;
@@ -280,7 +299,7 @@ namespace UnityEngine
             foreach (Transform child in go.m_Transform.m_Children.ToArray())
             {
                 if (active != go.activeInHierarchy) break;
-                PropagateActivation(child.gameObject, active);
+                PropagateActivation(child.gameObject, active, false);
             }
         }
 
@@ -343,7 +362,7 @@ namespace UnityEngine
                 if (go.activeInHierarchy) PropagateActivation(go, false);
                 DestroyTree(go);
                 Transform parent = go.m_Transform.m_Parent;
-                if ((object)parent != null) parent.m_Children.Remove(go.m_Transform);
+                if ((object)parent != null) RemoveRef(parent.m_Children, go.m_Transform);
                 return;
             }
             Component c = obj as Component;
@@ -355,7 +374,7 @@ namespace UnityEngine
                     return;
                 }
                 DestroyComponent(c);
-                c.gameObject.m_Components.Remove(c);
+                RemoveRef(c.gameObject.m_Components, c);
                 return;
             }
             obj.m_Destroyed = true;
@@ -366,7 +385,7 @@ namespace UnityEngine
             foreach (Transform child in go.m_Transform.m_Children.ToArray()) DestroyTree(child.gameObject);
             foreach (Component c in go.m_Components.ToArray()) DestroyComponent(c);
             go.m_Destroyed = true;
-            s_GameObjects.Remove(go);
+            RemoveRef(s_GameObjects, go);
         }
 
         static void DestroyComponent(Component c)
@@ -378,7 +397,7 @@ namespace UnityEngine
                 StopCoroutines(mb, null, null, null);
                 CancelInvoke(mb, null);
                 if (mb.m_Awoken && !mb.gameObject.m_IsAsset) CallMessage(mb, "OnDestroy");
-                s_Behaviours.Remove(mb);
+                RemoveRef(s_Behaviours, mb);
             }
             c.m_Destroyed = true;
         }
@@ -415,6 +434,11 @@ namespace UnityEngine
             {
                 co.m_Done = true;
                 s_Coroutines.Remove(co);
+                // Like Unity, a coroutine waiting on this one goes on at once.
+                foreach (Coroutine waiter in s_Coroutines.ToArray())
+                {
+                    if (waiter.m_Wait == co && !waiter.m_Stopped && !waiter.m_Done && !waiter.m_Owner.m_Destroyed && waiter.m_Owner.gameObject.activeInHierarchy) Advance(waiter);
+                }
                 return;
             }
             object wait = co.m_Routine.Current;

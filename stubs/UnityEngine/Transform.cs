@@ -189,7 +189,7 @@ namespace UnityEngine
             Vector3 worldScale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
 
-            if ((object)m_Parent != null) m_Parent.m_Children.Remove(this);
+            if ((object)m_Parent != null) Engine.RemoveRef(m_Parent.m_Children, this);
             m_Parent = newParent;
             if ((object)newParent != null) newParent.m_Children.Add(this);
 
@@ -256,13 +256,13 @@ namespace UnityEngine
             foreach (Transform child in m_Children.ToArray()) child.SetParent(null, true);
         }
 
-        public int GetSiblingIndex() { return (object)m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this); }
+        public int GetSiblingIndex() { return (object)m_Parent == null ? 0 : m_Parent.m_Children.FindIndex(t => ReferenceEquals(t, this)); }
 
         public void SetSiblingIndex(int index)
         {
             if ((object)m_Parent == null) return;
             List<Transform> list = m_Parent.m_Children;
-            list.Remove(this);
+            Engine.RemoveRef(list, this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
 
