@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine), not the real engine: the frame loop the host drives.
 // Not Unity API: Engine is the host's hook. Step(dt) runs one frame as Unity does (Start, Update,
 // coroutines and Invokes, LateUpdate, OnPostRender, end of frame, destroys, level loads); Quit() sends
-// OnApplicationQuit; AddScene(name, build) registers the code that builds a level's objects.
+// OnApplicationQuit; AddScene(name, build) registers the code that builds a level's objects;
+// AddPrefab(name, build) the code that builds a prefab that Resources or a bundle loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace UnityEngine
         static readonly List<KeyValuePair<string, Action>> s_Scenes = new List<KeyValuePair<string, Action>>();
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_MethodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         static readonly List<string> s_OpenedUrls = new List<string>();
+        static readonly Dictionary<string, Func<GameObject>> s_PrefabBuilders = new Dictionary<string, Func<GameObject>>(StringComparer.OrdinalIgnoreCase);
+        static int s_BuildingPrefab;
         static bool s_InFrame;
         static bool s_Paused;
         static PendingLoad s_PendingLoad;
@@ -68,10 +71,15 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames of dt seconds until done() is true or maxFrames have run; returns done().</summary>
+        /// <summary>Runs frames of dt seconds in real time (sleeping dt after each) until done() is true or
+        /// maxFrames have run; returns done(). Network replies arrive in real time, so waits on them use this.</summary>
         public static bool StepUntil(Func<bool> done, float dt, int maxFrames)
         {
-            for (int i = 0; i < maxFrames && !done(); i++) Step(dt);
+            for (int i = 0; i < maxFrames && !done(); i++)
+            {
+                Step(dt);
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(dt));
+            }
             return done();
         }
 
@@ -109,6 +117,37 @@ namespace UnityEngine
 
         internal static void RecordUrl(string url) { s_OpenedUrls.Add(url); }
 
+        /// <summary>Registers how to build the prefab loaded by that name: a Resources path ("Heroes/Zeus") or a
+        /// bundle asset name ("Zeus"). Resources.Load and AssetBundle.Load then give it instead of a blank placeholder.
+        /// Objects made inside build() are assets: they get no messages.</summary>
+        public static void AddPrefab(string name, Func<GameObject> build)
+        {
+            s_PrefabBuilders[name] = build;
+        }
+
+        /// <summary>The registered prefab for a path (or its last part), or a blank one named like it.</summary>
+        internal static GameObject LoadPrefab(string path)
+        {
+            string name = path.TrimEnd('/');
+            int slash = name.LastIndexOf('/');
+            string shortName = slash < 0 ? name : name.Substring(slash + 1);
+            Func<GameObject> build;
+            if (!s_PrefabBuilders.TryGetValue(name, out build)) s_PrefabBuilders.TryGetValue(shortName, out build);
+            GameObject go = null;
+            s_BuildingPrefab++;
+            try
+            {
+                go = build != null ? build() : new GameObject(shortName);
+            }
+            finally
+            {
+                s_BuildingPrefab--;
+            }
+            return MakePrefab(go);
+        }
+
+        internal static bool BuildingPrefab { get { return s_BuildingPrefab > 0; } }
+
         /// <summary>Turns a scene object into an asset (a prefab): out of the scene, no messages, kept across loads.</summary>
         public static GameObject MakePrefab(GameObject go)
         {
@@ -116,6 +155,7 @@ namespace UnityEngine
             {
                 GameObject g = t.gameObject;
                 g.m_IsAsset = true;
+                g.m_Building = false;
                 RemoveRef(s_GameObjects, g);
                 foreach (Component c in g.m_Components)
                 {

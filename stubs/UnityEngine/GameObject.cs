@@ -20,9 +20,9 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name) : this(name, false) { }
+        public GameObject(string name) : this(name, Engine.BuildingPrefab) { }
 
-        public GameObject(string name, params Type[] components) : this(name, false)
+        public GameObject(string name, params Type[] components) : this(name, Engine.BuildingPrefab)
         {
             foreach (Type t in components) AddComponent(t);
         }

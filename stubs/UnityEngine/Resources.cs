@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine), not the real engine: Resources (files of the Resources
 // folder: text files load as TextAsset, images as Texture2D; a missing prefab is a blank placeholder
-// GameObject), TextAsset and ScriptableObject.
+// GameObject unless the host registered it with Engine.AddPrefab), TextAsset and ScriptableObject.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,7 +64,7 @@ namespace UnityEngine
                 tex.name = name;
                 return tex;
             }
-            if (extension == ".prefab" && type.IsAssignableFrom(typeof(GameObject))) return Placeholder(name);
+            if (extension == ".prefab" && type.IsAssignableFrom(typeof(GameObject))) return Engine.LoadPrefab(name);
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
                 TextAsset text = new TextAsset(bytes);
@@ -72,15 +72,6 @@ namespace UnityEngine
                 return text;
             }
             return null;
-        }
-
-        /// <summary>A blank prefab (asset) named like the missing one.</summary>
-        internal static GameObject Placeholder(string name)
-        {
-            GameObject go = new GameObject(name, true);
-            go.m_Building = false;
-            Engine.MakePrefab(go);
-            return go;
         }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
@@ -96,11 +87,13 @@ namespace UnityEngine
             string file = FindFile(path);
             if (file != null)
             {
-                asset = AssetFromBytes(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file), File.ReadAllBytes(file), systemTypeInstance);
+                asset = string.Equals(Path.GetExtension(file), ".prefab", StringComparison.OrdinalIgnoreCase) && systemTypeInstance.IsAssignableFrom(typeof(GameObject))
+                    ? Engine.LoadPrefab(path)
+                    : AssetFromBytes(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file), File.ReadAllBytes(file), systemTypeInstance);
             }
             else if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject))
             {
-                asset = Placeholder(Path.GetFileName(path.TrimEnd('/')));
+                asset = Engine.LoadPrefab(path);
             }
             if (asset != null) s_Cache[key] = asset;
             return asset;
