@@ -8,15 +8,15 @@
 //   LOGIN user password domain       -> LOGIN-OK fulljid | AUTH-ERR invalid-username|not-authorized
 //   REGFORM                          -> REGFORM   (the registration form; the client fills it in and sends REGISTER)
 //   REGISTER user password domain    -> REG-OK | REG-ERR conflict|not-acceptable (after REG-OK the client sends LOGIN)
-//   ROSTER                           -> ROSTER-START, ROSTER-ITEM jid ask (one per item), ROSTER-END (client then sends PRES available)
+//   ROSTER                           -> ROSTER-START, ROSTER-ITEM jid none|subscribe (one per item), ROSTER-END (client then sends PRES available)
 //   ROSTER-ADD jid name              -> server pushes ROSTER-ITEM jid ask for the added item
 //   ROSTER-REMOVE jid                -> item dropped; subscriptions both ways end (peer gets PRES unsubscribe/unsubscribed)
 //   PRES available|unavailable       -> own availability, sent to every contact subscribed to us; the first "available" also
 //                                       brings the online contacts' PRES available, stored PRES subscribe and stored MSG chat
 //   SUB jid                          -> peer gets PRES subscribe from (stored while offline); our item gets ask=subscribe (pushed)
-//   UNSUB jid                        -> peer gets PRES unsubscribe from; we get PRES unavailable from peer
-//   APPROVE jid                      -> peer gets PRES subscribed from and then our PRES available if we are online
-//   DENY jid                         -> peer gets PRES unsubscribed from; a pending request from peer is dropped
+//   UNSUB jid                        -> peer gets PRES unsubscribe from (stored while offline); we get PRES unavailable from peer
+//   APPROVE jid                      -> peer gets PRES subscribed from (stored while offline), then our PRES available if we are online
+//   DENY jid                         -> peer gets PRES unsubscribed from (stored while offline); a pending request from peer is dropped
 //   MSG type to subject body         -> type chat|headline to a user (chat stored while offline, headline dropped),
 //                                       groupchat to a room we are in (sent to every occupant, kept as room history)
 //   JOIN room nick history(1|0)      -> PRES available room/nick2 per occupant, then our own PRES available room/nick 110[,201]
@@ -29,7 +29,8 @@
 //   PRES type from [codes]           -> type available|unavailable|subscribe|subscribed|unsubscribe|unsubscribed|error;
 //                                       codes only on room presences: comma separated status codes ("\-" when none)
 //   MSG type from subject body stamp -> stamp "\0" for a live message, else UTC ISO-8601 ("o") of a stored one
-//   ERR reason                       -> a malformed or out-of-order command (raised as OnError)
+//   ROSTER-ITEM jid ask              -> also pushed whenever an item of our roster changes (add, SUB, APPROVE, DENY, UNSUB)
+//   ERR reason                       -> an unknown command, or any command but LOGIN/REGFORM/REGISTER before login (OnError)
 //   BYE                              -> the server closed the session (e.g. same user signed in elsewhere)
 //
 // Events are never raised on the socket thread: they wait in one queue until XmppClient.Poll() runs them, so the host's
