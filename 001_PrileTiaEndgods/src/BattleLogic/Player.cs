@@ -27,7 +27,7 @@ namespace PrileTia.Endgods.BattleLogic
         /// </summary>
         public List<float> Cooldown = new List<float>();
         public List<float> ComboCooldown = new List<float>();
-        public List<HeroInfo.HeroStats> ChosenHeroes;
+        public List<Domain.HeroInfo.HeroStats> ChosenHeroes;
         public List<Domain.Battle.ComboInfo> ChosenCombos;
         public List<int> ChosenSkins;
     }

@@ -107,7 +107,7 @@ namespace PrileTia.Endgods.BattleLogic.Heroes
 
         void GotoNextState();
 
-        void PreHit(IHero attacker, byte attackIndex, HeroSkillStats stats, float eta);
+        void PreHit(IHero attacker, byte attackIndex, HeroSkillStats stats, float eta = 0f);
 
         /// <summary>
         /// This overload takes skill stats and returns a bool; the other OnHit takes a raw damage

@@ -173,7 +173,7 @@ namespace PrileTia.Endgods.BattleLogic.Heroes {
 			// Death state, so a dead hero always has a death state.
 			_deathState = deathClass != null ? (IState)Activator.CreateInstance(deathClass) : new Death();
 
-			_stunState = new Stun();
+			_stunState = new States.Stun();
 			_stunState.Setup(this);
 			if (_moveState != null)
 				_moveState.Setup(this);

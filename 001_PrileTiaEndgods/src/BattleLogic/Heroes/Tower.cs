@@ -214,7 +214,7 @@ namespace PrileTia.Endgods.BattleLogic.Heroes
             var deathType = string.IsNullOrEmpty(Stats.DeathClass) ? null : Type.GetType(StateNamespace + Stats.DeathClass);
             _deathState = deathType != null ? (IState)Activator.CreateInstance(deathType) : new Death();
 
-            _stunState = new Stun();
+            _stunState = new States.Stun();
             _stunState.Setup(this);
 
             if (_moveState != null)

@@ -202,7 +202,7 @@ namespace PrileTia.Endgods.BattleLogic.Heroes
             // Death falls back to the built-in Death state, so a hero always has a death state.
             _deathState = deathType == null ? new Death() : (IState) Activator.CreateInstance(deathType);
 
-            _stunState = new Stun();
+            _stunState = new States.Stun();
             _stunState.Setup(this);
 
             if (_moveState != null)

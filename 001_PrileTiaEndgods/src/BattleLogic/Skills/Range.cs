@@ -172,7 +172,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
         protected byte Index;
         protected HeroSkillStats Stats;
         protected IHero Owner;
-        protected Domain.Match Match;
+        protected Match Match;
         protected float RangeSquared;
         private float _cooldownStartTime;
         private float _currentCycleTime;

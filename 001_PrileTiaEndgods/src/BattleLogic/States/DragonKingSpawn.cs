@@ -5,6 +5,7 @@ using PrileTia.Endgods.BattleLogic.Heroes;
 using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Domain.Battle;
 using PrileTia.Endgods.Domain.Enum;
+using PrileTia.Endgods.Domain.HeroInfo;
 #endregion
 
 namespace PrileTia.Endgods.BattleLogic.States

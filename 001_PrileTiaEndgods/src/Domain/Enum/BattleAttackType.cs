@@ -5,6 +5,7 @@ namespace PrileTia.Endgods.Domain.Enum
     [Flags]
     public enum BattleAttackType : uint
     {
+        None = 0,
         Melee = 0x00000001U,
         Range = 0x00000002U,
         Physical = 0x00000004U,

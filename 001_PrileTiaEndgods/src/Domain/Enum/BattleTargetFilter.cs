@@ -10,6 +10,10 @@ namespace PrileTia.Endgods.Domain.Enum
         Ally,
         Self,
         Team,
-        AllExceptSelf
+        AllExceptSelf,
+        None = All,
+        Default = All,
+        Both = All,
+        Any = All
     }
 }

@@ -7,6 +7,10 @@ namespace PrileTia.Endgods.Domain.Enum
     {
         All = 0,
         Same,
-        Different
+        Different,
+        None = All,
+        Default = All,
+        Both = All,
+        Any = All
     }
 }

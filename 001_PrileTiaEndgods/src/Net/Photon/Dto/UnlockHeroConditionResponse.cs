@@ -1,4 +1,4 @@
-using static PrileTia.Endgods.Domain.HeroInfo;
+using PrileTia.Endgods.Domain.HeroInfo;
 
 namespace PrileTia.Endgods.Net.Photon.Dto
 {
