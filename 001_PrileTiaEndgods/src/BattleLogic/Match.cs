@@ -851,13 +851,16 @@ namespace PrileTia.Endgods.BattleLogic {
                     else {
                         BattleEnded( this, new BattleEndedEventArgs {
                             PlayerIndex = playerIndex,
-                            Result = BattleResult.Lose
+                            Result = BattleResult.Lose,
+                            Duration = _timeSinceBattleStart
                         } );
                         foreach (var player in Players) {
                             if (player.PlayerIndex != playerIndex) {
                                 BattleEnded( this, new BattleEndedEventArgs {
                                     PlayerIndex = player.PlayerIndex,
-                                    Result = BattleResult.Win
+                                    Result = BattleResult.Win,
+                                    WinningTeam = (byte)player.TeamIndex,
+                                    Duration = _timeSinceBattleStart
                                 } );
                             }
                         }

@@ -31,6 +31,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             _index = index;
             _stats = stats;
             _owner = owner;
+            _rangeSquared = stats.Range * stats.Range;
             // Only OnPlayerIndexChanged is removed in Destroy; this handler stays attached.
             _owner.OnStateChange += _ownerOnOnStateChange;
             _owner.OnPlayerIndexChanged += _ownerOnPlayerIndexChange;

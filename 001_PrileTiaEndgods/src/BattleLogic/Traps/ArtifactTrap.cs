@@ -134,6 +134,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
                     if (!_ignoreList.Contains(hero) && hero.OnHit(_owner, _attackIndex, _skillStats))
                     {
                         _ignoreList.Add(hero);
+                        _hitCount++;
                     }
                 }
             }

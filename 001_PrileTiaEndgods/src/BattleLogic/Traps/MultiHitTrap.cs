@@ -109,6 +109,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
             }
             else if (_extra != null)
             {
+                _currentCycleTime += deltaTime;
                 // Hits is expected to be ascending; only one hit fires per frame even if several
                 // thresholds are passed.
                 if (_nextHitIndex < _extra.Hits.Count
