@@ -6,7 +6,6 @@ using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Domain.Battle;
 using PrileTia.Endgods.Domain.Enum;
 using PrileTia.Endgods.Domain.HeroInfo;
-using PrileTia.Endgods.Log;
 using PrileTia.Endgods.Util;
 
 namespace PrileTia.Endgods.BattleLogic.Heroes
@@ -19,8 +18,6 @@ namespace PrileTia.Endgods.BattleLogic.Heroes
     /// </summary>
     public class Hero : IHero
     {
-        protected readonly ILogger Logger = LoggerManager.GetCurrentLogger();
-
         public const string StateNamespace = "PrileTia.Endgods.BattleLogic.States.";
         public const string SkillEffectNamespace = "PrileTia.Endgods.BattleLogic.SkillEffects.";
 
