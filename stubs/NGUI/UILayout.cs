@@ -70,12 +70,12 @@ public class UIGrid : MonoBehaviour
 			if (arrangement == Arrangement.Horizontal)
 			{
 				pos.x = cellWidth * cell;
-				pos.y = -cellHeight * line;
+				pos.y = 0f - cellHeight * line;
 			}
 			else
 			{
 				pos.x = cellWidth * line;
-				pos.y = -cellHeight * cell;
+				pos.y = 0f - cellHeight * cell;
 			}
 			t.localPosition = pos;
 			++index;

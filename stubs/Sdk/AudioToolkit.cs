@@ -8,7 +8,6 @@ public class AudioController : MonoBehaviour
 	/// <summary>How long a stand-in sound lasts, in seconds.</summary>
 	public const float SoundLength = 1f;
 
-	static readonly List<string> _calls = new List<string>();
 	static readonly List<AudioObject> _playing = new List<AudioObject>();
 
 	public static AudioObject Play(string audioID)
@@ -19,7 +18,7 @@ public class AudioController : MonoBehaviour
 	/// <summary>Plays the sound as a child of parentObj (when given); null for an empty id.</summary>
 	public static AudioObject Play(string audioID, Transform parentObj)
 	{
-		_calls.Add("AudioController.Play " + audioID);
+		SdkCalls.Record("AudioController", "Play", audioID);
 		if (string.IsNullOrEmpty(audioID)) return null;
 
 		GameObject go = new GameObject("AudioObject " + audioID);

@@ -1,14 +1,11 @@
 // Stand-in for Mobile Movie Texture (not the real library): keeps the movie path, has a context once the path names
-// a file it can open, and records Play/Stop; no video is decoded or shown.
-using System.Collections.Generic;
+// a file it can open, and records Play/Stop in SdkCalls.Log; no video is decoded or shown.
 using UnityEngine;
 
 namespace MMT
 {
 	public class MobileMovieTexture : MonoBehaviour
 	{
-		static readonly List<string> _calls = new List<string>();
-
 		string _path;
 		bool _absolutePath;
 		bool _playing;
@@ -33,13 +30,13 @@ namespace MMT
 
 		public void Play()
 		{
-			_calls.Add("MobileMovieTexture.Play " + _path);
+			SdkCalls.Record("MobileMovieTexture", "Play", _path);
 			_playing = true;
 		}
 
 		public void Stop()
 		{
-			_calls.Add("MobileMovieTexture.Stop " + _path);
+			SdkCalls.Record("MobileMovieTexture", "Stop", _path);
 			_playing = false;
 		}
 	}
