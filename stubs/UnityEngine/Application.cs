@@ -198,18 +198,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Input: no device; the host may press keys for the next frame with Input.SimulateKeyUp/Down.</summary>
+    /// <summary>Input: no device; the host presses keys for the next frame with Engine.PressKey/ReleaseKey.</summary>
     public sealed class Input
     {
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static readonly Dictionary<KeyCode, int> s_Down = new Dictionary<KeyCode, int>();
         static readonly Dictionary<KeyCode, int> s_Up = new Dictionary<KeyCode, int>();
 
-        /// <summary>Not Unity API: the key goes down in the next frame.</summary>
-        public static void SimulateKeyDown(KeyCode key) { s_Held.Add(key); s_Down[key] = Time.frameCount + 1; }
-
-        /// <summary>Not Unity API: the key goes up in the next frame.</summary>
-        public static void SimulateKeyUp(KeyCode key) { s_Held.Remove(key); s_Up[key] = Time.frameCount + 1; }
+        internal static void KeyDown(KeyCode key) { s_Held.Add(key); s_Down[key] = Time.frameCount + 1; }
+        internal static void KeyUp(KeyCode key) { s_Held.Remove(key); s_Up[key] = Time.frameCount + 1; }
 
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { int f; return s_Down.TryGetValue(key, out f) && f == Time.frameCount; }

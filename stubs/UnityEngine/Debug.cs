@@ -15,14 +15,11 @@ namespace UnityEngine
 
     public sealed class Debug
     {
-        /// <summary>Not Unity API: the host may turn console output off (the log callbacks still run).</summary>
-        public static bool writeToConsole = true;
-
         public static bool isDebugBuild { get { return true; } }
 
         internal static void Write(LogType type, string message, string stackTrace)
         {
-            if (writeToConsole)
+            if (Engine.LogToConsole)
             {
                 switch (type)
                 {

@@ -24,10 +24,9 @@ namespace UnityEngine
         static readonly Dictionary<string, Func<GameObject>> s_PrefabBuilders = new Dictionary<string, Func<GameObject>>(StringComparer.OrdinalIgnoreCase);
         static int s_BuildingPrefab;
         static bool s_InFrame;
-        static bool s_Paused;
         static PendingLoad s_PendingLoad;
 
-        class PendingDestroy { public Object target; public float dueTime; public int frame; }
+        class PendingDestroy { public Object target; public float dueTime; }
         class PendingInvoke { public MonoBehaviour owner; public string method; public float dueTime; public float repeat; }
         class PendingLoad { public int index; public AsyncOperation operation; }
 
@@ -100,17 +99,23 @@ namespace UnityEngine
         /// <summary>Sends OnApplicationPause(paused) to every active behaviour (the app going to or from the background).</summary>
         public static void Pause(bool paused)
         {
-            s_Paused = paused;
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
             {
                 if (mb.isActiveAndEnabled) CallMessage(mb, "OnApplicationPause", paused);
             }
         }
 
-        public static bool IsPaused { get { return s_Paused; } }
-
         /// <summary>Set by Application.Quit(); the host ends its loop and calls Quit().</summary>
         public static bool QuitRequested { get; internal set; }
+
+        /// <summary>Debug.Log output to the console (on by default; Application's log callbacks run either way).</summary>
+        public static bool LogToConsole = true;
+
+        /// <summary>The key goes down in the next frame (Input.GetKeyDown, then Input.GetKey until released).</summary>
+        public static void PressKey(KeyCode key) { Input.KeyDown(key); }
+
+        /// <summary>The key goes up in the next frame (Input.GetKeyUp).</summary>
+        public static void ReleaseKey(KeyCode key) { Input.KeyUp(key); }
 
         /// <summary>URLs given to Application.OpenURL, in order.</summary>
         public static IList<string> OpenedUrls { get { return s_OpenedUrls; } }
@@ -250,7 +255,7 @@ namespace UnityEngine
         internal static void CallMessage(MonoBehaviour mb, string name)
         {
             MethodInfo m = FindMethod(mb.GetType(), name, 0);
-            if (m != null) Invoke(mb, m, null);
+            if (m != null && m.GetParameters().Length == 0) Invoke(mb, m, null);
         }
 
         internal static void CallMessage(MonoBehaviour mb, string name, object arg)
@@ -380,7 +385,7 @@ namespace UnityEngine
         #region Destroy
         internal static void ScheduleDestroy(Object obj, float delay)
         {
-            s_Destroys.Add(new PendingDestroy { target = obj, dueTime = Time.time + delay, frame = Time.frameCount });
+            s_Destroys.Add(new PendingDestroy { target = obj, dueTime = Time.time + delay });
         }
 
         static void RunDestroys()

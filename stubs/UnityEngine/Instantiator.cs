@@ -89,7 +89,7 @@ namespace UnityEngine
                 bool standIn = IsStandIn(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!standIn && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     object value = CopyValue(f.GetValue(src), map, standIn, 0);
@@ -131,14 +131,14 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !(value is IDictionary))
+            if (type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && !(value is IDictionary))
             {
                 object copy = RuntimeHelpers.GetUninitializedObject(type);
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized) continue;
+                        if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                         object v = CopyValue(f.GetValue(value), map, standIn, depth + 1);
                         f.SetValue(copy, v == Skip ? null : v);
                     }
