@@ -89,13 +89,19 @@ namespace UnityEngine
                 bool standIn = IsStandIn(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-                    if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    if (!standIn && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
+                    if (!IsCopied(f, standIn)) continue;
                     object value = CopyValue(f.GetValue(src), map, standIn, 0);
                     if (value != Skip) f.SetValue(dst, value);
                 }
             }
+        }
+
+        /// <summary>Unity serializes public and [SerializeField] fields that are not [NonSerialized]; stand-ins copy all.</summary>
+        static bool IsCopied(FieldInfo f, bool standIn)
+        {
+            if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
+            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+            return standIn || f.IsPublic || f.IsDefined(typeof(SerializeField), true);
         }
 
         static object CopyValue(object value, Dictionary<Object, Object> map, bool standIn, int depth)
@@ -113,6 +119,7 @@ namespace UnityEngine
             Array array = value as Array;
             if (array != null)
             {
+                if (!standIn && !IsSerializable(type.GetElementType())) return Skip;
                 Array copy = Array.CreateInstance(type.GetElementType(), array.Length);
                 for (int i = 0; i < array.Length; i++)
                 {
@@ -123,6 +130,7 @@ namespace UnityEngine
             }
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
+                if (!standIn && !IsSerializable(type.GetGenericArguments()[0])) return Skip;
                 IList copy = (IList)Activator.CreateInstance(type);
                 foreach (object item in (IList)value)
                 {
@@ -131,21 +139,32 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if (type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && !(value is IDictionary))
+            if (IsSerializable(type))
             {
-                object copy = RuntimeHelpers.GetUninitializedObject(type);
+                // Like Unity: a new instance (its constructor sets the fields Unity does not keep), then the kept fields.
+                object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true)
+                    : RuntimeHelpers.GetUninitializedObject(type);
                 for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                        if (!IsCopied(f, false)) continue;
                         object v = CopyValue(f.GetValue(value), map, standIn, depth + 1);
-                        f.SetValue(copy, v == Skip ? null : v);
+                        if (v != Skip) f.SetValue(copy, v);
                     }
                 }
                 return copy;
             }
             return standIn ? value : Skip;
+        }
+
+        /// <summary>What Unity keeps in a field: objects, primitives, enums, strings, structs and [Serializable] classes.</summary>
+        static bool IsSerializable(Type t)
+        {
+            if (typeof(Object).IsAssignableFrom(t) || t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType) return true;
+            if (t.IsInterface || t.IsAbstract || typeof(Delegate).IsAssignableFrom(t) || typeof(IDictionary).IsAssignableFrom(t)) return false;
+            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         sealed class ReferenceComparer : IEqualityComparer<Object>
