@@ -32,7 +32,8 @@ namespace UnityEngine
 
         #region Host hooks
         /// <summary>Registers a level: its index is the order of registration (Unity's build settings list).
-        /// build() creates the level's objects when Application.LoadLevel(Async) loads it.</summary>
+        /// build() creates the level's objects when Application.LoadLevel(Async) loads it; they get Awake and
+        /// OnEnable after build() returns, so it can set their fields first, as the inspector does.</summary>
         public static void AddScene(string name, Action build)
         {
             s_Scenes.Add(new KeyValuePair<string, Action>(name, build));
@@ -151,6 +152,7 @@ namespace UnityEngine
             return MakePrefab(go);
         }
 
+        /// <summary>True while a prefab or a level is built: new objects wait for their messages.</summary>
         internal static bool BuildingPrefab { get { return s_BuildingPrefab > 0; } }
 
         /// <summary>Turns a scene object into an asset (a prefab): out of the scene, no messages, kept across loads.</summary>
@@ -653,7 +655,24 @@ namespace UnityEngine
             Application.s_LoadedLevel = index;
             Application.s_LoadedLevelName = s_Scenes[index].Key;
             Time.OnLevelLoaded();
-            if (s_Scenes[index].Value != null) s_Scenes[index].Value();
+            // As in Unity, the level's objects are all made (and their fields set) before any of them wakes.
+            s_BuildingPrefab++;
+            try
+            {
+                if (s_Scenes[index].Value != null) s_Scenes[index].Value();
+            }
+            finally
+            {
+                s_BuildingPrefab--;
+            }
+            List<GameObject> built = s_GameObjects.FindAll(g => g.m_Building && !g.m_Destroyed);
+            foreach (GameObject g in built) g.m_Building = false;
+            foreach (GameObject g in built)
+            {
+                Transform parent = g.m_Transform.m_Parent;
+                bool root = (object)parent == null || !built.Exists(b => ReferenceEquals(b, parent.gameObject));
+                if (root && g.activeInHierarchy) PropagateActivation(g, true);
+            }
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
             {
                 if (mb.isActiveAndEnabled) CallMessage(mb, "OnLevelWasLoaded", index);
