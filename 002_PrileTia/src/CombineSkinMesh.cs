@@ -50,26 +50,28 @@ public class CombineSkinMesh : MonoBehaviour
             // Each part's bone indices move up by the bones already taken from earlier parts.
             int boneOffset = bones.Count;
             BoneWeight[] weights = mesh.boneWeights;
-            for (int w = 0; w < weights.Length; w++)
-            {
-                BoneWeight weight = weights[w];
-                weight.boneIndex0 += boneOffset;
-                weight.boneIndex1 += boneOffset;
-                weight.boneIndex2 += boneOffset;
-                weight.boneIndex3 += boneOffset;
-                boneWeights.Add(weight);
-            }
 
-            bones.AddRange(skin.bones);
-            bindposes.AddRange(mesh.bindposes);
-
+            // Every sub-mesh brings the part's vertices along, so the weights follow each one.
             for (int s = 0; s < mesh.subMeshCount; s++)
             {
                 CombineInstance ci = new CombineInstance();
                 ci.mesh = mesh;
                 ci.subMeshIndex = s;
                 combineInstances.Add(ci);
+
+                for (int w = 0; w < weights.Length; w++)
+                {
+                    BoneWeight weight = weights[w];
+                    weight.boneIndex0 += boneOffset;
+                    weight.boneIndex1 += boneOffset;
+                    weight.boneIndex2 += boneOffset;
+                    weight.boneIndex3 += boneOffset;
+                    boneWeights.Add(weight);
+                }
             }
+
+            bones.AddRange(skin.bones);
+            bindposes.AddRange(mesh.bindposes);
             materials.AddRange(skin.sharedMaterials);
 
             skin.enabled = false;

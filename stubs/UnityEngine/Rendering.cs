@@ -292,6 +292,8 @@ namespace UnityEngine
         public Bounds bounds { get; set; }
         public int vertexCount { get { return vertices == null ? 0 : vertices.Length; } }
         public int subMeshCount { get; set; }
+        public BoneWeight[] boneWeights { get; set; }
+        public Matrix4x4[] bindposes { get; set; }
 
         public void Clear() { Clear(true); }
 
@@ -306,6 +308,35 @@ namespace UnityEngine
             colors32 = new Color32[0];
             triangles = new int[0];
             subMeshCount = 1;
+            boneWeights = new BoneWeight[0];
+            bindposes = new Matrix4x4[0];
+        }
+
+        /// <summary>
+        /// Appends each instance's vertices and uvs; its triangles, moved past the vertices already
+        /// taken, form one sub-mesh each (or one in all with mergeSubMeshes). Matrices are not applied.
+        /// </summary>
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        {
+            List<Vector3> allVertices = new List<Vector3>();
+            List<Vector3> allNormals = new List<Vector3>();
+            List<Vector2> allUv = new List<Vector2>();
+            List<int> allTriangles = new List<int>();
+            foreach (CombineInstance ci in combine)
+            {
+                if (ci.mesh == null) continue;
+                int offset = allVertices.Count;
+                allVertices.AddRange(ci.mesh.vertices);
+                allNormals.AddRange(ci.mesh.normals);
+                allUv.AddRange(ci.mesh.uv);
+                foreach (int t in ci.mesh.GetTriangles(ci.subMeshIndex)) allTriangles.Add(t + offset);
+            }
+            vertices = allVertices.ToArray();
+            normals = allNormals.ToArray();
+            uv = allUv.ToArray();
+            triangles = allTriangles.ToArray();
+            subMeshCount = mergeSubMeshes ? 1 : combine.Length;
+            RecalculateBounds();
         }
 
         internal void CopyArrays()
