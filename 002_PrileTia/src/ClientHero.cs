@@ -1,7 +1,7 @@
 using UnityEngine;
 using PrileTia.Endgods.Domain;
 using System;
-using PrileTia.Endgods.Hero;
+using HeroInfo = PrileTia.Endgods.Domain.HeroInfo;
 
 /// <summary>
 /// Serializable so the Unity inspector can edit pairs.
