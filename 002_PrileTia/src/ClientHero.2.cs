@@ -7,6 +7,7 @@ using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Domain.Battle;
 using PrileTia.Endgods.Domain.Enum;
 using PrileTia.Endgods.Domain.HeroInfo;
+using HeroInfo = PrileTia.Endgods.Domain.HeroInfo;
 using UnityEngine;
 using DG.Tweening;
 
