@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine), not the real engine: Application (data folders, platform,
+// Stand-in for the Unity engine (UnityEngine), not the real engine: Application (data folder, platform,
 // level loading through Engine.AddScene, OpenURL and Quit recorded for the host), Screen and Input.
 using System;
 using System.Collections.Generic;
@@ -11,20 +11,6 @@ namespace UnityEngine
         internal static int s_LoadedLevel = -1;
         internal static string s_LoadedLevelName = string.Empty;
         static string s_PersistentDataPath;
-
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-        static LogCallback s_LogCallback;
-        public static event LogCallback logMessageReceived;
-
-        public static void RegisterLogCallback(LogCallback handler) { s_LogCallback = handler; }
-        public static void RegisterLogCallbackThreaded(LogCallback handler) { s_LogCallback = handler; }
-
-        internal static void RaiseLog(string condition, string stackTrace, LogType type)
-        {
-            if (s_LogCallback != null) s_LogCallback(condition, stackTrace, type);
-            if (logMessageReceived != null) logMessageReceived(condition, stackTrace, type);
-        }
 
         /// <summary>The folder named by PRILETIA_DATA, else "PrileTia" under the temp folder; made if missing.</summary>
         public static string persistentDataPath
@@ -42,17 +28,7 @@ namespace UnityEngine
             }
         }
 
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string path = Path.Combine(persistentDataPath, "Temp");
-                Directory.CreateDirectory(path);
-                return path;
-            }
-        }
-
-        /// <summary>The folder that holds the Resources folder (002_PrileTia).</summary>
+        /// <summary>The folder that holds the Resources folder (002_PrileTia), else the program's folder.</summary>
         public static string dataPath
         {
             get
@@ -62,9 +38,7 @@ namespace UnityEngine
             }
         }
 
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-
-        /// <summary>The platform from PRILETIA_PLATFORM (a RuntimePlatform name), else the desktop player of this OS.</summary>
+        /// <summary>PRILETIA_PLATFORM (a RuntimePlatform name), else the desktop player of this OS.</summary>
         public static RuntimePlatform platform
         {
             get
@@ -79,19 +53,8 @@ namespace UnityEngine
         }
 
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; }
-        public static string version { get; set; }
-        public static string bundleIdentifier { get; set; }
-        public static string companyName { get; set; }
-        public static string productName { get; set; }
-        public static string unityVersion { get { return "4.6.9f1"; } }
-        public static SystemLanguage systemLanguage { get; set; }
-        public static bool isLoadingLevel { get; private set; }
 
-        /// <summary>Reachability: PRILETIA_REACHABILITY names a NetworkReachability value; default via local area network.</summary>
+        /// <summary>PRILETIA_REACHABILITY (a NetworkReachability name), else reachable via local area network.</summary>
         public static NetworkReachability internetReachability
         {
             get
@@ -103,18 +66,17 @@ namespace UnityEngine
             }
         }
 
+        public static string version { get; set; }
+        public static string bundleIdentifier { get; set; }
+
         static Application()
         {
             version = "1.0";
             bundleIdentifier = "com.priletia.game";
-            productName = "PrileTia";
-            companyName = "PrileTia";
-            systemLanguage = SystemLanguage.English;
         }
 
         public static int loadedLevel { get { return s_LoadedLevel; } }
         public static string loadedLevelName { get { return s_LoadedLevelName; } }
-        public static int levelCount { get { return Engine.SceneCount; } }
 
         public static void LoadLevel(int index) { Engine.QueueLevelLoad(index); }
         public static void LoadLevel(string name) { Engine.QueueLevelLoad(IndexOf(name)); }
@@ -131,8 +93,6 @@ namespace UnityEngine
         public static void OpenURL(string url) { Engine.RecordUrl(url); }
 
         public static void Quit() { Engine.QuitRequested = true; }
-
-        public static bool CanStreamedLevelBeLoaded(string levelName) { return Engine.SceneIndex(levelName) >= 0; }
     }
 
     public struct Resolution
@@ -140,8 +100,6 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public int refreshRate { get; set; }
-
-        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
 
     public sealed class Screen
@@ -153,24 +111,8 @@ namespace UnityEngine
         public static int height { get { return s_Height; } }
         public static float dpi { get; set; }
         public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; }
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; }
-        public static bool autorotateToLandscapeRight { get; set; }
-        public static bool showCursor { get; set; }
 
-        static Screen()
-        {
-            dpi = 96f;
-            orientation = ScreenOrientation.Landscape;
-        }
-
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; }
-        }
+        static Screen() { dpi = 96f; }
 
         public static Resolution[] resolutions
         {
@@ -191,11 +133,6 @@ namespace UnityEngine
             s_Height = height;
             fullScreen = fullscreen;
         }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
-        }
     }
 
     /// <summary>Input: no device; the host presses keys for the next frame with Engine.PressKey/ReleaseKey.</summary>
@@ -211,18 +148,5 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { int f; return s_Down.TryGetValue(key, out f) && f == Time.frameCount; }
         public static bool GetKeyUp(KeyCode key) { int f; return s_Up.TryGetValue(key, out f) && f == Time.frameCount; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static bool GetButton(string buttonName) { return false; }
-        public static bool GetButtonDown(string buttonName) { return false; }
-        public static bool GetButtonUp(string buttonName) { return false; }
-        public static float GetAxis(string axisName) { return 0f; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static bool anyKey { get { return s_Held.Count > 0; } }
-        public static bool anyKeyDown { get { return false; } }
-        public static bool multiTouchEnabled { get; set; }
-        public static Vector3 acceleration { get { return Vector3.zero; } }
     }
 }

@@ -46,13 +46,6 @@ namespace UnityEngine
             return bundle;
         }
 
-        public static AssetBundle CreateFromMemoryImmediate(byte[] binary) { return FromBytes(binary, "memory"); }
-
-        public static AssetBundle CreateFromFile(string path)
-        {
-            return File.Exists(path) ? FromBytes(File.ReadAllBytes(path), path) : null;
-        }
-
         /// <summary>The entry for an asset name: the full entry path, the file name, or either without extension.</summary>
         string FindEntry(string name)
         {
@@ -71,8 +64,6 @@ namespace UnityEngine
             }
             return withoutExt;
         }
-
-        public Object mainAsset { get { return null; } }
 
         public bool Contains(string name) { return FindEntry(name) != null; }
 
@@ -93,34 +84,16 @@ namespace UnityEngine
             return asset;
         }
 
-        public T Load<T>(string name) where T : Object { return (T)Load(name, typeof(T)); }
-
         public AssetBundleRequest LoadAsync(string name, Type type)
         {
             AssetBundleRequest request = new AssetBundleRequest();
             request.m_Complete = delegate
             {
                 request.m_Asset = Load(name, type);
-                request.m_AllAssets = request.m_Asset == null ? new Object[0] : new Object[] { request.m_Asset };
             };
             Engine.AddOperation(request, 1);
             return request;
         }
-
-        public Object[] LoadAll() { return LoadAll(typeof(Object)); }
-
-        public Object[] LoadAll(Type type)
-        {
-            List<Object> list = new List<Object>();
-            foreach (string key in new List<string>(m_Entries.Keys))
-            {
-                Object o = Load(key, type);
-                if (o != null) list.Add(o);
-            }
-            return list.ToArray();
-        }
-
-        public string[] GetAllAssetNames() { return new List<string>(m_Entries.Keys).ToArray(); }
 
         public void Unload(bool unloadAllLoadedObjects)
         {
@@ -156,8 +129,6 @@ namespace UnityEngine
         }
 
         public static bool ready { get { return true; } }
-        public static bool enabled { get; set; }
-        public static int expirationDelay { get; set; }
 
         public static long maximumAvailableDiskSpace
         {
@@ -175,23 +146,7 @@ namespace UnityEngine
             }
         }
 
-        public static long spaceFree { get { return Math.Max(0L, s_MaxSpace - spaceOccupied); } }
-
-        static Caching()
-        {
-            enabled = true;
-            expirationDelay = 150 * 24 * 3600;
-        }
-
         public static bool IsVersionCached(string url, int version) { return File.Exists(FileFor(url, version)); }
-
-        public static bool CleanCache()
-        {
-            foreach (string d in Directory.GetDirectories(Folder)) Directory.Delete(d, true);
-            return true;
-        }
-
-        public static bool Authorize(string name, string domain, long size, string signature) { return true; }
 
         static uint[] s_CrcTable;
 

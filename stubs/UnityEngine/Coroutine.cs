@@ -19,10 +19,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     /// <summary>A running coroutine: what it waits on, who owns it, whether it has finished.</summary>
     public sealed class Coroutine : YieldInstruction
     {
@@ -48,10 +44,7 @@ namespace UnityEngine
 
         public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_IsDone ? 1f : m_Progress; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; }
-
-        internal AsyncOperation() { allowSceneActivation = true; }
+        internal AsyncOperation() { }
 
         internal void Finish()
         {
@@ -81,7 +74,6 @@ namespace UnityEngine
     public sealed class AssetBundleRequest : AsyncOperation
     {
         internal Object m_Asset;
-        internal Object[] m_AllAssets;
 
         public Object asset
         {
@@ -89,15 +81,6 @@ namespace UnityEngine
             {
                 if (!m_IsDone) Finish();
                 return m_Asset;
-            }
-        }
-
-        public Object[] allAssets
-        {
-            get
-            {
-                if (!m_IsDone) Finish();
-                return m_AllAssets;
             }
         }
     }

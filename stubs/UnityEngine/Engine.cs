@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine), not the real engine: the frame loop the host drives.
 // Not Unity API: Engine is the host's hook. Step(dt) runs one frame as Unity does (Start, Update,
-// coroutines and Invokes, LateUpdate, OnPostRender, end of frame, destroys, level loads); Quit() sends
+// coroutines, LateUpdate, OnPostRender, end of frame, destroys, level loads); Quit() sends
 // OnApplicationQuit; AddScene(name, build) registers the code that builds a level's objects;
 // AddPrefab(name, build) the code that builds a prefab that Resources or a bundle loads.
 using System;
@@ -16,8 +16,7 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<PendingDestroy> s_Destroys = new List<PendingDestroy>();
-        static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
-        static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
+                static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
         static readonly List<KeyValuePair<string, Action>> s_Scenes = new List<KeyValuePair<string, Action>>();
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_MethodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         static readonly List<string> s_OpenedUrls = new List<string>();
@@ -27,7 +26,6 @@ namespace UnityEngine
         static PendingLoad s_PendingLoad;
 
         class PendingDestroy { public Object target; public float dueTime; }
-        class PendingInvoke { public MonoBehaviour owner; public string method; public float dueTime; public float repeat; }
         class PendingLoad { public int index; public AsyncOperation operation; }
 
         #region Host hooks
@@ -52,7 +50,6 @@ namespace UnityEngine
                 {
                     if (mb.m_Started && mb.isActiveAndEnabled) CallMessage(mb, "Update");
                 }
-                RunInvokes();
                 RunOperations();
                 RunCoroutines(false);
                 foreach (MonoBehaviour mb in s_Behaviours.ToArray())
@@ -266,14 +263,6 @@ namespace UnityEngine
             if (m != null) Invoke(mb, m, arg);
         }
 
-        internal static bool SendMessageTo(MonoBehaviour mb, string name, object arg)
-        {
-            MethodInfo m = FindMethod(mb.GetType(), name, arg == null ? 0 : 1);
-            if (m == null) return false;
-            Invoke(mb, m, arg);
-            return true;
-        }
-
         static object Invoke(MonoBehaviour mb, MethodInfo m, object arg)
         {
             object[] args = m.GetParameters().Length == 0 ? null : new object[] { arg };
@@ -442,7 +431,6 @@ namespace UnityEngine
             {
                 Deactivate(mb);
                 StopCoroutines(mb, null, null, null);
-                CancelInvoke(mb, null);
                 if (mb.m_Awoken && !mb.gameObject.m_IsAsset) CallMessage(mb, "OnDestroy");
                 RemoveRef(s_Behaviours, mb);
             }
@@ -549,39 +537,6 @@ namespace UnityEngine
         }
         #endregion
 
-        #region Invoke
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-        {
-            s_Invokes.Add(new PendingInvoke { owner = owner, method = method, dueTime = Time.time + time, repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            s_Invokes.RemoveAll(i => (object)i.owner == owner && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Exists(i => (object)i.owner == owner && (method == null || i.method == method));
-        }
-
-        static void RunInvokes()
-        {
-            foreach (PendingInvoke inv in s_Invokes.ToArray())
-            {
-                if (!s_Invokes.Contains(inv) || inv.dueTime > Time.time) continue;
-                if (inv.owner.m_Destroyed)
-                {
-                    s_Invokes.Remove(inv);
-                    continue;
-                }
-                if (inv.repeat > 0f) inv.dueTime += inv.repeat;
-                else s_Invokes.Remove(inv);
-                if (inv.owner.isActiveAndEnabled || inv.repeat <= 0f) CallMessage(inv.owner, inv.method);
-            }
-        }
-        #endregion
-
         #region Operations and levels
         /// <summary>Finishes an async operation at the end of a later frame (frames from now).</summary>
         internal static void AddOperation(AsyncOperation op, int frames)
@@ -654,7 +609,6 @@ namespace UnityEngine
             s_Destroys.RemoveAll(d => d.target.m_Destroyed);
             Application.s_LoadedLevel = index;
             Application.s_LoadedLevelName = s_Scenes[index].Key;
-            Time.OnLevelLoaded();
             // As in Unity, the level's objects are all made (and their fields set) before any of them wakes.
             s_BuildingPrefab++;
             try

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine), not the real engine: MonoBehaviour (message state, coroutines, Invoke).
+// Stand-in for the Unity engine (UnityEngine), not the real engine: MonoBehaviour (message state and coroutines).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,8 +11,6 @@ namespace UnityEngine
         internal bool m_Awoken;
         internal bool m_EnableSent;
         internal bool m_Started;
-
-        public bool useGUILayout { get; set; }
 
         #region Coroutines
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -50,23 +48,10 @@ namespace UnityEngine
             return Engine.StartCoroutine(this, routine, methodName);
         }
 
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
         public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName, null, null); }
         public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, null, routine, null); }
         public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, null, null, routine); }
         public void StopAllCoroutines() { Engine.StopCoroutines(this, null, null, null); }
         #endregion
-
-        #region Invoke
-        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return Engine.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
-        #endregion
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

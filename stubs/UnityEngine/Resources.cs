@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine), not the real engine: Resources (files of the Resources
 // folder: text files load as TextAsset, images as Texture2D; a missing prefab is a blank placeholder
-// GameObject unless the host registered it with Engine.AddPrefab), TextAsset and ScriptableObject.
+// GameObject unless the host registered it with Engine.AddPrefab) and TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -101,8 +101,6 @@ namespace UnityEngine
 
         public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-
         public static ResourceRequest LoadAsync(string path, Type type)
         {
             ResourceRequest request = new ResourceRequest { m_Path = path, m_Type = type };
@@ -111,46 +109,6 @@ namespace UnityEngine
             return request;
         }
 
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            List<Object> list = new List<Object>();
-            string root = RootFolder;
-            if (root == null) return list.ToArray();
-            string dir = Path.Combine(root, path);
-            if (!Directory.Exists(dir)) return list.ToArray();
-            foreach (string f in Directory.GetFiles(dir))
-            {
-                string rel = Path.GetRelativePath(root, f);
-                Object o = Load(Path.ChangeExtension(rel, null), systemTypeInstance);
-                if (o != null) list.Add(o);
-            }
-            return list.ToArray();
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            Object[] all = LoadAll(path, typeof(T));
-            T[] result = new T[all.Length];
-            for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
-            return result;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            foreach (KeyValuePair<string, Object> entry in new List<KeyValuePair<string, Object>>(s_Cache))
-            {
-                if (ReferenceEquals(entry.Value, assetToUnload)) s_Cache.Remove(entry.Key);
-            }
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            AsyncOperation op = new AsyncOperation();
-            Engine.AddOperation(op, 1);
-            return op;
-        }
     }
 
     public class TextAsset : Object
@@ -175,11 +133,5 @@ namespace UnityEngine
         }
 
         public override string ToString() { return text; }
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
     }
 }

@@ -7,19 +7,12 @@ namespace UnityEngine
     {
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static float s_TimeScale = 1f;
-        static float s_LevelLoadTime;
 
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; }
-        public static float fixedTime { get { return time; } }
-        public static float maximumDeltaTime { get; set; }
-        public static int captureFramerate { get; set; }
-        public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
         public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
 
         public static float timeScale
@@ -28,22 +21,15 @@ namespace UnityEngine
             set { s_TimeScale = value < 0f ? 0f : value; }
         }
 
-        static Time()
-        {
-            fixedDeltaTime = 0.02f;
-            maximumDeltaTime = 0.3333333f;
-        }
+        static Time() { fixedDeltaTime = 0.02f; }
 
         internal static void Advance(float dt)
         {
             if (dt < 0f) dt = 0f;
             frameCount++;
             unscaledDeltaTime = dt;
-            unscaledTime += dt;
             deltaTime = dt * s_TimeScale;
             time += deltaTime;
         }
-
-        internal static void OnLevelLoaded() { s_LevelLoadTime = time; }
     }
 }

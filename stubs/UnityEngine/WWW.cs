@@ -1,10 +1,8 @@
-// Stand-in for the Unity engine (UnityEngine), not the real engine: WWW (HTTP through HttpClient, run in
-// the background and polled by the frame loop; file: URLs read from disk), WWWForm and UnityException.
+// Stand-in for the Unity engine (UnityEngine), not the real engine: WWW (HTTP GET through HttpClient, run in
+// the background and polled by the frame loop; file: URLs read from disk) and UnityException.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -26,7 +24,6 @@ namespace UnityEngine
         float m_Progress;
         byte[] m_Bytes;
         string m_Error;
-        Dictionary<string, string> m_Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         AssetBundle m_Bundle;
         bool m_BundleMade;
         Texture2D m_Texture;
@@ -35,15 +32,9 @@ namespace UnityEngine
         int m_Version;
         uint m_Crc;
 
-        public WWW(string url) : this(url, null, null, false) { }
+        public WWW(string url) : this(url, false, 0, 0u) { }
 
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers, false) { }
-
-        public WWW(string url, byte[] postData) : this(url, postData, null, false) { }
-
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, false) { }
-
-        WWW(string url, byte[] postData, Dictionary<string, string> headers, bool cached, int version = 0, uint crc = 0)
+        WWW(string url, bool cached, int version, uint crc)
         {
             m_Url = url;
             m_Cached = cached;
@@ -63,7 +54,7 @@ namespace UnityEngine
             Uri uri;
             if (Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
-                m_Task = Task.Run(() => Download(uri, postData, headers));
+                m_Task = Task.Run(() => Download(uri));
             }
             else if (uri != null && uri.IsFile)
             {
@@ -80,7 +71,7 @@ namespace UnityEngine
 
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc)
         {
-            return new WWW(url, null, null, true, version, crc);
+            return new WWW(url, true, version, crc);
         }
 
         void ReadFile(string path)
@@ -96,29 +87,12 @@ namespace UnityEngine
             m_Finished = true;
         }
 
-        async Task Download(Uri uri, byte[] postData, Dictionary<string, string> headers)
+        async Task Download(Uri uri)
         {
             try
             {
-                HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
-                if (postData != null) request.Content = new ByteArrayContent(postData);
-                if (headers != null)
+                using (HttpResponseMessage response = await s_Http.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false))
                 {
-                    foreach (KeyValuePair<string, string> h in headers)
-                    {
-                        if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
-                        {
-                            request.Content.Headers.Remove(h.Key);
-                            request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                        }
-                    }
-                }
-                using (HttpResponseMessage response = await s_Http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false))
-                {
-                    Dictionary<string, string> got = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    got["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
-                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers) got[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers) got[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
                     long? length = response.Content.Headers.ContentLength;
                     MemoryStream data = new MemoryStream();
                     using (Stream stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
@@ -131,7 +105,6 @@ namespace UnityEngine
                             if (length.HasValue && length.Value > 0) m_Progress = Math.Min(0.99f, (float)data.Length / length.Value);
                         }
                     }
-                    m_Headers = got;
                     m_Bytes = data.ToArray();
                     if (!response.IsSuccessStatusCode) m_Error = (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
@@ -171,7 +144,6 @@ namespace UnityEngine
         }
 
         public float progress { get { return isDone ? 1f : m_Progress; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
         public string url { get { return m_Url; } }
 
         public string error
@@ -197,23 +169,12 @@ namespace UnityEngine
             }
         }
 
-        public int bytesDownloaded { get { return m_Bytes == null ? 0 : m_Bytes.Length; } }
-
         public string text
         {
             get
             {
                 CheckDone();
                 return m_Bytes == null ? string.Empty : TextAsset.DecodeText(m_Bytes);
-            }
-        }
-
-        public Dictionary<string, string> responseHeaders
-        {
-            get
-            {
-                CheckDone();
-                return m_Headers;
             }
         }
 
@@ -245,50 +206,6 @@ namespace UnityEngine
             }
         }
 
-        public Texture2D textureNonReadable { get { return texture; } }
-
-        public void LoadImageIntoTexture(Texture2D tex)
-        {
-            CheckDone();
-            if (m_Bytes != null) tex.LoadImage(m_Bytes);
-        }
-
         public void Dispose() { }
-
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? string.Empty).Replace("%20", "+"); }
-
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? string.Empty).Replace('+', ' ')); }
-    }
-
-    public sealed class WWWForm
-    {
-        readonly List<KeyValuePair<string, string>> m_Fields = new List<KeyValuePair<string, string>>();
-
-        public void AddField(string fieldName, string value) { m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty)); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-        public Dictionary<string, string> headers
-        {
-            get
-            {
-                Dictionary<string, string> h = new Dictionary<string, string>();
-                h["Content-Type"] = "application/x-www-form-urlencoded";
-                return h;
-            }
-        }
-
-        public byte[] data
-        {
-            get
-            {
-                StringBuilder sb = new StringBuilder();
-                foreach (KeyValuePair<string, string> f in m_Fields)
-                {
-                    if (sb.Length > 0) sb.Append('&');
-                    sb.Append(WWW.EscapeURL(f.Key)).Append('=').Append(WWW.EscapeURL(f.Value));
-                }
-                return Encoding.UTF8.GetBytes(sb.ToString());
-            }
-        }
     }
 }
