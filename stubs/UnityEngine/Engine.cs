@@ -80,12 +80,12 @@ namespace UnityEngine
             return done();
         }
 
-        /// <summary>Ends the application: OnApplicationQuit to every behaviour, then every object is destroyed.</summary>
+        /// <summary>Ends the application: OnApplicationQuit to the behaviours of active objects, then every object is destroyed.</summary>
         public static void Quit()
         {
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
             {
-                if (!mb.m_Destroyed && mb.m_Awoken) CallMessage(mb, "OnApplicationQuit");
+                if (!mb.m_Destroyed && mb.m_Awoken && mb.gameObject.activeInHierarchy) CallMessage(mb, "OnApplicationQuit");
             }
             foreach (GameObject go in s_GameObjects.ToArray())
             {
@@ -99,7 +99,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
             {
-                if (mb.isActiveAndEnabled) CallMessage(mb, "OnApplicationPause", paused);
+                if (mb.m_Awoken && mb.gameObject.activeInHierarchy) CallMessage(mb, "OnApplicationPause", paused);
             }
         }
 
