@@ -83,7 +83,6 @@ public class CombineSkinMesh : MonoBehaviour
         combined.CombineMeshes(combineInstances.ToArray(), false, false);
         combined.boneWeights = boneWeights.ToArray();
         combined.bindposes = bindposes.ToArray();
-        combined.RecalculateBounds();
 
         SkinnedMeshRenderer combinedSkin = gameObject.GetComponent<SkinnedMeshRenderer>();
         if (combinedSkin == null)

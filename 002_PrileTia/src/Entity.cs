@@ -53,8 +53,9 @@ public class Entity : MonoBehaviour
 
         for (int i = 0; i < _skins.Length; i++)
         {
-            if (_skins[i].material.HasProperty("_Color"))
-                _skins[i].material.SetColor("_Color", color);
+            Material material = _skins[i].material;
+            if (material != null && material.HasProperty("_Color"))
+                material.SetColor("_Color", color);
         }
     }
 }

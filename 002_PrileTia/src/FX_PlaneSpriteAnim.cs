@@ -80,7 +80,7 @@ public class FX_PlaneSpriteAnim : MonoBehaviour
 
     void _setFrame(int frame)
     {
-        if (_renderer == null)
+        if (_renderer == null || _renderer.material == null)
             return;
 
         int columns = Mathf.Max(1, Columns);

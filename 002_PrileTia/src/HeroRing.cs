@@ -16,8 +16,9 @@ public class HeroRing : MonoBehaviour
 
         for (int i = 0; i < _renderers.Length; i++)
         {
-            if (_renderers[i].material.HasProperty("_Color"))
-                _renderers[i].material.SetColor("_Color", color);
+            Material material = _renderers[i].material;
+            if (material != null && material.HasProperty("_Color"))
+                material.SetColor("_Color", color);
         }
     }
 }

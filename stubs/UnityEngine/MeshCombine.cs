@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine), not the real engine: CombineInstance and BoneWeight,
-// plain values for Mesh.CombineMeshes and skinned meshes.
+// Stand-in for the Unity engine (UnityEngine), not the real engine: CombineInstance, BoneWeight and
+// Matrix4x4 as plain values for Mesh.CombineMeshes and skinned meshes (no maths).
 namespace UnityEngine
 {
     public struct CombineInstance
@@ -14,9 +14,9 @@ namespace UnityEngine
         public int boneIndex1 { get; set; }
         public int boneIndex2 { get; set; }
         public int boneIndex3 { get; set; }
-        public float weight0 { get; set; }
-        public float weight1 { get; set; }
-        public float weight2 { get; set; }
-        public float weight3 { get; set; }
+    }
+
+    public struct Matrix4x4
+    {
     }
 }
