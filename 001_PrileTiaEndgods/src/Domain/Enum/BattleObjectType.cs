@@ -8,6 +8,9 @@ namespace PrileTia.Endgods.Domain.Enum
         Hero = 0,
         Projectile,
         Other,
-        Trap
+        Trap,
+
+        // The client's spelling.
+        DEFENCE_AGENT = Hero
     }
 }

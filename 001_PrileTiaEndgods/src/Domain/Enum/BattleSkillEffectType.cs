@@ -31,6 +31,19 @@ namespace PrileTia.Endgods.Domain.Enum
         Perseus2SpeedAttack = 1 << 21,
         Whimsy = 1 << 22,
 
+        // The client's spellings, and the effects only the client names.
+        Stone = Petrify,
+        Charm = Possess,
+        Slow = AraxxiaSlow,
+        Invisibility = WraithHideMesh,
+        StunSpin = SpinStun,
+        KnockBack = Knockback,
+        GorgonPetrify = 1 << 23,
+        Speed = 1 << 24,
+        SoulBound = 1 << 25,
+        AttackSpeedSlow = 1 << 26,
+        ArtifactCapsule = 1 << 27,
+
         /// <summary>
         /// int.MaxValue sets bits 0 to 30, which covers every flag above.
         /// </summary>

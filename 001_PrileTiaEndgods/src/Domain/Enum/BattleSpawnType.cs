@@ -7,6 +7,11 @@ namespace PrileTia.Endgods.Domain.Enum
     {
         Projectile = 0,
         Trap,
-        Hero
+        Hero,
+
+        // The client's spellings.
+        PROJECTILE = Projectile,
+        TRAP = Trap,
+        ARTIFACT = Hero
     }
 }

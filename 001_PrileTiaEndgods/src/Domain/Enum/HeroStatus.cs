@@ -17,6 +17,18 @@ namespace PrileTia.Endgods.Domain.Enum
 
         None = 5,
 
-        Stun = 6
+        Stun = 6,
+
+        // The client's spellings: the newer ones, and the older ones by position.
+        Run = Move,
+        Attack = Attacking,
+        Stunned = Stun,
+        Ready = Spawn,
+        Moving = Move,
+        Charging = Attacking,
+        Dying = Dead,
+        Casting = Idle,
+        Dispelled = None,
+        Removed = Stun
     }
 }

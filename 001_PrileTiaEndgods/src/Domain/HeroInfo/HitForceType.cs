@@ -10,5 +10,8 @@ namespace PrileTia.Endgods.Domain.HeroInfo
     {
         Force,
         Explosion,
+
+        // The client's spelling.
+        Direction = Force,
     }
 }
