@@ -1,5 +1,6 @@
 using System.Collections;
 using PrileTia.Endgods;
+using UserType = PrileTia.Endgods.UserType;
 using PrileTia.Endgods.BattleLogic;
 using UnityEngine;
 

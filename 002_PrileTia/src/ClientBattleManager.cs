@@ -7,6 +7,7 @@ using PrileTia.Endgods.BattleLogic;
 using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Net;
 using PrileTia.Endgods;
+using UserType = PrileTia.Endgods.UserType;
 using PrileTia.Endgods.Domain.Enum;
 using PrileTia.Endgods.Domain.Battle;
 using PrileTia.Endgods.Domain.HeroInfo;

@@ -15,6 +15,7 @@ public class ClientTower: ClientHero
     public MeshFlash[] MeshFlashComponents;
     public float HpBarSizeMultiplier = 2f;
     
+    public delegate void ClientHeroEventHandler(ClientHero hero, object parm, int teamIndex);
     public static event ClientHeroEventHandler TowerSpawnedEvent;
     public static event ClientHeroEventHandler FactionChangeEvent;
 

@@ -8,6 +8,10 @@ namespace PrileTia.Endgods.UserType
 		HEAVEN,
 		HELL,
 		NONE = -1,
-		BOTH = 2
+		BOTH = 2,
+		// The client's spellings.
+		FACTION_TAIYANG = HEAVEN,
+		Heaven = HEAVEN,
+		Hell = HELL
 	}
 }

@@ -16,6 +16,9 @@ namespace PrileTia.Endgods.Domain.Enum
 
         // The client's spellings.
         VictoryLow = Win,
-        DefeatLow = Lose
+        DefeatLow = Lose,
+        VICTORY = Win,
+        DEFEAT = Lose,
+        QUIT = QuitLocal
     }
 }
