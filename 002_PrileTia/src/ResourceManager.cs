@@ -123,6 +123,10 @@ public class ResourceManager : MonoBehaviour {
 		return true;
 	} // bool ReadVidInfo
 
+	// ReadBundleInfo's answers as AssetCheck switches on them. 0 (list read, go on) has no case; SUCCESS is the
+	// unreleased-client answer (list read, loading restarts on the unreleased list), so it is 3, not 0.
+	public static class ReadBundleResultData { public const int READ_ERROR = 1, CLIENT_OUTDATED = 2, SUCCESS = 3; }
+
 	public static int ReadBundleInfo( string infoString, bool stopAfterBundleVersion = false )
 	{
 		string bundleInfoString = infoString;
