@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine), not the real engine: Resources (files of the Resources
 // folder: text files load as TextAsset, images as Texture2D; a missing prefab is a blank placeholder
-// GameObject), TextAsset and ScriptableObject.
+// GameObject unless the host registered it with Engine.AddPrefab) and TextAsset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,7 +64,7 @@ namespace UnityEngine
                 tex.name = name;
                 return tex;
             }
-            if (extension == ".prefab" && type.IsAssignableFrom(typeof(GameObject))) return Placeholder(name);
+            if (extension == ".prefab" && type.IsAssignableFrom(typeof(GameObject))) return Engine.LoadPrefab(name);
             if (type.IsAssignableFrom(typeof(TextAsset)))
             {
                 TextAsset text = new TextAsset(bytes);
@@ -72,15 +72,6 @@ namespace UnityEngine
                 return text;
             }
             return null;
-        }
-
-        /// <summary>A blank prefab (asset) named like the missing one.</summary>
-        internal static GameObject Placeholder(string name)
-        {
-            GameObject go = new GameObject(name, true);
-            go.m_Building = false;
-            Engine.MakePrefab(go);
-            return go;
         }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
@@ -96,19 +87,19 @@ namespace UnityEngine
             string file = FindFile(path);
             if (file != null)
             {
-                asset = AssetFromBytes(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file), File.ReadAllBytes(file), systemTypeInstance);
+                asset = string.Equals(Path.GetExtension(file), ".prefab", StringComparison.OrdinalIgnoreCase) && systemTypeInstance.IsAssignableFrom(typeof(GameObject))
+                    ? Engine.LoadPrefab(path)
+                    : AssetFromBytes(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file), File.ReadAllBytes(file), systemTypeInstance);
             }
             else if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject))
             {
-                asset = Placeholder(Path.GetFileName(path.TrimEnd('/')));
+                asset = Engine.LoadPrefab(path);
             }
             if (asset != null) s_Cache[key] = asset;
             return asset;
         }
 
         public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 
         public static ResourceRequest LoadAsync(string path, Type type)
         {
@@ -118,46 +109,6 @@ namespace UnityEngine
             return request;
         }
 
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            List<Object> list = new List<Object>();
-            string root = RootFolder;
-            if (root == null) return list.ToArray();
-            string dir = Path.Combine(root, path);
-            if (!Directory.Exists(dir)) return list.ToArray();
-            foreach (string f in Directory.GetFiles(dir))
-            {
-                string rel = Path.GetRelativePath(root, f);
-                Object o = Load(Path.ChangeExtension(rel, null), systemTypeInstance);
-                if (o != null) list.Add(o);
-            }
-            return list.ToArray();
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            Object[] all = LoadAll(path, typeof(T));
-            T[] result = new T[all.Length];
-            for (int i = 0; i < all.Length; i++) result[i] = (T)all[i];
-            return result;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            foreach (KeyValuePair<string, Object> entry in new List<KeyValuePair<string, Object>>(s_Cache))
-            {
-                if (ReferenceEquals(entry.Value, assetToUnload)) s_Cache.Remove(entry.Key);
-            }
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            AsyncOperation op = new AsyncOperation();
-            Engine.AddOperation(op, 1);
-            return op;
-        }
     }
 
     public class TextAsset : Object
@@ -182,11 +133,5 @@ namespace UnityEngine
         }
 
         public override string ToString() { return text; }
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
     }
 }
