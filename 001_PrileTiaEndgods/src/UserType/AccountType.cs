@@ -7,6 +7,9 @@ namespace PrileTia.Endgods.UserType
 	{
 		ActualAccount,
 		GuestAccount,
-		GameMasterAccount
+		GameMasterAccount,
+		// The client's spellings.
+		Guest = GuestAccount,
+		GUEST = GuestAccount
 	}
 }

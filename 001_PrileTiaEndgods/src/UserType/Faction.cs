@@ -8,6 +8,9 @@ namespace PrileTia.Endgods.UserType
 		HEAVEN,
 		HELL,
 		NONE = -1,
-		BOTH = 2
+		BOTH = 2,
+		// The client's spellings.
+		Heaven = HEAVEN,
+		Hell = HELL
 	}
 }

@@ -10,6 +10,11 @@ namespace PrileTia.Endgods.UserType
 		PORTRAIT,
 		GEM,
 		GOLD,
-		FRAME
+		FRAME,
+		// The client's spellings.
+		HERO_SKIN = SKIN,
+		HeroUnit = HERO,
+		HeroSkin = SKIN,
+		Portrait = PORTRAIT
 	}
 }

@@ -8,6 +8,9 @@ namespace PrileTia.Endgods.Domain.Enum
         Create = 0,
         Ready = 1,
         Started = 2,
-        Ended = 3
+        Ended = 3,
+        // The client's spellings.
+        STARTED = Started,
+        CLOSED = Ended
     }
 }

@@ -81,6 +81,31 @@ namespace PrileTia.Endgods.Net.Result
 		TEAM_MEMBER_DOEST_NOT_EXIST,
 		TEAM_NAME_ALREADY_EXIST,
 		TEAM_MEMBER_IN_PENALTY_TIME,
-		TEAM_MEMBER_IN_PENDING_STATUS
+		TEAM_MEMBER_IN_PENDING_STATUS,
+		// Codes only the client reports, added at the end so the numbers above stay.
+		SERVER_ERROR,
+		InvalidInput,
+		NetworkError,
+		PhotonError,
+		FriendNotFound,
+		FriendPvpAcceptRejectByOther,
+		EXTERNAL_ACCOUNT_NOT_EXIST,
+		// The client's spellings of codes above.
+		Success = SUCCESS,
+		OK = SUCCESS,
+		NoError = SUCCESS,
+		Completed = SUCCESS,
+		Error = FAILURE,
+		ERROR = FAILURE,
+		FAIL = FAILURE,
+		Failed = FAILURE,
+		ChatLobbyOffline = CHATSERVER_OFFLINE,
+		FriendOfflineResult = USER_IS_NOT_ONLINE,
+		FacebokLoginFailure = LOGIN_FAILURE,
+		TimeOut = SERVER_TIMEOUT_DISCONNECT,
+		UnknownError = UNKNOWN_ERROR,
+		ExceptionError = SERVER_EXCEPTION,
+		ServerError = SERVER_DISCONNECT_BY_SERVER,
+		PlayerKicked = SERVER_DISCONNECT_BY_SERVER_LOGIC
 	}
 }

@@ -43,6 +43,13 @@ namespace PrileTia.Endgods.Net.Photon.Enum
         BattleMatchPauseEvent = 0x20,
         DuplicatedRegistration = 0x21,
         ReLoginNewLobby = 0x22,
-        BattleHeroPlayerIndexChanged = 0x23
+        BattleHeroPlayerIndexChanged = 0x23,
+        // The client's spellings of codes above.
+        ACCEPT_MATCH = PvpAccepted,
+        AcceptPvp = PvpAccepted,
+        DeclinePvp = PvpRejected,
+        AccountUsedOtherDevice = DuplicatedRegistration,
+        ForceRelogin = ReLoginNewLobby,
+        INVALID_USER_DATA = InvalidateUserDataEvent
     }
 }

@@ -63,6 +63,12 @@ namespace PrileTia.Endgods.Net.Photon.Enum
 		GetTeamListRequest = 52,
 		GetTeamPendingListRequest = 53,
 		SearchTeamRequest = 54,
-		GetRecommendedTeamListRequest = 55
+		GetRecommendedTeamListRequest = 55,
+		// The client's spellings of codes above.
+		ACCEPT_MATCH = AcceptMatchRequest,
+		ADD_BATTLE_REWARD = AddBattleRewardRequest,
+		OverwriteHeroesDeckRequestCode = OverwriteHeroesDeckRequest,
+		RecieveGiftRequestCode = RecieveGiftRequest,
+		LeaveMatchMakingRequestCode = LeaveMatchMakingRequest
 	}
 }

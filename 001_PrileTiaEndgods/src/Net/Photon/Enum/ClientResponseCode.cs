@@ -66,6 +66,11 @@ namespace PrileTia.Endgods.Net.Photon.Enum
 		GetTeamListResponse = 52,
 		GetTeamPendingListResponse = 53,
 		SearchTeamResponse = 54,
-		GetRecommendedTeamListResponse = 55
+		GetRecommendedTeamListResponse = 55,
+		// The client's spellings of codes above.
+		ACCEPT_MATCH = AcceptMatchResponse,
+		ADD_BATTLE_REWARD = AddBattleRewardResponse,
+		OverwriteHeroesDeckResponseCode = OverwriteHeroesDeckResponse,
+		RecieveGiftResponseCode = RecieveGiftResponse
 	}
 }

@@ -8,6 +8,8 @@ namespace PrileTia.Endgods.Net.Web.Enum
 	public enum ExternalProvider
 	{
 		Facebook,
-		GToken
+		GToken,
+		// The client's spelling.
+		FACEBOOK = Facebook
 	}
 }
