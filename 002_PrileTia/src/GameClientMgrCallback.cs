@@ -1,7 +1,7 @@
 /// <summary>
-/// Callback taking one untyped argument.
+/// Callback taking the result, the payload and the parameter given when it was registered.
 /// </summary>
-public delegate void GameClientMgrCallback(object obj);
+public delegate void GameClientMgrCallback(PrileTia.Endgods.Net.Result.ServerResult result, object obj, object callbackParam);
 
 /// <summary>
 /// Pairs a callback with the argument meant to be passed to it.

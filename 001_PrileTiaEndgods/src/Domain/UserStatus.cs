@@ -7,6 +7,9 @@ namespace PrileTia.Endgods.Domain
     {
         NONE = 0,
         OFFLINE = 1,
-        ONLINE = 2
+        ONLINE = 2,
+        // The client's spellings.
+        Offline = OFFLINE,
+        Online = ONLINE
     }
 }

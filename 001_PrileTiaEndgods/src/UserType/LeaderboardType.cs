@@ -8,6 +8,9 @@ namespace PrileTia.Endgods.UserType
 		DAILY,
 		WEEKLY,
 		MONTHLY,
-		WORLD
+		WORLD,
+		// The client's spellings: the current (monthly) board.
+		CURRENT = MONTHLY,
+		Short_Term = MONTHLY
 	}
 }

@@ -7,6 +7,10 @@ namespace PrileTia.Endgods.Domain.Enum
     {
         GOLD,
         GEM,
-        BUNDLE
+        BUNDLE,
+        // The client's spellings, by number.
+        Gem0 = GOLD,
+        Gem1 = GEM,
+        Gem2 = BUNDLE
     }
 }

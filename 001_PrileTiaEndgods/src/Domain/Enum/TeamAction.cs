@@ -13,6 +13,11 @@ namespace PrileTia.Endgods.Domain.Enum
         Block,      // block -- leader
         Kick,       // kick -- leader
         Leave,      // leave -- member
-        Transfer    // transfer leadership -- leader
+        Transfer,   // transfer leadership -- leader
+        // The client's spellings.
+        Unknown = None,
+        Join = Apply,
+        Approve = Accept,
+        PromoteLeader = Transfer
     }
 }

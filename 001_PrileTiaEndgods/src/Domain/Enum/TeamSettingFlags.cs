@@ -11,6 +11,9 @@ namespace PrileTia.Endgods.Domain.Enum
         None = 0,
         TeamMode = 1,
         TeamLogo = 2,
-        AllSettings = TeamMode | TeamLogo
+        AllSettings = TeamMode | TeamLogo,
+        // The client's spellings.
+        Mode = TeamMode,
+        Logo = TeamLogo
     }
 }

@@ -15,6 +15,7 @@ using PrileTia.Endgods.UserType;
 using PrileTia.Endgods.Net.External.Social;
 using PrileTia.Endgods.Net.External.Authen;
 using PrileTia.Endgods.Preference;
+using HeroInfo = PrileTia.Endgods.Domain.HeroInfo;
 
 using PrileTia.Endgods.Net.External.FacebookExternal;
 

@@ -49,7 +49,7 @@ namespace PrileTia.Endgods.Net.Operation
         /// Delivery goes through the manager's queue rather than straight to Callback, so the
         /// consumer runs wherever that queue is drained.
         /// </summary>
-        protected void Response(PrileTia.Endgods.Net.Result.ServerResult result, object obj)
+        protected void Response(PrileTia.Endgods.Net.Result.ServerResult result, object obj = null)
         {
             Manager.QueueCallback(new ServerCallbackInfo()
             {

@@ -24,6 +24,7 @@ using Matrix.Xmpp.DiscoNoSql;
 using Matrix.Xmpp.MucNoSql;
 using Facebook.MiniJSON;
 using GoPlaySDK;
+using LoginResult = GoPlaySDK.LoginResult;
 
 namespace PrileTia.Endgods.Net.Operation
 {
@@ -41,7 +42,7 @@ namespace PrileTia.Endgods.Net.Operation
 		public IAuthenData Data { get; set; }
 		public override void Request ()
 		{
-			global::Debug.LogWarning ("LoginExternalOperation::Request");
+			UnityEngine.Debug.LogWarning ("LoginExternalOperation::Request");
 			Provider.OnLoggedInResult += LoggedInResult;
 			// The result handler is attached before Login because the provider may answer
 			// synchronously.
@@ -50,7 +51,7 @@ namespace PrileTia.Endgods.Net.Operation
 		
 		public void LoggedInResult (IAuthenResult result)
 		{
-			global::Debug.LogWarning ("LoginExternalOperation::LoggedInResult");
+			UnityEngine.Debug.LogWarning ("LoginExternalOperation::LoggedInResult");
 			
 			Provider.OnLoggedInResult -= LoggedInResult;
 			if (result.Result == AuthenResult.Success) {
@@ -87,7 +88,7 @@ namespace PrileTia.Endgods.Net.Operation
 			LoginResult loginResult = callback as LoginResult;
 			if (loginResult != null && loginResult.Succeeded)
 			{
-				global::Debug.Log("GTOKEN LOGIN BY FB SUCCESS : "+ loginResult.Profile.UserName +" : "+ loginResult.Profile.Id);
+				UnityEngine.Debug.Log("GTOKEN LOGIN BY FB SUCCESS : "+ loginResult.Profile.UserName +" : "+ loginResult.Profile.Id);
 				
 				// On success the GToken login runs its own common login, so this operation only
 				// waits for it to finish.
@@ -114,7 +115,7 @@ namespace PrileTia.Endgods.Net.Operation
 		public void LoginAccountResult (GenericWebResponse response)
 		{
 			LoginExternalResponse r = response.Object as LoginExternalResponse;
-			global::Debug.LogWarning ("LoginExternalOperation::LoginAccountResult:" + r.Result);
+			UnityEngine.Debug.LogWarning ("LoginExternalOperation::LoginAccountResult:" + r.Result);
 			if (r.Result == ServerResult.Success) {
 				TokenData td = TokenData.DecodeToken (r.Token);
 				Manager.ServerTime.SetServerTime (r.ServerTime.FromIso8601String ());
@@ -144,7 +145,7 @@ namespace PrileTia.Endgods.Net.Operation
 		
 		void LoginCommonResult (ServerResult result, object param)
 		{
-			global::Debug.LogWarning ("LoginExternalOperation::LoginCommonResult");
+			UnityEngine.Debug.LogWarning ("LoginExternalOperation::LoginCommonResult");
 			BaseOperation op = param as BaseOperation;
 			op.Callback -= LoginCommonResult;
 			Response (result);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Logger = global::Logger;
 using PrileTia.Endgods.Net.Operation;
 using PrileTia.Endgods.Net.Photon.Dto;
 using PrileTia.Endgods.Net.Photon.Enum;
