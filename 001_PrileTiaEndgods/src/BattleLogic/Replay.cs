@@ -284,5 +284,43 @@ namespace PrileTia.Endgods.BattleLogic
         {
             ReplayPlayers.Add(replayPlayer);
         }
+
+        /// <summary>
+        /// Moves the playback clock on by deltaTime and returns the events recorded up to the new
+        /// time, in the order they happened.
+        /// </summary>
+        public List<object> Advance(float deltaTime)
+        {
+            _curTime += deltaTime;
+            var due = new List<object>();
+            while (_nextEventIndex < Events.Count && ReplayEntries[_nextEventIndex].Time <= _curTime)
+            {
+                due.Add(Events[_nextEventIndex]);
+                _nextEventIndex++;
+            }
+            return due;
+        }
+
+        /// <summary>
+        /// True once every recorded event has been played back.
+        /// </summary>
+        public bool IsFinished()
+        {
+            return _nextEventIndex >= Events.Count;
+        }
+
+        public float GetCurrentTime()
+        {
+            return _curTime;
+        }
+
+        /// <summary>
+        /// Puts the playback back at the start.
+        /// </summary>
+        public void Rewind()
+        {
+            _curTime = 0;
+            _nextEventIndex = 0;
+        }
     }
 }

@@ -53,7 +53,8 @@ namespace PrileTia.Endgods.Net
 		public string ServerAddress;
 
 		/// <summary>
-		/// Every answer: the server's result and a PhotonResponse. Handlers check the response code.
+		/// Every answer: the server's result and a PhotonResponse. Handlers check the response code
+		/// and unsubscribe when they take an answer.
 		/// </summary>
 		public event ServerCallback OnResponseCallback;
 
@@ -356,9 +357,19 @@ namespace PrileTia.Endgods.Net
 				response.ResponseCode = (ClientResponseCode)frame.Code;
 				response.Payload = DecodePayload(type, frame.Payload);
 				Logger.DebugFormat("PhotonClient::Response {0} {1}", response.ResponseCode, frame.Result);
+				// The answer goes to the handlers in the order they subscribed. A handler that
+				// unsubscribes while handling it has taken it, and the later ones do not see it, so
+				// requests waiting for the same code get their answers in turn.
 				if (OnResponseCallback != null)
 				{
-					OnResponseCallback(frame.Result, response);
+					foreach (Delegate handler in OnResponseCallback.GetInvocationList())
+					{
+						((ServerCallback)handler)(frame.Result, response);
+						if (OnResponseCallback == null || Array.IndexOf(OnResponseCallback.GetInvocationList(), handler) < 0)
+						{
+							break;
+						}
+					}
 				}
 			}
 			else if (frame.Kind == KindEvent)
