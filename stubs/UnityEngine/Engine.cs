@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine), not the real engine: the frame loop the host drives.
 // Not Unity API: Engine is the host's hook. Step(dt) runs one frame as Unity does (Start, Update,
 // coroutines and Invokes, LateUpdate, OnPostRender, end of frame, destroys, level loads); Quit() sends
-// OnApplicationQuit; AddScene(name, build) registers the code that builds a level's objects.
+// OnApplicationQuit; AddScene(name, build) registers the code that builds a level's objects;
+// AddPrefab(name, build) the code that builds a prefab that Resources or a bundle loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,19 +19,21 @@ namespace UnityEngine
         static readonly List<PendingInvoke> s_Invokes = new List<PendingInvoke>();
         static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
         static readonly List<KeyValuePair<string, Action>> s_Scenes = new List<KeyValuePair<string, Action>>();
-        static readonly Dictionary<string, MethodInfo> s_MethodCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_MethodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         static readonly List<string> s_OpenedUrls = new List<string>();
+        static readonly Dictionary<string, Func<GameObject>> s_PrefabBuilders = new Dictionary<string, Func<GameObject>>(StringComparer.OrdinalIgnoreCase);
+        static int s_BuildingPrefab;
         static bool s_InFrame;
-        static bool s_Paused;
         static PendingLoad s_PendingLoad;
 
-        class PendingDestroy { public Object target; public float dueTime; public int frame; }
+        class PendingDestroy { public Object target; public float dueTime; }
         class PendingInvoke { public MonoBehaviour owner; public string method; public float dueTime; public float repeat; }
         class PendingLoad { public int index; public AsyncOperation operation; }
 
         #region Host hooks
         /// <summary>Registers a level: its index is the order of registration (Unity's build settings list).
-        /// build() creates the level's objects when Application.LoadLevel(Async) loads it.</summary>
+        /// build() creates the level's objects when Application.LoadLevel(Async) loads it; they get Awake and
+        /// OnEnable after build() returns, so it can set their fields first, as the inspector does.</summary>
         public static void AddScene(string name, Action build)
         {
             s_Scenes.Add(new KeyValuePair<string, Action>(name, build));
@@ -68,10 +71,15 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames of dt seconds until done() is true or maxFrames have run; returns done().</summary>
+        /// <summary>Runs frames of dt seconds in real time (sleeping dt after each) until done() is true or
+        /// maxFrames have run; returns done(). Network replies arrive in real time, so waits on them use this.</summary>
         public static bool StepUntil(Func<bool> done, float dt, int maxFrames)
         {
-            for (int i = 0; i < maxFrames && !done(); i++) Step(dt);
+            for (int i = 0; i < maxFrames && !done(); i++)
+            {
+                Step(dt);
+                System.Threading.Thread.Sleep(TimeSpan.FromSeconds(dt));
+            }
             return done();
         }
 
@@ -92,22 +100,60 @@ namespace UnityEngine
         /// <summary>Sends OnApplicationPause(paused) to every active behaviour (the app going to or from the background).</summary>
         public static void Pause(bool paused)
         {
-            s_Paused = paused;
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
             {
                 if (mb.isActiveAndEnabled) CallMessage(mb, "OnApplicationPause", paused);
             }
         }
 
-        public static bool IsPaused { get { return s_Paused; } }
-
         /// <summary>Set by Application.Quit(); the host ends its loop and calls Quit().</summary>
         public static bool QuitRequested { get; internal set; }
+
+        /// <summary>Debug.Log output to the console (on by default; Application's log callbacks run either way).</summary>
+        public static bool LogToConsole = true;
+
+        /// <summary>The key goes down in the next frame (Input.GetKeyDown, then Input.GetKey until released).</summary>
+        public static void PressKey(KeyCode key) { Input.KeyDown(key); }
+
+        /// <summary>The key goes up in the next frame (Input.GetKeyUp).</summary>
+        public static void ReleaseKey(KeyCode key) { Input.KeyUp(key); }
 
         /// <summary>URLs given to Application.OpenURL, in order.</summary>
         public static IList<string> OpenedUrls { get { return s_OpenedUrls; } }
 
         internal static void RecordUrl(string url) { s_OpenedUrls.Add(url); }
+
+        /// <summary>Registers how to build the prefab loaded by that name: a Resources path ("Heroes/Zeus") or a
+        /// bundle asset name ("Zeus"). Resources.Load and AssetBundle.Load then give it instead of a blank placeholder.
+        /// Objects made inside build() are assets: they get no messages.</summary>
+        public static void AddPrefab(string name, Func<GameObject> build)
+        {
+            s_PrefabBuilders[name] = build;
+        }
+
+        /// <summary>The registered prefab for a path (or its last part), or a blank one named like it.</summary>
+        internal static GameObject LoadPrefab(string path)
+        {
+            string name = path.TrimEnd('/');
+            int slash = name.LastIndexOf('/');
+            string shortName = slash < 0 ? name : name.Substring(slash + 1);
+            Func<GameObject> build;
+            if (!s_PrefabBuilders.TryGetValue(name, out build)) s_PrefabBuilders.TryGetValue(shortName, out build);
+            GameObject go = null;
+            s_BuildingPrefab++;
+            try
+            {
+                go = build != null ? build() : new GameObject(shortName);
+            }
+            finally
+            {
+                s_BuildingPrefab--;
+            }
+            return MakePrefab(go);
+        }
+
+        /// <summary>True while a prefab or a level is built: new objects wait for their messages.</summary>
+        internal static bool BuildingPrefab { get { return s_BuildingPrefab > 0; } }
 
         /// <summary>Turns a scene object into an asset (a prefab): out of the scene, no messages, kept across loads.</summary>
         public static GameObject MakePrefab(GameObject go)
@@ -116,13 +162,14 @@ namespace UnityEngine
             {
                 GameObject g = t.gameObject;
                 g.m_IsAsset = true;
-                s_GameObjects.Remove(g);
+                g.m_Building = false;
+                RemoveRef(s_GameObjects, g);
                 foreach (Component c in g.m_Components)
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
                     if ((object)mb != null)
                     {
-                        s_Behaviours.Remove(mb);
+                        RemoveRef(s_Behaviours, mb);
                         StopCoroutines(mb, null, null, null);
                     }
                 }
@@ -143,6 +190,13 @@ namespace UnityEngine
         #endregion
 
         #region Registry
+        /// <summary>Removes by reference: Object.Equals treats every destroyed object as null.</summary>
+        internal static void RemoveRef<T>(List<T> list, T item) where T : class
+        {
+            int i = list.FindIndex(x => ReferenceEquals(x, item));
+            if (i >= 0) list.RemoveAt(i);
+        }
+
         internal static void RegisterGameObject(GameObject go) { s_GameObjects.Add(go); }
         internal static void RegisterBehaviour(MonoBehaviour mb) { s_Behaviours.Add(mb); }
 
@@ -175,9 +229,15 @@ namespace UnityEngine
         /// parameter, preferring the given parameter count.</summary>
         internal static MethodInfo FindMethod(Type type, string name, int preferredParams)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + preferredParams;
+            Dictionary<string, MethodInfo> byName;
+            if (!s_MethodCache.TryGetValue(type, out byName))
+            {
+                byName = new Dictionary<string, MethodInfo>();
+                s_MethodCache[type] = byName;
+            }
+            string key = preferredParams == 0 ? name : name + "/" + preferredParams;
             MethodInfo found;
-            if (s_MethodCache.TryGetValue(key, out found)) return found;
+            if (byName.TryGetValue(key, out found)) return found;
             MethodInfo other = null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
             {
@@ -190,14 +250,14 @@ namespace UnityEngine
                 }
             }
             if (found == null) found = other;
-            s_MethodCache[key] = found;
+            byName[key] = found;
             return found;
         }
 
         internal static void CallMessage(MonoBehaviour mb, string name)
         {
             MethodInfo m = FindMethod(mb.GetType(), name, 0);
-            if (m != null) Invoke(mb, m, null);
+            if (m != null && m.GetParameters().Length == 0) Invoke(mb, m, null);
         }
 
         internal static void CallMessage(MonoBehaviour mb, string name, object arg)
@@ -261,8 +321,14 @@ namespace UnityEngine
         /// <summary>Sends the activation messages through a subtree whose activeInHierarchy just changed.</summary>
         internal static void PropagateActivation(GameObject go, bool active)
         {
+            PropagateActivation(go, active, true);
+        }
+
+        static void PropagateActivation(GameObject go, bool active, bool root)
+        {
             if (go.m_Destroyed || go.m_IsAsset || go.m_Building) return;
-            if (!go.m_ActiveSelf) return;
+            // Below the object that changed, an inactive child keeps its whole subtree as it was.
+            if (!root && !go.m_ActiveSelf) return;
             foreach (Component c in go.m_Components.ToArray())
             {
                 MonoBehaviour mb = c as MonoBehaviour;
@@ -280,7 +346,7 @@ namespace UnityEngine
             foreach (Transform child in go.m_Transform.m_Children.ToArray())
             {
                 if (active != go.activeInHierarchy) break;
-                PropagateActivation(child.gameObject, active);
+                PropagateActivation(child.gameObject, active, false);
             }
         }
 
@@ -321,7 +387,7 @@ namespace UnityEngine
         #region Destroy
         internal static void ScheduleDestroy(Object obj, float delay)
         {
-            s_Destroys.Add(new PendingDestroy { target = obj, dueTime = Time.time + delay, frame = Time.frameCount });
+            s_Destroys.Add(new PendingDestroy { target = obj, dueTime = Time.time + delay });
         }
 
         static void RunDestroys()
@@ -343,7 +409,7 @@ namespace UnityEngine
                 if (go.activeInHierarchy) PropagateActivation(go, false);
                 DestroyTree(go);
                 Transform parent = go.m_Transform.m_Parent;
-                if ((object)parent != null) parent.m_Children.Remove(go.m_Transform);
+                if ((object)parent != null) RemoveRef(parent.m_Children, go.m_Transform);
                 return;
             }
             Component c = obj as Component;
@@ -355,7 +421,7 @@ namespace UnityEngine
                     return;
                 }
                 DestroyComponent(c);
-                c.gameObject.m_Components.Remove(c);
+                RemoveRef(c.gameObject.m_Components, c);
                 return;
             }
             obj.m_Destroyed = true;
@@ -366,7 +432,7 @@ namespace UnityEngine
             foreach (Transform child in go.m_Transform.m_Children.ToArray()) DestroyTree(child.gameObject);
             foreach (Component c in go.m_Components.ToArray()) DestroyComponent(c);
             go.m_Destroyed = true;
-            s_GameObjects.Remove(go);
+            RemoveRef(s_GameObjects, go);
         }
 
         static void DestroyComponent(Component c)
@@ -378,7 +444,7 @@ namespace UnityEngine
                 StopCoroutines(mb, null, null, null);
                 CancelInvoke(mb, null);
                 if (mb.m_Awoken && !mb.gameObject.m_IsAsset) CallMessage(mb, "OnDestroy");
-                s_Behaviours.Remove(mb);
+                RemoveRef(s_Behaviours, mb);
             }
             c.m_Destroyed = true;
         }
@@ -415,6 +481,11 @@ namespace UnityEngine
             {
                 co.m_Done = true;
                 s_Coroutines.Remove(co);
+                // Like Unity, a coroutine waiting on this one goes on at once.
+                foreach (Coroutine waiter in s_Coroutines.ToArray())
+                {
+                    if (waiter.m_Wait == co && !waiter.m_Stopped && !waiter.m_Done && !waiter.m_Owner.m_Destroyed && waiter.m_Owner.gameObject.activeInHierarchy) Advance(waiter);
+                }
                 return;
             }
             object wait = co.m_Routine.Current;
@@ -584,7 +655,24 @@ namespace UnityEngine
             Application.s_LoadedLevel = index;
             Application.s_LoadedLevelName = s_Scenes[index].Key;
             Time.OnLevelLoaded();
-            if (s_Scenes[index].Value != null) s_Scenes[index].Value();
+            // As in Unity, the level's objects are all made (and their fields set) before any of them wakes.
+            s_BuildingPrefab++;
+            try
+            {
+                if (s_Scenes[index].Value != null) s_Scenes[index].Value();
+            }
+            finally
+            {
+                s_BuildingPrefab--;
+            }
+            List<GameObject> built = s_GameObjects.FindAll(g => g.m_Building && !g.m_Destroyed);
+            foreach (GameObject g in built) g.m_Building = false;
+            foreach (GameObject g in built)
+            {
+                Transform parent = g.m_Transform.m_Parent;
+                bool root = (object)parent == null || !built.Exists(b => ReferenceEquals(b, parent.gameObject));
+                if (root && g.activeInHierarchy) PropagateActivation(g, true);
+            }
             foreach (MonoBehaviour mb in s_Behaviours.ToArray())
             {
                 if (mb.isActiveAndEnabled) CallMessage(mb, "OnLevelWasLoaded", index);
