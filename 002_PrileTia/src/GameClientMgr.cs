@@ -23,6 +23,7 @@ using PrileTia.Endgods.Net.Result;
 using PrileTia.Endgods.Net.Http;
 
 using Debug = UnityEngine.Debug;
+using HeroInfo = PrileTia.Endgods.Domain.HeroInfo;
 
 
 /// <summary>
