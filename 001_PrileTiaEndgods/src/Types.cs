@@ -23,6 +23,8 @@ namespace PrileTia.Endgods
         NonRanked,
         FriendPvp,
         LeagueOfGods,
-        AmateurLeague
+        AmateurLeague,
+        // The client's spelling.
+        NORMAL = Ranked
     }
 }

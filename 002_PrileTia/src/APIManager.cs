@@ -1654,7 +1654,7 @@ public class APIManager : MonoBehaviour
             List<string> cList = new List<string>();
             cList.Add(ConfigManager.MAX_DECK_PER_FACTION.ToString());
             callbackResult.Add("comparebool", false);
-            callbackResult.Add("message", LanguageManager.GetString(Instance.MSGID_ExceedDeckLimit, '#', cList));
+            callbackResult.Add("message", LanguageManager.GetString(Instance.MSGID_ExceedDeckLimit, new object[] { '#', cList }));
             // The callback is called without a null check on this path, so callers must pass one.
             defferedCallback(callbackResult);
             return;

@@ -2121,13 +2121,13 @@ public static class GameClientMgr
 		serverMgr.ChangePortrait(_portraitId);
 	}
 	
-	public static void ChangeSkin(int _heroId, int _SkinId, GameClientMgrCallback _callback, object _callbackParm = null)
+	public static void ChangeSkin(int _heroId, int _SkinId, GameClientMgrCallback _callback = null, object _callbackParm = null)
 	{
 		AddToRemoveOnCallbackDictionary(CallbackType.CBT_MOD_SKIN, _callback, _callbackParm);
 		serverMgr.ChangeSkin(_heroId, _SkinId);
 	}
 	
-	public static void ChangeAvatar(int _avatarId, GameClientMgrCallback _callback, object _callbackParm = null)
+	public static void ChangeAvatar(int _avatarId, GameClientMgrCallback _callback = null, object _callbackParm = null)
 	{
 		AddToRemoveOnCallbackDictionary(CallbackType.CBT_MOD_AVATAR, _callback, _callbackParm);
 		serverMgr.ChangeAvatar(_avatarId);
@@ -2621,7 +2621,7 @@ public static class GameClientMgr
 	/// <param name="progress">Progress.</param>
 	/// <param name="_callback">_callback.</param>
 	/// <param name="_callbackParm">_callback parameter.</param>
-	public static void SaveTutorialProgress(int progress, GameClientMgrCallback _callback, object _callbackParm = null)
+	public static void SaveTutorialProgress(int progress, GameClientMgrCallback _callback = null, object _callbackParm = null)
 	{
 		AddToRemoveOnCallbackDictionary(CallbackType.CBT_SAVE_TUTORIAL_PROGRESS, _callback, _callbackParm);
 		serverMgr.CompleteTutorialLevel(progress);

@@ -1381,7 +1381,7 @@ public class GameManager : MonoBehaviour {
             List<string> msgParam = new List<string>();
             msgParam.Add(bossNameStr);
             DATASET dataToShowInPopup = new DATASET();
-            dataToShowInPopup.Add("message", LanguageManager.GetString(441, '#', msgParam));
+            dataToShowInPopup.Add("message", LanguageManager.GetString(441, new object[] { '#', msgParam }));
             UIActionManager.ShowPopup(APIManager.Instance.BossResponsePopupID, dataToShowInPopup);
         }
         _bossFightDeferredCallback = null;

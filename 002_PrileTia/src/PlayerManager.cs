@@ -5,6 +5,8 @@ using System.Linq;
 using PrileTia.Endgods;
 using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Domain.Battle;
+using HeroInfo = PrileTia.Endgods.Domain.HeroInfo;
+using UserType = PrileTia.Endgods.UserType;
 
 
 using DalvaDor;

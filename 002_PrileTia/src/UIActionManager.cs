@@ -270,7 +270,7 @@ public static class UIActionManager {
         UIManager.LoadSceneAsync(sceneName, defaultPageId);
     }
 
-    public static void ShowPopup(int id, object parm, Action<DATASET> defferedCallback) {
+    public static void ShowPopup(int id, object parm, Action<DATASET> defferedCallback = null) {
         UIManager.ShowPopup(id, parm, defferedCallback);
     }
 

@@ -10,5 +10,9 @@ namespace PrileTia.Endgods.Domain
         Reached = 2,
         Active = 3,
         Inactive = -1,
+        // The client's spellings: collecting donations, goal reached, reward running.
+        NEW = Donating,
+        IN_PROGRESS = Reached,
+        SUCCEEDED = Active,
     }
 }

@@ -7,6 +7,10 @@ namespace PrileTia.Endgods.Domain
     {
         PvPx2Exp = 0,
         PvPx2Gold,
-        PvPx2Gem
+        PvPx2Gem,
+        // The client's spellings.
+        EXP = PvPx2Exp,
+        GOLD = PvPx2Gold,
+        GEM = PvPx2Gem
     }
 }

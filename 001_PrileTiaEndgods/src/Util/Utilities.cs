@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using PrileTia.Endgods.Domain;
 
 namespace PrileTia.Endgods.Util
@@ -53,6 +54,25 @@ namespace PrileTia.Endgods.Util
             var sin = Math.Sin(radians);
 
             return new Vector3D((float)(v.X * cos + v.Z * sin), v.Y, (float)(v.Z * cos - v.X * sin));
+        }
+
+        private static readonly Regex EmailPattern = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        private static readonly Regex UsernamePattern = new Regex(@"^[A-Za-z0-9_.\-]{3,30}$");
+
+        /// <summary>
+        /// An address of the form name@domain.tld, without spaces.
+        /// </summary>
+        public static bool IsValidEmail(string email)
+        {
+            return email != null && EmailPattern.IsMatch(email);
+        }
+
+        /// <summary>
+        /// 3 to 30 letters, digits, '_', '.' or '-'.
+        /// </summary>
+        public static bool IsValidUsername(string username)
+        {
+            return username != null && UsernamePattern.IsMatch(username);
         }
     }
 }

@@ -12,6 +12,10 @@ namespace PrileTia.Endgods.Domain.Enum
         QuitRemote,
         Invalid,
         Cancel,
-        OmittedLose
+        OmittedLose,
+        // The client's spellings.
+        VICTORY = Win,
+        DEFEAT = Lose,
+        QUIT = QuitLocal
     }
 }

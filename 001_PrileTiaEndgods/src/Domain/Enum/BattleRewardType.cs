@@ -9,6 +9,16 @@ namespace PrileTia.Endgods.Domain.Enum
         Gold,
         Gem,
         Hero,
-        Skin
+        Skin,
+        // Rewards only the client names, added at the end so the numbers above stay.
+        EXP_ONLY,
+        EXP_WITH_SPIN,
+        // The client's spellings of rewards above.
+        NO_REWARD = None,
+        GOLD = Gold,
+        GEM = Gem,
+        CRYSTAL = Gem,
+        HERO = Hero,
+        SKIN = Skin
     }
 }

@@ -7,6 +7,8 @@ namespace PrileTia.Endgods.Domain.Enum
     {
         Public = 0,
         Private,
-        Protected
+        Protected,
+        // The client's spelling.
+        FREE = Public
     }
 }
