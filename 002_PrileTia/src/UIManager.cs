@@ -284,7 +284,7 @@ public class UIManager : MonoBehaviour {
 		_loadResource( RepoManager.Instance.PageRepoID, id, pageIndex, _postLoadPopup, parm, onCloseCallback );
 	} // void ShowPage
 
-	public static void ShowPopup( int id, object parm, Action< DATASET > onCloseCallback, Action< DATASET > onConfirmCallback, Action< DATASET > onLoadDoneCallback = null )
+	public static void ShowPopup( int id, object parm, Action< DATASET > onCloseCallback = null, Action< DATASET > onConfirmCallback = null, Action< DATASET > onLoadDoneCallback = null )
 	{
 		// if allowmulti is set to false, check if it's already visible
 		if( !string.IsNullOrEmpty( Instance.AllowMultiplePopupKey ))
