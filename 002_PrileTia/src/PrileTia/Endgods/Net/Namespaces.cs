@@ -1,5 +1,6 @@
-// Namespaces of the network layer that some files import but that hold no types of their own.
-// They are declared here so those using directives resolve.
+// Namespaces that the network layer and the client managers over it (GameClientMgr, APIManager)
+// import but that hold no types of their own. They are declared here so those using directives
+// resolve.
 
 namespace PrileTia.Endgods.Net.Chat.Enum
 {
@@ -46,5 +47,13 @@ namespace PrileTia.Endgods.Net.Util
 }
 
 namespace EndgodMessages
+{
+}
+
+namespace PrileTia.Endgods.Utility
+{
+}
+
+namespace PrileTia.Endgods.Domain.CommandInfo.Util
 {
 }
