@@ -5,6 +5,7 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
+        public float playbackSpeed { get; set; } = 1f;
 
         public void Play()
         {
