@@ -1,0 +1,83 @@
+// The host's part (what Unity does for the game's code, and no more): builds the "Main" scene's objects,
+// runs the frame loop, starts loading as the loading page does, then presses "buttons": each line read
+// from standard input names a handler and its data, and what comes back is printed.
+//
+// Lines:
+//   Type.Method arg ...   calls a static method of the game (UIActionManager, APIManager, ...) as a prefab's
+//                         UIEventDelegate would; numbers, true/false, "text" or text, {json} for an object
+//                         parameter, _ for a callback parameter (its DATASET is printed when it comes)
+//   wait SECONDS          runs frames for that long (the server's answers come in the frame loop)
+//   # ...                 a comment
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+
+namespace PrileTia.Example
+{
+	public static class Program
+	{
+		public const float FrameTime = 1f / 30f;
+
+		static bool _loaded;
+
+		public static int Main(string[] args)
+		{
+			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+			Engine.LogToConsole = true;
+			HostSettings settings = HostSettings.Load();
+
+			Scenes.Register(settings);
+			AppLoader.AppLoadedEvent += delegate { _loaded = true; };
+			Commands.Listen();
+
+			Application.LoadLevel("Main");
+			Step(FrameTime);
+			Scenes.LoadingPage.StartLoad();
+
+			if (!StepUntil(delegate { return _loaded; }, 60f))
+			{
+				Console.WriteLine("loading stopped before AppLoadedEvent");
+				Engine.Quit();
+				return 1;
+			}
+			Console.WriteLine("AppLoadedEvent");
+			Commands.PrintLoaded();
+
+			Commands.Run(Console.In);
+			Engine.Quit();
+			return 0;
+		}
+
+		/// <summary>One frame, with the chat client's incoming events handed to the main thread as Unity's
+		/// XMPP plug-in expects.</summary>
+		public static void Step(float dt)
+		{
+			Engine.Step(dt);
+			Matrix.Xmpp.Client.XmppClient.Poll();
+		}
+
+		/// <summary>Runs frames for that many seconds of game time.</summary>
+		public static void Wait(float seconds)
+		{
+			for (int i = 0; i < (int)(seconds / FrameTime); i++)
+			{
+				Step(FrameTime);
+				Thread.Sleep(5);
+			}
+		}
+
+		/// <summary>Runs frames in real time until done() or the time runs out.</summary>
+		public static bool StepUntil(Func<bool> done, float seconds)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!done() && DateTime.UtcNow < end)
+			{
+				Step(FrameTime);
+				Thread.Sleep(5);
+			}
+			return done();
+		}
+	}
+}
