@@ -36,7 +36,7 @@ namespace PrileTia.Example
 			Step(FrameTime);
 			Scenes.LoadingPage.StartLoad();
 
-			if (!StepUntil(delegate { return _loaded; }, 60f))
+			if (!StepUntil(delegate { return _loaded; }, 20f))
 			{
 				Console.WriteLine("loading stopped before AppLoadedEvent");
 				Engine.Quit();
