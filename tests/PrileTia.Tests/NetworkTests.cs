@@ -13,6 +13,10 @@ using PrileTia.Endgods.BattleLogic;
 using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Domain.Enum;
 using PrileTia.Endgods.Domain.HeroInfo;
+using PrileTia.Endgods.Net;
+using PrileTia.Endgods.Net.Photon.Dto;
+using PrileTia.Endgods.Net.Photon.Enum;
+using PrileTia.Endgods.Net.Result;
 using PrileTia.Endgods.Net.Web;
 using PrileTia.Endgods.Net.Web.Dto;
 using UnityEngine;
@@ -133,6 +137,95 @@ namespace PrileTia.Tests
                 Assert.Equal("tok-7", response.Token);
                 Assert.Equal("2016-03-01T10:00:00.0000000Z", response.ServerTime);
                 Assert.Contains(messages, m => m.Contains("LoginGuestRequest"));
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(go);
+                Engine.Step(0.02f);
+            }
+        }
+
+        #endregion
+
+        #region Lobby / game server
+
+        [Fact]
+        public void PhotonClient_SendsTheRequestFrameAndDeliversAnswerAndEventsOnTheFrameLoop()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            PhotonFrame received = null;
+            var spawn = new BattleHeroSpawnSucceedEventArgs { UniqueId = 12, HeroId = 3, LaneIndex = 1, PlayerIndex = 1,
+                Position = new Vector3D(1, 2, 3), State = HeroStatus.Move };
+            var server = new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var stream = client.GetStream())
+                {
+                    received = PhotonFrame.Read(stream);
+                    var frames = new[]
+                    {
+                        new PhotonFrame { Kind = PhotonClient.KindResponse, Code = (byte)ClientResponseCode.AcceptMatchResponse,
+                            Result = ServerResult.MATCH_NOT_FOUND, Payload = PhotonClient.EncodePayload(new AcceptMatchResponse()) },
+                        new PhotonFrame { Kind = PhotonClient.KindEvent, Code = (byte)ClientEventCode.FindMatchEvent,
+                            Payload = PhotonClient.EncodePayload(new FindMatchEvent { MatchId = 5, GameServerIP = "127.0.0.1:1", OpponentNickname = "Bo" }) },
+                        new PhotonFrame { Kind = PhotonClient.KindEvent, Code = (byte)ClientEventCode.BattleHeroSpawnEvent,
+                            Payload = PhotonClient.EncodePayload(spawn) },
+                    };
+                    foreach (var frame in frames)
+                    {
+                        var bytes = frame.ToBytes();
+                        stream.Write(bytes, 0, bytes.Length);
+                    }
+                    // Keep the connection open until the client has read everything.
+                    stream.ReadByte();
+                }
+                listener.Stop();
+            });
+            server.IsBackground = true;
+            server.Start();
+
+            var go = new GameObject("photon client");
+            try
+            {
+                var photon = go.AddComponent<PhotonClient>();
+                photon.ServerAddress = "127.0.0.1:" + port;
+                int mainThread = Thread.CurrentThread.ManagedThreadId;
+                var threads = new List<int>();
+                bool connected = false;
+                ServerResult answerResult = ServerResult.SUCCESS;
+                PhotonResponse answer = null;
+                var events = new List<PhotonEvent>();
+                photon.OnConnectCallback += (r, o) => { connected = true; threads.Add(Thread.CurrentThread.ManagedThreadId); };
+                photon.OnResponseCallback += (r, o) => { answerResult = r; answer = (PhotonResponse)o; threads.Add(Thread.CurrentThread.ManagedThreadId); };
+                photon.OnEventCallback += (r, o) => { events.Add((PhotonEvent)o); threads.Add(Thread.CurrentThread.ManagedThreadId); };
+
+                photon.QueueRequest<AcceptMatchRequest, AcceptMatchResponse>((byte)ClientRequestCode.ACCEPT_MATCH,
+                    new AcceptMatchRequest { MatchId = 5 }, "token-1");
+                Assert.Null(received);
+
+                Assert.True(Pump(() => answer != null && events.Count == 2));
+                Assert.True(connected);
+                Assert.All(threads, t => Assert.Equal(mainThread, t));
+
+                Assert.Equal(PhotonClient.KindRequest, received.Kind);
+                Assert.Equal((byte)ClientRequestCode.AcceptMatchRequest, received.Code);
+                Assert.Equal("token-1", received.Token);
+                Assert.Equal(5, JsonConvert.DeserializeObject<AcceptMatchRequest>(Encoding.UTF8.GetString(received.Payload)).MatchId);
+
+                Assert.Equal(ServerResult.MATCH_NOT_FOUND, answerResult);
+                Assert.Equal(ClientResponseCode.ACCEPT_MATCH, answer.ResponseCode);
+                Assert.IsType<AcceptMatchResponse>(answer.Payload);
+
+                Assert.Equal(ClientEventCode.FindMatchEvent, events[0].EventCode);
+                var offer = Assert.IsType<FindMatchEvent>(events[0].Payload);
+                Assert.Equal(5, offer.MatchId);
+                Assert.Equal("Bo", offer.OpponentNickname);
+
+                Assert.Equal(ClientEventCode.BattleHeroSpawnEvent, events[1].EventCode);
+                var spawned = Assert.IsType<BattleHeroSpawnSucceedEventArgs>(events[1].Payload);
+                Assert.Equal(JsonConvert.SerializeObject(spawn), JsonConvert.SerializeObject(spawned));
             }
             finally
             {
