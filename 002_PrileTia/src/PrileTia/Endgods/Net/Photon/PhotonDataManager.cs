@@ -215,7 +215,9 @@ public class PhotonDataManager : BaseOperation
             {
                 // The new operation is not stored here; it stays alive through its Callback
                 // subscription until GenericHandler removes it.
-                BaseOperation operation = Activator.CreateInstance(API_Access, Manager) as BaseOperation;
+                // The manager goes in an array: as a UnityEngine.Object it also converts to bool, which
+                // would pick the CreateInstance(Type, bool) overload.
+                BaseOperation operation = Activator.CreateInstance(API_Access, new object[] { Manager }) as BaseOperation;
                 operation.Callback += GenericHandler;
                 operation.Request();
             }
