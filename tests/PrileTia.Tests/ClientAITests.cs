@@ -1,8 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using PrileTia.Endgods.BattleLogic;
+using PrileTia.Endgods.Domain.HeroInfo;
 using UnityEngine;
 using Xunit;
+using static PrileTia.Tests.BattleTestData;
 
 namespace PrileTia.Tests
 {
@@ -193,6 +197,65 @@ namespace PrileTia.Tests
                 tree.Behavior.Deactivate();
                 Object.Destroy(tree.Root);
                 Frames(1);
+            }
+        }
+
+        /// <summary>
+        /// AIRepo reads the tree from its XML form, AIManager builds it and activates it; the wait
+        /// runs over frames, then the spawn node asks AIManager, which spawns the AI's first hero
+        /// through ClientBattleManager into the local match, and the sequence reports success.
+        /// </summary>
+        [Fact]
+        public void TreeReadByAIRepo_WaitsThenSpawnsThroughTheBattleManager()
+        {
+            const string xml =
+                "<AIList><AI id=\"901\"><Behavior name=\"spawn\" enabled=\"true\" autorestart=\"false\">" +
+                "<Node className=\"AISequence\" retrydelay=\"0\">" +
+                "<Node className=\"AINodeWait\" value=\"1\" min=\"0\" max=\"5\"/>" +
+                "<Node className=\"AINodeSpawn\" index=\"0\" spawnType=\"ON_MOST_ALLIES\"/>" +
+                "</Node></Behavior></AI></AIList>";
+
+            var knight = Fighter(1, 100, -40, -10);
+            var grunt = Fighter(2, 60, -15, -10);
+            var match = NewMatch(new[] { knight, grunt }, lanes: 2, singleplayer: true);
+            Start(match, new List<HeroStats> { knight }, new List<HeroStats> { grunt });
+            var spawns = new List<BattleHeroSpawnSucceedEventArgs>();
+            match.BattleHeroSpawnSucceed += (sender, e) => spawns.Add(e);
+
+            GameManager.SetGameType(GAMETYPE.LOCAL);
+            AIRepo.InitText(xml);
+            var battle = new GameObject("ClientBattleManager").AddComponent<ClientBattleManager>();
+            // The battle manager's match is set by its map loading; the test hands it the match.
+            typeof(ClientBattleManager).GetField("_match", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(battle, match);
+            var ai = new GameObject("AIManager").AddComponent<AIManager>();
+            var results = new List<AINODE_RESULT>();
+            try
+            {
+                ai.Init(901, match, null);
+                Assert.Single(AIManager.Behaviors);
+                AIManager.Behaviors[0].GetComponent<AISequence>().AINodeCompleted += (sender, result) => results.Add(result);
+                Frames(1);
+                ai.Activate();
+
+                Frames(5);
+                Assert.Empty(spawns);
+
+                // The spawn also waits out MinContinuousSpawnTime since the game's start.
+                Frames(30);
+                var spawn = Assert.Single(spawns);
+                Assert.Equal(1, spawn.PlayerIndex);
+                Assert.Equal(2, spawn.HeroId);
+                Assert.Equal(0, spawn.LaneIndex);
+                Assert.Equal(new[] { AINODE_RESULT.SUCESS }, results);
+            }
+            finally
+            {
+                ai.CleanUp();
+                Object.Destroy(ai.gameObject);
+                Object.Destroy(battle.gameObject);
+                Frames(1);
+                AIRepo.AIRepository.Remove(901);
+                GameManager.SetGameType(GAMETYPE.NONE);
             }
         }
     }
