@@ -46,6 +46,7 @@ namespace GameServer
 		private readonly Server _server;
 		private readonly List<TcpListener> _listeners = new List<TcpListener>();
 		private readonly List<Action> _later = new List<Action>();
+		private int _answering;
 		public readonly List<Session> Sessions = new List<Session>();
 
 		public PhotonServer(Server server)
@@ -171,13 +172,13 @@ namespace GameServer
 			{
 				s.Room.Left(s);
 			}
-			Flush();
 		}
 
 		private void Request(Session s, byte code, string json, string token)
 		{
 			ServerResult result;
 			object response;
+			_answering++;
 			try
 			{
 				result = _server.Lobby.Handle(s, code, json, token, out response);
@@ -191,13 +192,18 @@ namespace GameServer
 			_server.Log("photon " + (s.Account != null ? s.Account.UId.ToString() : "-") + " " + (ClientRequestCode)code + " " + json + " -> " + result
 				+ " " + (response != null ? JsonConvert.SerializeObject(response) : ""));
 			Send(s, KindResponse, code, result, response);
+			_answering--;
 			Flush();
 		}
 
-		/// <summary>Runs an action (a push to other players) once the answer being made has been sent.</summary>
+		/// <summary>Runs an action (a push) once the answer being made, if any, has been sent.</summary>
 		public void Later(Action action)
 		{
 			_later.Add(action);
+			if (_answering == 0)
+			{
+				Flush();
+			}
 		}
 
 		private void Flush()
@@ -299,7 +305,8 @@ namespace GameServer
 			{
 				if ((types & type) != 0)
 				{
-					Push(s, ClientEventCode.InvalidateUserDataEvent, new InvalidateUserDataEvent() { UpdateDataType = type });
+					InvalidateUserDataEvent changed = new InvalidateUserDataEvent() { UpdateDataType = type };
+					Later(delegate { Push(s, ClientEventCode.InvalidateUserDataEvent, changed); });
 				}
 			}
 		}
