@@ -90,7 +90,7 @@ namespace GameServer
 				response = new UnregisterResponse();
 				return ServerResult.SUCCESS;
 			case ClientRequestCode.GetPlayerInfoRequest:
-				return PlayerData(a, Read<PlayerInfoRequest>(json).UId, x => new PlayerInfoResponse() { PlayerInfo = x.Player }, out response);
+				return PlayerData(a, Read<PlayerInfoRequest>(json).UId, x => { x.Player.Ranking = _server.Rank(x); return new PlayerInfoResponse() { PlayerInfo = x.Player }; }, out response);
 			case ClientRequestCode.GetGameInfoRequest:
 				return PlayerData(a, Read<GameInfoRequest>(json).UId, x => new GameInfoResponse() { GameInfo = x.Game }, out response);
 			case ClientRequestCode.GetHistoryRecordRequest:
@@ -600,6 +600,12 @@ namespace GameServer
 			if (check != ServerResult.SUCCESS)
 			{
 				return check;
+			}
+			JObject row = _server.Data.Row(GameData.PVPRoomRepoID, roomTypeId);
+			int level = deck != null && deck.Faction == Faction.HELL ? a.History.HellLevel : a.History.HeavenLevel;
+			if ((row != null && row["min_level"] != null && level < GameData.RowInt(row, "min_level")) || (row != null && row["max_level"] != null && level > GameData.RowInt(row, "max_level")))
+			{
+				return ServerResult.LEVEL_NOT_ALLOWED;
 			}
 			int[] fee = EntranceFee(roomTypeId);
 			if (a.Player.Gold < fee[0] || a.Player.Gem < fee[1])

@@ -361,6 +361,50 @@ namespace GameServer
 
 		#endregion
 
+		#region Rankings
+
+		public static string ThisMonth()
+		{
+			return DateTime.UtcNow.ToString("yyyy-MM");
+		}
+
+		/// <summary>Every account by net wins, of all time or of one month ("yyyy-MM").</summary>
+		public List<LeaderboardEntry> Standings(string month)
+		{
+			List<LeaderboardEntry> entries = new List<LeaderboardEntry>();
+			foreach (Account a in Accounts.Values)
+			{
+				int[] counts;
+				int win = a.Wins, loss = a.Losses;
+				if (month != null)
+				{
+					if (!a.Months.TryGetValue(month, out counts))
+					{
+						continue;
+					}
+					win = counts[0];
+					loss = counts[1];
+				}
+				entries.Add(new LeaderboardEntry() { UId = a.UId, Name = a.Profile.Nickname, Win = win, Loss = loss, NetWin = win - loss, PortraitId = a.Profile.Portrait });
+			}
+			entries = entries.OrderByDescending(e => e.NetWin).ThenByDescending(e => e.Win).ThenBy(e => e.UId).ToList();
+			for (int i = 0; i < entries.Count; i++)
+			{
+				entries[i].Rank = i + 1;
+			}
+			return entries;
+		}
+
+		/// <summary>World: all-time place; League: place this month (0 before a battle this month).</summary>
+		public Rank Rank(Account a)
+		{
+			LeaderboardEntry world = Standings(null).FirstOrDefault(e => e.UId == a.UId);
+			LeaderboardEntry league = Standings(ThisMonth()).FirstOrDefault(e => e.UId == a.UId);
+			return new Rank() { World = world != null ? world.Rank : 0, League = league != null ? league.Rank : 0 };
+		}
+
+		#endregion
+
 		public int NewTeamId()
 		{
 			return _nextTeamId++;

@@ -723,64 +723,32 @@ namespace GameServer
 
 		#region Leaderboards
 
-		private List<LeaderboardEntry> Standings(string month)
-		{
-			List<LeaderboardEntry> entries = new List<LeaderboardEntry>();
-			foreach (Account a in _server.Accounts.Values)
-			{
-				int[] counts;
-				int win = a.Wins, loss = a.Losses;
-				if (month != null)
-				{
-					if (!a.Months.TryGetValue(month, out counts))
-					{
-						continue;
-					}
-					win = counts[0];
-					loss = counts[1];
-				}
-				entries.Add(new LeaderboardEntry() { UId = a.UId, Name = a.Profile.Nickname, Win = win, Loss = loss, NetWin = win - loss, PortraitId = a.Profile.Portrait });
-			}
-			entries = entries.OrderByDescending(e => e.NetWin).ThenByDescending(e => e.Win).ThenBy(e => e.UId).ToList();
-			for (int i = 0; i < entries.Count; i++)
-			{
-				entries[i].Rank = i + 1;
-			}
-			return entries;
-		}
-
-		private static string ThisMonth()
-		{
-			return DateTime.UtcNow.ToString("yyyy-MM");
-		}
-
 		public Lb.GetRankResponse Handle(Lb.GetRankRequest r)
 		{
-			LeaderboardEntry world = Standings(null).FirstOrDefault(e => e.UId == r.UId);
-			LeaderboardEntry league = Standings(ThisMonth()).FirstOrDefault(e => e.UId == r.UId);
-			if (world == null)
+			Account a = _server.Find(r.UId);
+			if (a == null)
 			{
 				return new Lb.GetRankResponse() { Result = ServerResult.INVALID_USERID };
 			}
-			return new Lb.GetRankResponse() { Result = ServerResult.SUCCESS, Rank = new Rank() { World = world.Rank, League = league != null ? league.Rank : 0 } };
+			return new Lb.GetRankResponse() { Result = ServerResult.SUCCESS, Rank = _server.Rank(a) };
 		}
 
 		public Lb.GetLeaderboardResponse Handle(Lb.GetLeaderboardRequest r)
 		{
-			List<LeaderboardEntry> entries = Standings(r.LeaderboardType == (int)LeaderboardType.WORLD ? null : ThisMonth());
+			List<LeaderboardEntry> entries = _server.Standings(r.LeaderboardType == (int)LeaderboardType.WORLD ? null : Server.ThisMonth());
 			return new Lb.GetLeaderboardResponse() { Result = ServerResult.SUCCESS, Leaderboard = entries.Take(100).ToList() };
 		}
 
 		public Lb.GetLeaderboardHistoryResponse Handle(Lb.GetLeaderboardHistoryRequest r)
 		{
 			string month = string.Format("{0:0000}-{1:00}", r.Year, r.Month);
-			return new Lb.GetLeaderboardHistoryResponse() { Result = ServerResult.SUCCESS, Leaderboard = Standings(month).Take(100).ToList() };
+			return new Lb.GetLeaderboardHistoryResponse() { Result = ServerResult.SUCCESS, Leaderboard = _server.Standings(month).Take(100).ToList() };
 		}
 
 		public Lb.GetFriendsWorldRanksResponse Handle(Lb.GetFriendsWorldRanksRequest r)
 		{
 			Dictionary<long, LeaderboardEntry> ranks = new Dictionary<long, LeaderboardEntry>();
-			foreach (LeaderboardEntry e in Standings(null))
+			foreach (LeaderboardEntry e in _server.Standings(null))
 			{
 				if (r.FriendList != null && r.FriendList.Contains(e.UId))
 				{
