@@ -695,12 +695,14 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>The reward of the last PvP battle, granted when it ended (see GameRoom); a win may spin once.</summary>
+		/// <summary>After a win in a room whose row has spinreward, one spin of the settings' SpinPrizes.</summary>
 		private ServerResult Spin(Account a, out object response)
 		{
 			response = null;
 			List<Chest> prizes = _server.Settings.SpinPrizes;
-			if (a.LastBattle == null || a.LastBattle.Result != BattleResult.Win || a.LastBattle.Spun || prizes.Count == 0)
+			JObject room = a.LastBattle != null ? _server.Data.Row(GameData.PVPRoomRepoID, a.LastBattle.RoomTypeId) : null;
+			if (a.LastBattle == null || a.LastBattle.Result != BattleResult.Win || a.LastBattle.Spun || prizes.Count == 0
+				|| (room != null && room["spinreward"] != null && GameData.RowString(room, "spinreward") != "true"))
 			{
 				return ServerResult.FAILURE;
 			}
