@@ -147,6 +147,13 @@ namespace GameServer
 			response = new ClientGameRegisterResponse() { PlayerIndex = index, PlayerDecks = Match.Decks.ToList() };
 			BattleJoinSucceedEventMsg joined = new BattleJoinSucceedEventMsg() { Success = true, RoomTypeId = Match.RoomTypeId, RoomId = (int)Match.MatchId, PlayerIndex = index };
 			Photon.Later(delegate { Photon.Push(s, ClientEventCode.BattleRoomJoinSucceedEvent, joined); });
+			if (_match != null && _match.Status == MatchStatus.Started)
+			{
+				// Someone arriving in a running battle hears of its start, with the players, as the others did.
+				BattleReadyEventMsg ready = new BattleReadyEventMsg() { Args = new BattleReadyEventArgs() { Players = _match.Players }, PlayerIndex = (byte)Math.Max(0, index),
+					TeamIndex = (byte)Math.Max(0, index) };
+				Photon.Later(delegate { Photon.Push(s, ClientEventCode.BattleReadyEvent, ready); Photon.Push(s, ClientEventCode.BattleStartEvent, new BattleStartEventMsg()); });
+			}
 			if (_match == null && _players[0] != null && _players[1] != null)
 			{
 				CreateMatch();
