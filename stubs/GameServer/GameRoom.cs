@@ -187,7 +187,7 @@ namespace GameServer
 			{
 				Console.WriteLine("GameServer: no map for PvP room " + Match.RoomTypeId);
 				Broadcast(ClientEventCode.BattleRoomJoinFailedEvent, new BattleJoinSucceedEventMsg() { Success = false, Message = "No map", RoomTypeId = Match.RoomTypeId });
-				Close();
+				CallOff(-1);
 				return;
 			}
 			map.Id = Match.RoomTypeId;
@@ -270,9 +270,7 @@ namespace GameServer
 		{
 			if (_match == null)
 			{
-				// Before the battle began: the match is called off.
-				Broadcast(ClientEventCode.BattleEndEvent, new BattleEndEventMsg() { Args = new BattleEndedEventArgs() { PlayerIndex = index, Result = BattleResult.Cancel } });
-				Close();
+				CallOff(index);
 				return;
 			}
 			if (_match.Status == MatchStatus.Ended)
@@ -320,14 +318,31 @@ namespace GameServer
 					{
 						_endedAt = now;
 					}
-					if ((over && (!Sessions().Any() || (now - _endedAt).TotalSeconds > 120))
-						|| (!over && _match == null && (now - _created).TotalSeconds > _server.Settings.Battle.StartTimeout))
+					if (_match == null && (now - _created).TotalSeconds > _server.Settings.Battle.StartTimeout)
+					{
+						CallOff(-1);
+						return;
+					}
+					if (over && (!Sessions().Any() || (now - _endedAt).TotalSeconds > 120))
 					{
 						Close();
 						return;
 					}
 				}
 			}
+		}
+
+		/// <summary>The battle will not begin (a player quit or never came): the players get their entrance fees back.</summary>
+		private void CallOff(int index)
+		{
+			Broadcast(ClientEventCode.BattleEndEvent, new BattleEndEventMsg() { Args = new BattleEndedEventArgs() { PlayerIndex = index, Result = BattleResult.Cancel } });
+			foreach (Account player in Match.Players)
+			{
+				player.Player.Gold += Match.Fee[0];
+				player.Player.Gem += Match.Fee[1];
+				_server.Invalidate(player, UpdateDataType.PLAYERINFO);
+			}
+			Close();
 		}
 
 		private void Close()

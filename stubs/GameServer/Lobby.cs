@@ -24,6 +24,8 @@ namespace GameServer
 		public Account[] Players = new Account[2];
 		public Deck[] Decks = new Deck[2];
 		public bool[] Accepted = new bool[2];
+		/// <summary>The entrance fee each player paid (gold, gems).</summary>
+		public int[] Fee = new int[2];
 	}
 
 	public partial class Lobby
@@ -666,6 +668,7 @@ namespace GameServer
 				Cancel(match, null);
 				return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
 			}
+			match.Fee = fee;
 			foreach (Account player in match.Players)
 			{
 				_server.Charge(player, fee[0], fee[1]);
