@@ -129,6 +129,12 @@ namespace UnityEngine
             }
             set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = true; }
         }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])m_Materials.Clone(); }
+            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = false; }
+        }
     }
 
     public class MeshRenderer : Renderer
@@ -137,6 +143,8 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
+        public Mesh sharedMesh { get; set; }
+        public Transform[] bones { get; set; } = new Transform[0];
     }
 
     public sealed class MeshFilter : Component
@@ -163,6 +171,9 @@ namespace UnityEngine
         public Vector2[] uv { get; set; }
         public Color32[] colors32 { get; set; }
         public int[] triangles { get; set; }
+        public int subMeshCount { get; set; }
+        public BoneWeight[] boneWeights { get; set; }
+        public Matrix4x4[] bindposes { get; set; }
 
         public void Clear() { Clear(true); }
 
@@ -172,6 +183,29 @@ namespace UnityEngine
             uv = new Vector2[0];
             colors32 = new Color32[0];
             triangles = new int[0];
+            subMeshCount = 1;
+            boneWeights = new BoneWeight[0];
+            bindposes = new Matrix4x4[0];
+        }
+
+        /// <summary>Appends each instance's vertices, uvs and triangles (moved past the vertices already
+        /// taken); one sub-mesh per instance unless mergeSubMeshes. Matrices are not applied.</summary>
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        {
+            List<Vector3> allVertices = new List<Vector3>();
+            List<Vector2> allUv = new List<Vector2>();
+            List<int> allTriangles = new List<int>();
+            foreach (CombineInstance ci in combine)
+            {
+                int offset = allVertices.Count;
+                allVertices.AddRange(ci.mesh.vertices);
+                allUv.AddRange(ci.mesh.uv);
+                foreach (int t in ci.mesh.triangles) allTriangles.Add(t + offset);
+            }
+            vertices = allVertices.ToArray();
+            uv = allUv.ToArray();
+            triangles = allTriangles.ToArray();
+            subMeshCount = mergeSubMeshes ? 1 : combine.Length;
         }
 
         public void MarkDynamic() { }
@@ -217,6 +251,8 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Vector2 mainTextureOffset { get { object v; return m_Properties.TryGetValue("_MainTex_Offset", out v) ? (Vector2)v : Vector2.zero; } set { m_Properties["_MainTex_Offset"] = value; } }
+        public Vector2 mainTextureScale { get { object v; return m_Properties.TryGetValue("_MainTex_Scale", out v) ? (Vector2)v : Vector2.one; } set { m_Properties["_MainTex_Scale"] = value; } }
 
         /// <summary>Without shader code a property exists once set (and _Color and _MainTex always).</summary>
         public bool HasProperty(string propertyName)

@@ -12,6 +12,13 @@ namespace PrileTia.Endgods.Domain.Enum
         QuitRemote,
         Invalid,
         Cancel,
-        OmittedLose
+        OmittedLose,
+
+        // The client's spellings.
+        VictoryLow = Win,
+        DefeatLow = Lose,
+        VICTORY = Win,
+        DEFEAT = Lose,
+        QUIT = QuitLocal
     }
 }
