@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Logger = global::Logger;
 using PrileTia.Endgods.Net.Operation;
 using PrileTia.Endgods.Net.Photon.Dto;
 using PrileTia.Endgods.Net.Photon.Enum;
@@ -216,7 +215,9 @@ public class PhotonDataManager : BaseOperation
             {
                 // The new operation is not stored here; it stays alive through its Callback
                 // subscription until GenericHandler removes it.
-                BaseOperation operation = Activator.CreateInstance(API_Access, Manager) as BaseOperation;
+                // The manager goes in an array: as a UnityEngine.Object it also converts to bool, which
+                // would pick the CreateInstance(Type, bool) overload.
+                BaseOperation operation = Activator.CreateInstance(API_Access, new object[] { Manager }) as BaseOperation;
                 operation.Callback += GenericHandler;
                 operation.Request();
             }
