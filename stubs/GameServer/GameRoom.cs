@@ -132,11 +132,14 @@ namespace GameServer
 			int index = Array.IndexOf(Match.Players, s.Account);
 			if (index >= 0)
 			{
-				if (_players[index] != null && _players[index] != s)
-				{
-					Photon.Close(_players[index]);
-				}
+				// A player coming back on a new connection takes over from the old one.
+				Session old = _players[index];
 				_players[index] = s;
+				if (old != null && old != s)
+				{
+					old.Room = null;
+					Photon.Close(old);
+				}
 			}
 			else if (!_spectators.Contains(s))
 			{
