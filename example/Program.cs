@@ -58,13 +58,14 @@ namespace PrileTia.Example
 			Matrix.Xmpp.Client.XmppClient.Poll();
 		}
 
-		/// <summary>Runs frames for that many seconds of game time.</summary>
+		/// <summary>Runs frames for that many seconds, in real time as a device would, so that the servers'
+		/// answers have the time they need.</summary>
 		public static void Wait(float seconds)
 		{
 			for (int i = 0; i < (int)(seconds / FrameTime); i++)
 			{
 				Step(FrameTime);
-				Thread.Sleep(5);
+				Thread.Sleep((int)(FrameTime * 1000));
 			}
 		}
 
