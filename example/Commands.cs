@@ -98,14 +98,35 @@ namespace PrileTia.Example
 				return word;
 			if (type == typeof(object) || type == typeof(DATASET))
 			{
-				if (word.StartsWith("{"))
-					return JsonConvert.DeserializeObject<DATASET>(word);
+				if (word.StartsWith("{") || word.StartsWith("["))
+					return FromJson(JToken.Parse(word));
 				int number;
 				return int.TryParse(word, out number) ? (object)number : word;
 			}
 			if (type.IsEnum)
 				return Enum.Parse(type, word);
 			return System.Convert.ChangeType(word, type, System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>Data as the UI hands it on: an object is a DATASET, a list of objects a List&lt;DATASET&gt;, a list of
+		/// texts a List&lt;string&gt; (an input form's fields).</summary>
+		static object FromJson(JToken token)
+		{
+			if (token is JObject)
+			{
+				DATASET data = new DATASET();
+				foreach (JProperty property in ((JObject)token).Properties())
+					data[property.Name] = FromJson(property.Value);
+				return data;
+			}
+			if (token is JArray)
+			{
+				JArray array = (JArray)token;
+				if (array.Count > 0 && array[0] is JObject)
+					return array.Select(item => (DATASET)FromJson(item)).ToList();
+				return array.Select(item => (string)item).ToList();
+			}
+			return ((JValue)token).Value;
 		}
 
 		static List<string> Split(string line)
@@ -123,13 +144,13 @@ namespace PrileTia.Example
 					i = close + 1;
 					continue;
 				}
-				if (line[i] == '{')
+				if (line[i] == '{' || line[i] == '[')
 				{
 					int depth = 0;
 					do
 					{
-						if (line[i] == '{') depth++;
-						if (line[i] == '}') depth--;
+						if (line[i] == '{' || line[i] == '[') depth++;
+						if (line[i] == '}' || line[i] == ']') depth--;
 						i++;
 					} while (depth > 0 && i < line.Length);
 					words.Add(line.Substring(start, i - start));
