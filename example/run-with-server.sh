@@ -10,7 +10,7 @@ log=$(mktemp)
 server=$!
 trap 'kill $server 2>/dev/null; wait $server 2>/dev/null' EXIT
 for i in $(seq 1 100); do
-	grep -q "listening" "$log" && break
+	grep -q "GameServer ready" "$log" && break
 	sleep 0.1
 done
 dotnet example/bin/Debug/net10.0/PrileTia.Example.dll
