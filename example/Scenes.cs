@@ -83,11 +83,85 @@ namespace PrileTia.Example
 
 		static void BuildInGame()
 		{
-			Add<Camera>("Main Camera");
-			Add<InGameManager>("InGameManager");
-			Add<ClientBattleManager>("ClientBattleManager");
+			BattlePrefabs.Register();
+
+			// The battle map's cameras: the game camera above the lanes looking down on them, and the
+			// spectator camera on the rig that follows a hero.
+			Camera gameCamera = Add<Camera>("Main Camera");
+			gameCamera.tag = "MainCamera";
+			gameCamera.transform.position = new Vector3(0f, 60f, 30f);
+			gameCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+			GameObject spectator = new GameObject("Spectator");
+			Camera spectatorCamera = Add<Camera>("Spectator Camera");
+			spectatorCamera.transform.parent = spectator.transform;
+			spectatorCamera.transform.localPosition = new Vector3(0f, 6f, -10f);
+
+			GameObject uiRoot = new GameObject("UI Root");
+			uiRoot.tag = "UIRoot";
+			uiRoot.AddComponent<UIRoot>();
+			Camera uiCamera = Add<Camera>("UI Camera");
+			uiCamera.tag = "UICamera";
+			uiCamera.isOrthoGraphic = true;
+			uiCamera.transform.parent = uiRoot.transform;
+
+			// The battle HUD under the UI root: health and mana bars with their values, the clock, the fade
+			// overlays, the floating damage text and one hero slot per hero of the selected deck.
+			InGameManager inGame = Add<InGameManager>("InGameManager");
+			inGame.P1Health = Add<UISlider>("P1Health");
+			inGame.P2Health = Add<UISlider>("P2Health");
+			inGame.P1Mana = Add<UISlider>("P1Mana");
+			inGame.P2Mana = Add<UISlider>("P2Mana");
+			inGame.P1HealthValue = Add<UILabel>("P1HealthValue");
+			inGame.P1ManaValue = Add<UILabel>("P1ManaValue");
+			inGame.P2HealthValue = Add<UILabel>("P2HealthValue");
+			inGame.P2ManaValue = Add<UILabel>("P2ManaValue");
+			inGame.TimePassed = Add<UILabel>("TimePassed");
+			inGame.P1HealthFade = Add<UISprite>("P1HealthFade");
+			inGame.P1ManaFade = Add<UISprite>("P1ManaFade");
+			inGame.P2HealthFade = Add<UISprite>("P2HealthFade");
+
+			FloatingText floatingText = Add<FloatingText>("FloatingText");
+			// Font is a private [SerializeField], set as the inspector sets it.
+			typeof(FloatingText).GetField("Font", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.SetValue(floatingText, floatingText.gameObject.AddComponent<UIFont>());
+			floatingText.GuiCam = uiCamera;
+			GameObject textMesh = new GameObject("Mesh");
+			textMesh.AddComponent<MeshFilter>();
+			textMesh.AddComponent<MeshRenderer>();
+			textMesh.transform.parent = floatingText.transform;
+
+			// The battle page fills each hero slot with its row of the selected deck, as its hero list does
+			// (UIActionManager.GetSelectedHeroList), and on Start calls InGameManager.Init, which starts the battle.
+			foreach (DATASET hero in UIActionManager.GetSelectedHeroList())
+			{
+				UIListItem_Hero slot = Add<UIListItem_Hero>("HeroSlot" + inGame.HeroItems.Count);
+				slot.ListenToCooldown = true;
+				slot.ListenToMana = true;
+				slot.ListenToSpawn = true;
+				slot.Init(hero);
+				inGame.HeroItems.Add(slot);
+			}
+			UIDataSet battlePage = Add<UIDataSet>("BattlePage");
+			UIEventDelegate startBattle = new UIEventDelegate();
+			startBattle.target = inGame;
+			startBattle.methodName = "Init";
+			startBattle.Sender = battlePage;
+			battlePage.InitDelegateList.Add(startBattle);
+
+			Component[] hud = { inGame.P1Health, inGame.P2Health, inGame.P1Mana, inGame.P2Mana, inGame.P1HealthValue,
+				inGame.P1ManaValue, inGame.P2HealthValue, inGame.P2ManaValue, inGame.TimePassed, inGame.P1HealthFade,
+				inGame.P1ManaFade, inGame.P2HealthFade, floatingText, battlePage };
+			foreach (Component widget in hud)
+				widget.transform.parent = uiRoot.transform;
+			foreach (UIBase slot in inGame.HeroItems)
+				slot.transform.parent = uiRoot.transform;
+
+			Inspector.Defaults(Add<ClientBattleManager>("ClientBattleManager"));
 			Add<AIManager>("AIManager");
-			Add<SpectatorManager>("SpectatorManager");
+			SpectatorManager spectatorManager = Add<SpectatorManager>("SpectatorManager");
+			spectatorManager.GameCamGrp = gameCamera;
+			spectatorManager.SpectatorCamGrp = spectatorCamera;
+			spectatorManager.Spectator = spectator.transform;
 			for (int player = 0; player < 2; player++)
 			{
 				ThroneMarker throne = Add<ThroneMarker>("Throne" + player);

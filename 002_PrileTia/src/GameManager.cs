@@ -1060,6 +1060,7 @@ public class GameManager : MonoBehaviour {
 		}
 
 		_deck = deck;
+		if (_deck == null) return;
         // Combos supplied with the deck are overwritten with the ones derived from its heroes.
         _deck.SelectedCombos = GameDataRepo.FindCombos(_deck.SelectedHeroes);
 

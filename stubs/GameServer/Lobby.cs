@@ -529,9 +529,14 @@ namespace GameServer
 
 		#region PvE
 
-		/// <summary>Records the stage and its stars and grants the level's reward (the replay reward after the first time).</summary>
+		/// <summary>Records the stage and its stars and grants the level's reward (the replay reward after the first time);
+		/// a lost level (no star) is not completed and gets nothing, as the client shows.</summary>
 		private ServerResult SaveLevel(Account a, SaveCompletedPVELevelRequest r)
 		{
+			if (r.StarRating <= 0)
+			{
+				return ServerResult.SUCCESS;
+			}
 			Dictionary<string, int> completed = r.Faction == Faction.HELL ? a.History.CompletedHellStage : a.History.CompletedHeavenStage;
 			string key = r.StageId.ToString();
 			bool first = !completed.ContainsKey(key);
