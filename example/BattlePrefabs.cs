@@ -22,10 +22,11 @@ namespace PrileTia.Example
 			{
 				foreach (DATASET row in RepoManager.GetRepoData(repo))
 				{
-					if (row.ContainsKey("path") && !((string)row["path"]).StartsWith("Traps/"))
+					if (row.ContainsKey("path"))
 						Add((string)row["path"], typeof(ClientHero));
 				}
 			}
+			// After the combos: a combo that lays a trap names the trap's prefab.
 			foreach (ProjectileStats projectile in GameDataRepo.Repo_ProjectileStats.Values)
 				Add(projectile.Prefab, typeof(ClientProjectile));
 			foreach (TrapInfo trap in GameDataRepo.Repo_TrapInfo.Values)
