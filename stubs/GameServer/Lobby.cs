@@ -293,7 +293,9 @@ namespace GameServer
 
 		#region Registration and player data
 
-		/// <summary>Binds the session to the token's account; a second lobby session of the account is kicked.</summary>
+		/// <summary>Binds the session to the token's account; a second lobby session of the account is kicked: it is told
+		/// so and no longer stands for the account, but stays connected (the kicked client logs out when its player
+		/// closes the notice; a dropped connection would make it reconnect and take the account back).</summary>
 		private ServerResult Register(Session s, string token)
 		{
 			Account a = _server.FromToken(token);
@@ -305,7 +307,8 @@ namespace GameServer
 			if (old != null && old != s)
 			{
 				Photon.Push(old, ClientEventCode.DuplicatedRegistration, null);
-				Photon.Close(old);
+				Left(old);
+				old.Account = null;
 			}
 			s.Account = a;
 			return ServerResult.SUCCESS;
