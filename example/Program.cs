@@ -44,6 +44,7 @@ namespace PrileTia.Example
 			}
 			Console.WriteLine("AppLoadedEvent");
 			Commands.PrintLoaded();
+			Popups.Register();
 
 			Commands.Run(Console.In);
 			Engine.Quit();
