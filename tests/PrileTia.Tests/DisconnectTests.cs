@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using GameServer;
+using PrileTia.Endgods.Net.Photon.Dto;
+using PrileTia.Endgods.Net.Photon.Enum;
+using PrileTia.Endgods.UserType;
+using Xunit;
+
+namespace PrileTia.Tests
+{
+    /// <summary>
+    /// The lobby connection's loss and the lobby's pushes, through the client's own classes as the example host runs
+    /// them (PhotonClient, ServerManager, PhotonDataManager, APIManager's disconnect handling, the popups), against
+    /// the stand-in servers of stubs/GameServer started here on free ports and stopped or restarted mid-session.
+    /// </summary>
+    public class DisconnectTests : IDisposable
+    {
+        readonly DisconnectEnv _env = new DisconnectEnv();
+
+        public void Dispose()
+        {
+            _env.Dispose();
+        }
+
+        [Fact]
+        public void ServerStoppedMidSession_ClientShowsTheRetryAndLogsInAgainOnceItIsBack()
+        {
+            DisconnectEnv.Host host = _env.StartHost();
+            host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n");
+            long uid = _env.OnlyAccount().UId;
+
+            _env.Server.Stop();
+            int mark = host.Output.Length;
+            host.Run("wait 2\n");
+            _env.Server.Start();
+            host.Run("wait 13\nUIActionManager.CheckLoginState true\n");
+
+            string after = host.Output.Substring(mark);
+            Assert.Contains("popup 38 {\"message\":\"The server 127.0.0.1:" + _env.Server.Settings.Ports.Lobby + " closed the connection\\nReconnecting...\"}", after);
+            string retry = after.Substring(after.IndexOf("RetryConnectCoroutine 1"));
+            Assert.Contains("JoinLobbyOperation::RegisterResult:Completed", retry);
+            Assert.Contains("ChatClient::HandleOnLogin", retry);
+            Assert.Contains("LoginChatOperation::GetRankResult: Completed", retry);
+            Assert.DoesNotContain("popup 1 ", after);
+            Assert.Contains("= {\"comparebool\":true}", retry);
+            lock (_env.Server.Sync)
+                Assert.NotNull(_env.Server.Photon.LobbySession(uid));
+        }
+
+        [Fact]
+        public void SecondLoginOfTheAccount_KicksTheFirstDevice_WhichLogsOutAndForgetsTheLogin()
+        {
+            lock (_env.Server.Sync)
+            {
+                Account account = _env.Server.NewAccount(AccountType.ActualAccount, "Tester");
+                account.Username = "tester1";
+                account.Password = "secret1";
+            }
+            const string login = "APIManager.Login {\"username\":\"tester1\",\"password\":\"secret1\"}\n";
+            DisconnectEnv.Host first = _env.StartHost();
+            DisconnectEnv.Host second = _env.StartHost();
+            first.LogIn(login);
+            second.LogIn(login);
+
+            int mark = first.Output.Length;
+            first.Send("wait 2\nUIPopup.CloseAllPopup\nwait 10\nUIActionManager.HasLoginInfo\n");
+            second.Run("wait 13\n");
+            first.Join();
+
+            string kicked = first.Output.Substring(mark);
+            Assert.Contains("popup 1 {\"message\":\"Account was used on another device\"}", kicked);
+            Assert.True(kicked.IndexOf("\nlogout\n") > kicked.IndexOf("popup 1 closed"), "no logout once the notice is closed");
+            Assert.Equal("= {\"comparebool\":false}", DisconnectEnv.LastValue(kicked));
+            Assert.DoesNotContain("popup 38", kicked);
+            Assert.DoesNotContain("popup 1 ", second.Output);
+            Assert.DoesNotContain("popup 38", second.Output);
+        }
+
+        [Fact]
+        public void DataChangedOnTheServer_ClientReReadsOnlyThatPart()
+        {
+            DisconnectEnv.Host host = _env.StartHost();
+            host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n");
+
+            int mark = host.Output.Length;
+            host.Run("UIActionManager.SetAvatar 1\nUIActionManager.ConfirmAvatar\nwait 3\nGameClientMgr.GetMyProfileInfo\n");
+
+            string after = host.Output.Substring(mark);
+            Assert.Contains("InvalidateData calledPrileTia.Endgods.Net.Operation.GetProfileInfoOperation", after);
+            Assert.Equal(new[] { "GetProfileInfoOperation::Request" }, after.Split('\n').Where(l => l.StartsWith("Get") && l.EndsWith("Operation::Request")).ToArray());
+            Assert.Contains("GetProfileInfo Okay\nevent 17", after);
+            Assert.Contains("\"AvatarId\":1", after.Substring(after.LastIndexOf("> GameClientMgr.GetMyProfileInfo")));
+        }
+    }
+
+    /// <summary>
+    /// The client's disconnect rules: outside a battle the reconnect popup opens once and three retries are made
+    /// before the player is sent back keeping the saved login; with the battle scene up the player is told at once
+    /// and no retry is made; a relogin push only raises its UI event.
+    /// </summary>
+    public class DisconnectRuleTests : IDisposable
+    {
+        readonly DisconnectEnv _env = new DisconnectEnv();
+
+        public void Dispose()
+        {
+            _env.Dispose();
+        }
+
+        [Fact]
+        public void ServerGoneForGood_ThreeRetriesOutsideBattle_NoneInBattle_ReloginPushOnlyRaisesItsEvent()
+        {
+            const string register = "APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n";
+            DisconnectEnv.Host lobby = _env.StartHost();
+            DisconnectEnv.Host battle = _env.StartHost();
+            lobby.LogIn(register);
+            long uid = _env.OnlyAccount().UId;
+            battle.LogIn(register);
+            battle.Run("UIActionManager.LoadSceneAsync InGame 4\nwait 1\n");
+
+            lock (_env.Server.Sync)
+                _env.Server.Photon.Push(_env.Server.Photon.LobbySession(uid), ClientEventCode.ReLoginNewLobby, new ReLoginEvent());
+            int mark = lobby.Output.Length;
+            lobby.Run("wait 1\n");
+            string relogin = lobby.Output.Substring(mark);
+            Assert.Contains("event 104", relogin);
+            Assert.DoesNotContain("popup", relogin);
+
+            _env.Server.Stop();
+            mark = lobby.Output.Length;
+            int battleMark = battle.Output.Length;
+            lobby.Send("wait 38\nUIPopup.CloseAllPopup\nwait 1\nUIActionManager.HasLoginInfo\n");
+            battle.Run("wait 14\n");
+            lobby.Join();
+
+            string outside = lobby.Output.Substring(mark);
+            Assert.Single(outside.Split('\n').Where(l => l.StartsWith("popup 38 {")));
+            Assert.Contains("RetryConnectCoroutine 3", outside);
+            Assert.DoesNotContain("RetryConnectCoroutine 4", outside);
+            Assert.Contains("popup 1 {\"message\":\"Could not reconnect to the server.\"}", outside);
+            Assert.True(outside.IndexOf("\nlogout\n") > outside.IndexOf("popup 1 closed"), "no logout once the notice is closed");
+            Assert.Equal("= {\"comparebool\":true}", DisconnectEnv.LastValue(outside));
+
+            string inBattle = battle.Output.Substring(battleMark);
+            Assert.Contains("popup 1 {\"message\":\"The server 127.0.0.1:" + _env.Server.Settings.Ports.Lobby + " closed the connection\"}", inBattle);
+            Assert.DoesNotContain("popup 38", inBattle);
+            Assert.DoesNotContain("RetryConnectCoroutine", inBattle);
+        }
+    }
+
+    /// <summary>
+    /// The server stand-in on free ports with a copy of the Resources folder that points the client at them, and
+    /// example hosts run against it, each with its own data folder, fed line by line.
+    /// </summary>
+    sealed class DisconnectEnv : IDisposable
+    {
+        readonly string _resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
+        readonly List<Host> _hosts = new List<Host>();
+        public readonly Server Server;
+
+        public DisconnectEnv()
+        {
+            string root = new DirectoryInfo(AppContext.BaseDirectory).FullName;
+            while (!Directory.Exists(Path.Combine(root, "002_PrileTia", "Resources")))
+                root = Directory.GetParent(root).FullName;
+            Copy(Path.Combine(root, "002_PrileTia", "Resources"), _resources);
+
+            Settings settings = Settings.Load(Path.Combine(root, "stubs", "GameServer", "server.settings.json"));
+            settings.Resources = _resources;
+            int[] ports = FreePorts(5);
+            string configFile = Path.Combine(_resources, "local.game.config.txt");
+            File.WriteAllText(configFile, File.ReadAllText(configFile)
+                .Replace(":" + settings.Ports.Web, ":" + ports[0]).Replace(":" + settings.Ports.Leaderboard, ":" + ports[1])
+                .Replace(":" + settings.Ports.Lobby, ":" + ports[2]).Replace(":" + settings.Ports.Game, ":" + ports[3])
+                .Replace(":" + settings.Ports.Chat, ":" + ports[4]));
+            settings.Ports.Web = ports[0];
+            settings.Ports.Leaderboard = ports[1];
+            settings.Ports.Lobby = ports[2];
+            settings.Ports.Game = ports[3];
+            settings.Ports.Chat = ports[4];
+            settings.GameServerAddress = "127.0.0.1:" + ports[3];
+            Server = new Server(settings);
+            Server.Start();
+        }
+
+        public Host StartHost()
+        {
+            Host host = new Host(_resources, Path.Combine(Path.GetTempPath(), "priletia-disc-" + Guid.NewGuid().ToString("N")));
+            _hosts.Add(host);
+            return host;
+        }
+
+        public Account OnlyAccount()
+        {
+            lock (Server.Sync)
+                return Assert.Single(Server.Accounts.Values);
+        }
+
+        /// <summary>The last value a handler returned in that output.</summary>
+        public static string LastValue(string output)
+        {
+            return output.Split('\n').LastOrDefault(l => l.StartsWith("= "));
+        }
+
+        public void Dispose()
+        {
+            foreach (Host host in _hosts)
+                host.Dispose();
+            Server.Stop();
+            Directory.Delete(_resources, true);
+        }
+
+        static int[] FreePorts(int count)
+        {
+            TcpListener[] listeners = new TcpListener[count];
+            for (int i = 0; i < count; i++)
+            {
+                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
+                listeners[i].Start();
+            }
+            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
+            foreach (TcpListener listener in listeners)
+                listener.Stop();
+            return ports;
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        /// <summary>An example host process; Run sends lines and returns once it has run them all.</summary>
+        public sealed class Host : IDisposable
+        {
+            readonly Process _process;
+            readonly string _data;
+            readonly StringBuilder _output = new StringBuilder();
+            int _done;
+            int _sent;
+
+            public Host(string resources, string data)
+            {
+                _data = data;
+                ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
+                info.RedirectStandardInput = true;
+                info.RedirectStandardOutput = true;
+                info.RedirectStandardError = true;
+                info.UseShellExecute = false;
+                info.Environment["PRILETIA_DATA"] = data;
+                info.Environment["PRILETIA_RESOURCES"] = resources;
+                _process = Process.Start(info);
+                _process.ErrorDataReceived += delegate { };
+                _process.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e)
+                {
+                    if (e.Data == null)
+                        return;
+                    lock (_output)
+                    {
+                        _output.Append(e.Data).Append('\n');
+                        if (e.Data == "> wait 0")
+                            _done++;
+                    }
+                };
+                _process.BeginErrorReadLine();
+                _process.BeginOutputReadLine();
+            }
+
+            public string Output
+            {
+                get { lock (_output) return _output.ToString(); }
+            }
+
+            public void Run(string lines)
+            {
+                Send(lines);
+                Join();
+            }
+
+            /// <summary>Runs the login line, then frames until the player is logged in and a little more.</summary>
+            public void LogIn(string line)
+            {
+                Run(line);
+                for (int i = 0; i < 120 && !Output.Contains("DONE LOGIN"); i++)
+                    Run("wait 0.5\n");
+                Assert.Contains("DONE LOGIN", Output);
+                Run("wait 2\n");
+            }
+
+            public void Send(string lines)
+            {
+                _sent++;
+                _process.StandardInput.Write(lines + "wait 0\n");
+                _process.StandardInput.Flush();
+            }
+
+            public void Join()
+            {
+                DateTime end = DateTime.UtcNow.AddSeconds(90);
+                while (DateTime.UtcNow < end)
+                {
+                    lock (_output)
+                        if (_done >= _sent)
+                            return;
+                    Thread.Sleep(50);
+                }
+                Assert.Fail("the host did not run its lines in time:\n" + Output);
+            }
+
+            public void Dispose()
+            {
+                _process.StandardInput.Close();
+                if (!_process.WaitForExit(20000))
+                    _process.Kill();
+                _process.Dispose();
+                if (Directory.Exists(_data))
+                    Directory.Delete(_data, true);
+            }
+        }
+    }
+}
