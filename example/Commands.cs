@@ -92,8 +92,15 @@ namespace PrileTia.Example
 				return new Action<DATASET>(delegate(DATASET data) { Console.WriteLine("callback " + handler + " " + Show(data)); });
 			if (type == typeof(Action))
 				return new Action(delegate { Console.WriteLine("callback " + handler); });
+			if (type == typeof(GameClientMgrCallback))
+				return new GameClientMgrCallback(delegate(PrileTia.Endgods.Net.Result.ServerResult result, object obj, object parm)
+					{ Console.WriteLine("callback " + handler + " " + result + " " + Show(obj)); });
 			if (word == "_" || word == "null")
 				return null;
+			// A sign-in or social provider (an interface parameter) is named by its class, whose Instance the game uses.
+			Type named = type.IsInterface ? Game.GetTypes().FirstOrDefault(t => t.Name == word && type.IsAssignableFrom(t)) : null;
+			if (named != null)
+				return named.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static).GetValue(null);
 			if (type == typeof(string))
 				return word;
 			if (type == typeof(object) || type == typeof(DATASET))

@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace PrileTia.Tests
+{
+    /// <summary>
+    /// The account jobs as the UI presses them in the example host (its own process), against the stand-in servers of
+    /// stubs/GameServer started here on free ports: Facebook and GToken sign-in with binding, the account settings,
+    /// and the rules they rest on (result codes turned into messages, the order AutoLogin tries stored credentials).
+    /// </summary>
+    public class AccountTests : IDisposable
+    {
+        readonly string _resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
+        readonly string _data = Path.Combine(Path.GetTempPath(), "priletia-account-" + Guid.NewGuid().ToString("N"));
+        readonly Server _server;
+
+        public AccountTests()
+        {
+            string root = new DirectoryInfo(AppContext.BaseDirectory).FullName;
+            while (!Directory.Exists(Path.Combine(root, "002_PrileTia", "Resources")))
+                root = Directory.GetParent(root).FullName;
+            Copy(Path.Combine(root, "002_PrileTia", "Resources"), _resources);
+
+            Settings settings = Settings.Load(Path.Combine(root, "stubs", "GameServer", "server.settings.json"));
+            settings.Resources = _resources;
+            int[] ports = FreePorts(5);
+            string configFile = Path.Combine(_resources, "local.game.config.txt");
+            File.WriteAllText(configFile, File.ReadAllText(configFile)
+                .Replace(":" + settings.Ports.Web, ":" + ports[0]).Replace(":" + settings.Ports.Leaderboard, ":" + ports[1])
+                .Replace(":" + settings.Ports.Lobby, ":" + ports[2]).Replace(":" + settings.Ports.Game, ":" + ports[3])
+                .Replace(":" + settings.Ports.Chat, ":" + ports[4]));
+            settings.Ports.Web = ports[0];
+            settings.Ports.Leaderboard = ports[1];
+            settings.Ports.Lobby = ports[2];
+            settings.Ports.Game = ports[3];
+            settings.Ports.Chat = ports[4];
+            settings.GameServerAddress = "127.0.0.1:" + ports[3];
+            _server = new Server(settings);
+            _server.Start();
+        }
+
+        public void Dispose()
+        {
+            _server.Stop();
+            Directory.Delete(_resources, true);
+            if (Directory.Exists(_data))
+                Directory.Delete(_data, true);
+        }
+
+        static int[] FreePorts(int count)
+        {
+            TcpListener[] listeners = new TcpListener[count];
+            for (int i = 0; i < count; i++)
+            {
+                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
+                listeners[i].Start();
+            }
+            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
+            foreach (TcpListener listener in listeners)
+                listener.Stop();
+            return ports;
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        /// <summary>Runs the example host with these lines, the sign-in stand-ins set to their local accounts.</summary>
+        string Run(string input)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            info.UseShellExecute = false;
+            info.Environment["PRILETIA_DATA"] = _data;
+            info.Environment["PRILETIA_RESOURCES"] = _resources;
+            info.Environment["PRILETIA_FB_USER"] = "100000000000001";
+            info.Environment["PRILETIA_FB_TOKEN"] = "local-facebook-token";
+            info.Environment["PRILETIA_GOPLAY_USER"] = "localplayer";
+            info.Environment["PRILETIA_GOPLAY_PASSWORD"] = "localpass";
+            using (Process process = Process.Start(info))
+            {
+                process.ErrorDataReceived += delegate { };
+                process.BeginErrorReadLine();
+                process.StandardInput.Write(input);
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+                return output;
+            }
+        }
+
+        /// <summary>The output of each command line that starts so, up to the next line (waits included), in order.</summary>
+        static string[] Each(string output, string command)
+        {
+            string[] parts = output.Split(new string[] { "\n> " }, StringSplitOptions.None);
+            List<string> found = new List<string>();
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (!parts[i].StartsWith(command))
+                    continue;
+                string text = parts[i];
+                for (int j = i + 1; j < parts.Length && parts[j].StartsWith("wait"); j++)
+                    text += "\n> " + parts[j];
+                found.Add(text);
+            }
+            return found.ToArray();
+        }
+
+        /// <summary>A message of the result-string repo (31), as the shipped data has it.</summary>
+        string ResultString(int id)
+        {
+            JArray rows = JArray.Parse(File.ReadAllText(Path.Combine(_resources, "DB", "ResultString.json")));
+            return (string)rows.First(row => (string)row["id"] == id.ToString())["language"][0]["value"];
+        }
+
+        Account Find(Func<Account, bool> which)
+        {
+            lock (_server.Sync)
+                return _server.Accounts.Values.Single(which);
+        }
+
+        [Fact]
+        public void GTokenRegisterAndLogin_BindGTokenAndFacebook_FacebookLogin_Unbind()
+        {
+            string output = Run(
+                "APIManager.RegisterGTokenAccount {\"username\":\"newgp\",\"password\":\"newpass1\",\"email\":\"n@example.org\",\"nickname\":\"Newbie\"}\nwait 3\n" +
+                "UIActionManager.Logout _\n" +
+                "APIManager.LoginGToken {\"username\":\"newgp\",\"password\":\"newpass1\"} _\nwait 3\n" +
+                "UIActionManager.Logout _\n" +
+                "APIManager.Register {\"username\":\"tester1\",\"password\":\"secret1\",\"email\":\"t1@example.org\"}\nwait 3\n" +
+                "APIManager.LoginGToken {\"username\":\"localplayer\",\"password\":\"localpass\"} _\nwait 2\n" +
+                "GameClientMgr.BindExternal FacebookProvider _ _\nwait 2\n" +
+                "UIActionManager.Logout _\nPreferences.Set FacebookLogin \"\"\n" +
+                "UIActionManager.AutoLogin _\nwait 3\n" +
+                "GameClientMgr.UnbindExternal tester1 secret1 FacebookProvider _ _\nwait 2\n" +
+                "UIActionManager.Logout _\nPreferences.Set FacebookLogin \"\"\n" +
+                "UIActionManager.AutoLogin _\nwait 2\n");
+
+            Account gtoken = Find(a => a.Email == "n@example.org");
+            Account tester = Find(a => a.Username == "tester1");
+            string[] gtokenLogins = Each(output, "APIManager.LoginGToken");
+            Assert.Contains("GTOKEN REGISTER SUCCESS : newgp", output);
+            Assert.Contains("callback APIManager.LoginGToken {\"comparebool\":true", gtokenLogins[0]);
+            Assert.Contains("GetAccountInfoResult::SUCCESS " + gtoken.UId, gtokenLogins[0]);
+            Assert.Contains("BindGTokenOperation::Request", gtokenLogins[1]);
+            Assert.Contains("callback APIManager.LoginGToken {\"comparebool\":true", gtokenLogins[1]);
+            Assert.Contains("callback GameClientMgr.BindExternal Completed", Each(output, "GameClientMgr.BindExternal")[0]);
+
+            string[] facebookLogins = Each(output, "UIActionManager.AutoLogin");
+            Assert.Contains("LoginExternalOperation::Request", facebookLogins[0]);
+            Assert.Contains("GetAccountInfoResult::SUCCESS " + tester.UId, facebookLogins[0]);
+            Assert.Contains("\"FbUserId\":\"100000000000001\",\"GTokenId\":\"1\"", facebookLogins[0]);
+            Assert.Contains("callback UIActionManager.AutoLogin {\"comparebool\":true", facebookLogins[0]);
+            Assert.Contains("callback GameClientMgr.UnbindExternal Completed", Each(output, "GameClientMgr.UnbindExternal")[0]);
+            Assert.Contains("LoginAccountResult:USER_IS_NOT_REGISTERED", facebookLogins[1]);
+            Assert.Contains("callback UIActionManager.AutoLogin {\"comparebool\":false", facebookLogins[1]);
+
+            Assert.Equal("1", tester.GTokenId);
+            Assert.Null(tester.FbUserId);
+            lock (_server.Sync)
+                Assert.Equal(2, _server.Accounts.Count);
+        }
+
+        [Fact]
+        public void Settings_NicknameEmailPassword_ResetAndVerifyMails_LogoutKeepsOrClearsLoginInfo()
+        {
+            string output = Run(
+                "APIManager.Register {\"username\":\"tester1\",\"password\":\"secret1\",\"email\":\"t1@example.org\"}\nwait 3\n" +
+                "APIManager.ChangeNickName {\"newname\":\"NewNick\"} _\nwait 1\n" +
+                "UIActionManager.ChangeEmail {\"input\":[\"secret1\",\"t2@example.org\"]} _\nwait 1\n" +
+                "UIActionManager.VerifyEmail _ _\nwait 1\n" +
+                "UIActionManager.ChangePassword {\"input\":[\"secret1\",\"secret1\",\"secret1\"]} _\nwait 1\n" +
+                "UIActionManager.ChangePassword {\"input\":[\"secret1\",\"secret2\",\"secret2\"]} _\nwait 1\n" +
+                "APIManager.ResetPassword {\"username\":\"tester1\"} _\nwait 1\n" +
+                "UIActionManager.LogoutWithoutClearing _\nAPIManager.HasLoginInfo\n" +
+                "UIActionManager.Logout _\nAPIManager.HasLoginInfo\n");
+
+            Assert.Contains("callback APIManager.ChangeNickName {\"comparebool\":true", output);
+            Assert.Contains("callback UIActionManager.ChangeEmail {\"comparebool\":true", output);
+            Assert.Contains("callback UIActionManager.VerifyEmail {\"comparebool\":true", output);
+            string[] passwords = Each(output, "UIActionManager.ChangePassword");
+            Assert.Contains("callback UIActionManager.ChangePassword {\"comparebool\":false,\"message\":\"" + ResultString(28) + "\"}", passwords[0]);
+            Assert.Contains("callback UIActionManager.ChangePassword {\"comparebool\":true", passwords[1]);
+            Assert.Contains("callback APIManager.ResetPassword {\"comparebool\":true", output);
+            string[] loginInfo = Each(output, "APIManager.HasLoginInfo");
+            Assert.Contains("= True", loginInfo[0]);
+            Assert.Contains("= False", loginInfo[1]);
+
+            Account account = Find(a => a.Username == "tester1");
+            Assert.Equal("NewNick", account.Profile.Nickname);
+            Assert.Equal("t2@example.org", account.Email);
+            Assert.Equal("secret2", account.Password);
+            Assert.Contains(account.Mails, m => m.StartsWith("verify:"));
+            Assert.Contains(account.Mails, m => m.StartsWith("reset:"));
+        }
+
+        /// <summary>
+        /// The context's own table first, then the General table (context 1), then the enum name: the same code has a
+        /// message in the e-mail context (9) and only its name in the nickname context (2).
+        /// </summary>
+        [Fact]
+        public void ResultCodes_ContextTableThenGeneralThenEnumName()
+        {
+            string output = Run(
+                "APIManager.TranslateResultCodeToString 10 INVALID_PASSWORD_SAME_OLD\n" +
+                "APIManager.TranslateResultCodeToString 10 INVALID_TOKEN\n" +
+                "APIManager.TranslateResultCodeToString 9 DUPLICATE_EMAIL\n" +
+                "APIManager.TranslateResultCodeToString 2 DUPLICATE_EMAIL\n");
+
+            string[] answers = Each(output, "APIManager.TranslateResultCodeToString");
+            Assert.Contains("= " + ResultString(28), answers[0]);
+            Assert.Contains("= " + ResultString(29), answers[1]);
+            Assert.Contains("= " + ResultString(4), answers[2]);
+            Assert.Contains("= DUPLICATE_EMAIL", answers[3]);
+        }
+
+        /// <summary>
+        /// With every kind stored, AutoLogin takes GToken; each time the kind it took is removed, the next one runs. The
+        /// guest's are stored again before each try, as a login that is not a guest's clears them.
+        /// </summary>
+        [Fact]
+        public void AutoLogin_TriesGTokenThenActualThenFacebookThenGuest()
+        {
+            string guest = "Preferences.Set GuestUserId 100999\nPreferences.Set GuestPassword guestpass\n";
+            string output = Run(
+                "Preferences.Set FacebookLogin \"\"\nPreferences.Set ActualUsername nobody1\nPreferences.Set ActualPassword nopass1\n" +
+                "Preferences.Set GTokenUsername localplayer\nPreferences.Set GTokenPassword localpass\n" + guest +
+                "UIActionManager.AutoLogin _\nwait 3\n" +
+                "UIActionManager.LogoutWithoutClearing _\nPreferences.Delete GTokenUsername\n" + guest +
+                "UIActionManager.AutoLogin _\nwait 1\n" +
+                "Preferences.Delete ActualUsername\n" + guest +
+                "UIActionManager.AutoLogin _\nwait 3\n" +
+                "UIActionManager.LogoutWithoutClearing _\nPreferences.Delete FacebookLogin\n" + guest +
+                "UIActionManager.AutoLogin _\nwait 1\n");
+
+            string[] logins = Each(output, "UIActionManager.AutoLogin");
+            string[] marks = { "LOGIN TO GTOKEN", "LoginActualOperation::Request", "LoginExternalOperation::Request", "LoginGuestOperation::Request" };
+            for (int i = 0; i < marks.Length; i++)
+                for (int j = 0; j < marks.Length; j++)
+                    Assert.True(logins[i].Contains(marks[j]) == (i == j), "AutoLogin " + (i + 1) + ": " + marks[j]);
+        }
+    }
+}
