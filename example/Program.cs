@@ -36,7 +36,8 @@ namespace PrileTia.Example
 			Step(FrameTime);
 			Scenes.LoadingPage.StartLoad();
 
-			if (!StepUntil(delegate { return _loaded; }, 20f))
+			StepUntil(delegate { return _loaded || LoadingPopup.LoadingEnded; }, 20f);
+			if (!_loaded)
 			{
 				Console.WriteLine("loading stopped before AppLoadedEvent");
 				Engine.Quit();

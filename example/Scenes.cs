@@ -76,9 +76,43 @@ namespace PrileTia.Example
 			GameObject loadingPage = new GameObject("LoadingPage");
 			loadingPage.transform.parent = uiRoot.transform;
 			if (_settings.LoadFromBundle)
-				LoadingPage = loadingPage.AddComponent<AppLoader_Bundle>();
+				LoadingPage = BuildBundleLoader(loadingPage);
 			else
 				LoadingPage = loadingPage.AddComponent<AppLoader_Static>();
+		}
+
+		/// <summary>
+		/// The loading page's AppLoader_Bundle with what its prefab holds: texts, download limit, and the delegate
+		/// lists: each opens a popup (LoadingPopup prints it); the update prompts' OK goes on loading with the
+		/// loader's own next step (the video prompt to the bundle check, the bundle prompt to the download).
+		/// </summary>
+		static AppLoader BuildBundleLoader(GameObject page)
+		{
+			AppLoader_Bundle loader = page.AddComponent<AppLoader_Bundle>();
+			LoadingPopup popup = page.AddComponent<LoadingPopup>();
+			loader.MaxDownloadThread = 2;
+			loader.CheckServerText = "Checking server...";
+			loader.ContactServerText = "Contacting server...";
+			loader.LoadingDBText.Add("Loading data");
+			loader.LoadingAssetText.Add("Downloading content");
+			loader.VideoLoadingText.Add("Downloading videos");
+			loader.OnErrorDelegateList.Add(Delegate(loader, popup, "ShowError"));
+			loader.OnServerStateUnknownDelegateList.Add(Delegate(loader, popup, "ShowServerStateUnknown"));
+			loader.OnClientOutdatedDelegateList.Add(Delegate(loader, popup, "ShowClientOutdated"));
+			loader.OnVideoUpdateDelegateList.Add(Delegate(loader, popup, "ShowVideoUpdate"));
+			loader.OnVideoUpdateDelegateList.Add(Delegate(loader, loader, "CheckAssetBundle"));
+			loader.OnBundleUpdateDelegateList.Add(Delegate(loader, popup, "ShowBundleUpdate"));
+			loader.OnBundleUpdateDelegateList.Add(Delegate(loader, loader, "StartDownload"));
+			return loader;
+		}
+
+		static UIEventDelegate Delegate(UINode sender, MonoBehaviour target, string method)
+		{
+			UIEventDelegate call = new UIEventDelegate();
+			call.Sender = sender;
+			call.target = target;
+			call.methodName = method;
+			return call;
 		}
 
 		static void BuildInGame()

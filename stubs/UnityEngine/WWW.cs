@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine), not the real engine: WWW (HTTP GET through HttpClient, run in
 // the background and polled by the frame loop; file: URLs read from disk) and UnityException.
+// PRILETIA_HOSTS ("hostname=host:port,...") maps a URL's host name to another address before fetching, as a
+// device's hosts file would; the URL itself (and the cache kept by it) stays as the game wrote it.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -16,6 +19,7 @@ namespace UnityEngine
     public sealed class WWW : IDisposable
     {
         static readonly HttpClient s_Http = new HttpClient();
+        static Dictionary<string, string> s_Hosts;
 
         readonly string m_Url;
         Task m_Task;
@@ -54,7 +58,8 @@ namespace UnityEngine
             Uri uri;
             if (Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
             {
-                m_Task = Task.Run(() => Download(uri));
+                Uri target = MapHost(uri);
+                m_Task = Task.Run(() => Download(target));
             }
             else if (uri != null && uri.IsFile)
             {
@@ -65,6 +70,39 @@ namespace UnityEngine
                 m_Error = "<url> malformed";
                 m_Finished = true;
             }
+        }
+
+        /// <summary>The URL with its host name replaced by the PRILETIA_HOSTS entry for it, if any.</summary>
+        static Uri MapHost(Uri uri)
+        {
+            if (s_Hosts == null)
+            {
+                Dictionary<string, string> hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                string setting = Environment.GetEnvironmentVariable("PRILETIA_HOSTS");
+                if (!string.IsNullOrEmpty(setting))
+                {
+                    foreach (string pair in setting.Split(','))
+                    {
+                        int eq = pair.IndexOf('=');
+                        if (eq > 0) hosts[pair.Substring(0, eq).Trim()] = pair.Substring(eq + 1).Trim();
+                    }
+                }
+                s_Hosts = hosts;
+            }
+            string address;
+            if (!s_Hosts.TryGetValue(uri.Host, out address)) return uri;
+            UriBuilder builder = new UriBuilder(uri);
+            int colon = address.LastIndexOf(':');
+            if (colon > 0)
+            {
+                builder.Host = address.Substring(0, colon);
+                builder.Port = int.Parse(address.Substring(colon + 1));
+            }
+            else
+            {
+                builder.Host = address;
+            }
+            return builder.Uri;
         }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) { return LoadFromCacheOrDownload(url, version, 0u); }

@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using GameServer;
 using PrileTia.Endgods.UserType;
 using Xunit;
@@ -13,110 +9,33 @@ namespace PrileTia.Tests
     /// <summary>
     /// The client's login chains through its own network layer (WebClientJson, PhotonClient, the chat client), as the
     /// example host runs them in its own process, against the stand-in servers of stubs/GameServer started here on free
-    /// ports (the copy of the Resources folder the host reads gets those ports in its local.game.config).
+    /// ports (ServerTestHost).
     /// </summary>
     public class ServerLoginTests : IDisposable
     {
-        readonly string _resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
-        readonly string _data = Path.Combine(Path.GetTempPath(), "priletia-login-" + Guid.NewGuid().ToString("N"));
-        readonly Server _server;
-
-        public ServerLoginTests()
-        {
-            string root = new DirectoryInfo(AppContext.BaseDirectory).FullName;
-            while (!Directory.Exists(Path.Combine(root, "002_PrileTia", "Resources")))
-                root = Directory.GetParent(root).FullName;
-            Copy(Path.Combine(root, "002_PrileTia", "Resources"), _resources);
-
-            Settings settings = Settings.Load(Path.Combine(root, "stubs", "GameServer", "server.settings.json"));
-            settings.Resources = _resources;
-            int[] ports = FreePorts(5);
-            string configFile = Path.Combine(_resources, "local.game.config.txt");
-            File.WriteAllText(configFile, File.ReadAllText(configFile)
-                .Replace(":" + settings.Ports.Web, ":" + ports[0]).Replace(":" + settings.Ports.Leaderboard, ":" + ports[1])
-                .Replace(":" + settings.Ports.Lobby, ":" + ports[2]).Replace(":" + settings.Ports.Game, ":" + ports[3])
-                .Replace(":" + settings.Ports.Chat, ":" + ports[4]));
-            settings.Ports.Web = ports[0];
-            settings.Ports.Leaderboard = ports[1];
-            settings.Ports.Lobby = ports[2];
-            settings.Ports.Game = ports[3];
-            settings.Ports.Chat = ports[4];
-            settings.GameServerAddress = "127.0.0.1:" + ports[3];
-            _server = new Server(settings);
-            _server.Start();
-        }
+        readonly ServerTestHost _host = new ServerTestHost();
 
         public void Dispose()
         {
-            _server.Stop();
-            Directory.Delete(_resources, true);
-            if (Directory.Exists(_data))
-                Directory.Delete(_data, true);
+            _host.Dispose();
         }
 
-        static int[] FreePorts(int count)
-        {
-            TcpListener[] listeners = new TcpListener[count];
-            for (int i = 0; i < count; i++)
-            {
-                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
-                listeners[i].Start();
-            }
-            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
-            foreach (TcpListener listener in listeners)
-                listener.Stop();
-            return ports;
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
-        /// <summary>Runs the example host with these lines; every run of a test keeps the same data folder (PlayerPrefs).</summary>
         string Run(string input)
         {
-            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
-            info.RedirectStandardInput = true;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            info.UseShellExecute = false;
-            info.Environment["PRILETIA_DATA"] = _data;
-            info.Environment["PRILETIA_RESOURCES"] = _resources;
-            using (Process process = Process.Start(info))
-            {
-                process.ErrorDataReceived += delegate { };
-                process.BeginErrorReadLine();
-                process.StandardInput.Write(input);
-                process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-                return output;
-            }
+            return _host.Run(input);
         }
 
-        /// <summary>The output of one command line, up to the next one.</summary>
         static string After(string output, string command)
         {
-            int start = output.IndexOf("> " + command);
-            Assert.True(start >= 0, "no output for " + command);
-            int end = output.IndexOf("\n> ", start + 2);
-            while (end >= 0 && output.Substring(end + 3).StartsWith("wait"))
-                end = output.IndexOf("\n> ", end + 3);
-            return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
+            return ServerTestHost.After(output, command);
         }
 
         Account OnlyAccount()
         {
-            lock (_server.Sync)
+            lock (_host.Server.Sync)
             {
-                Assert.Single(_server.Accounts);
-                return _server.Accounts.Values.First();
+                Assert.Single(_host.Server.Accounts);
+                return _host.Server.Accounts.Values.First();
             }
         }
 

@@ -1,0 +1,139 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using GameServer;
+using Xunit;
+
+namespace PrileTia.Tests
+{
+    /// <summary>
+    /// The stand-in servers of stubs/GameServer started in the test on free loopback ports, and the example host run
+    /// against them in its own process. The host reads a copy of the client's Resources folder whose local.game.config
+    /// names those ports, and reaches the CDN's host names (ConfigManager's fixed URLs) through PRILETIA_HOSTS, as a
+    /// device's hosts file would. Every run keeps the same data folder (PlayerPrefs, bundle cache, videos).
+    /// </summary>
+    public sealed class ServerTestHost : IDisposable
+    {
+        public readonly string Resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
+        public readonly string Data = Path.Combine(Path.GetTempPath(), "priletia-data-" + Guid.NewGuid().ToString("N"));
+        public readonly Server Server;
+        readonly string _hosts;
+
+        /// <param name="configure">Changes to the server's settings before it starts.</param>
+        public ServerTestHost(Action<Settings> configure = null)
+        {
+            string root = new DirectoryInfo(AppContext.BaseDirectory).FullName;
+            while (!Directory.Exists(Path.Combine(root, "002_PrileTia", "Resources")))
+                root = Directory.GetParent(root).FullName;
+            Copy(Path.Combine(root, "002_PrileTia", "Resources"), Resources);
+
+            Settings settings = Settings.Load(Path.Combine(root, "stubs", "GameServer", "server.settings.json"));
+            int[] ports = FreePorts(5);
+            string configFile = Path.Combine(Resources, "local.game.config.txt");
+            File.WriteAllText(configFile, File.ReadAllText(configFile)
+                .Replace(":" + settings.Ports.Web, ":" + ports[0]).Replace(":" + settings.Ports.Leaderboard, ":" + ports[1])
+                .Replace(":" + settings.Ports.Lobby, ":" + ports[2]).Replace(":" + settings.Ports.Game, ":" + ports[3])
+                .Replace(":" + settings.Ports.Chat, ":" + ports[4]));
+            settings.Ports.Web = ports[0];
+            settings.Ports.Leaderboard = ports[1];
+            settings.Ports.Lobby = ports[2];
+            settings.Ports.Game = ports[3];
+            settings.Ports.Chat = ports[4];
+            settings.GameServerAddress = "127.0.0.1:" + ports[3];
+            _hosts = string.Join(",", new string[] { ConfigManager.S3URL, ConfigManager.CONFIG_URL, ConfigManager.VID_URL }
+                .Select(url => new Uri(url).Host).Distinct().Select(host => host + "=127.0.0.1:" + ports[0]));
+            if (configure != null)
+                configure(settings);
+            Server = new Server(settings);
+            Server.Start();
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+            Directory.Delete(Resources, true);
+            if (Directory.Exists(Data))
+                Directory.Delete(Data, true);
+        }
+
+        /// <summary>Sets a key of the client's local.game.config (in the copy the host reads).</summary>
+        public void SetConfig(string key, string value)
+        {
+            string configFile = Path.Combine(Resources, "local.game.config.txt");
+            string text = File.ReadAllText(configFile);
+            Regex entry = new Regex("^" + key + "=[^;\r\n]*;", RegexOptions.Multiline);
+            Assert.Matches(entry, text);
+            File.WriteAllText(configFile, entry.Replace(text, key + "=" + value + ";"));
+        }
+
+        /// <summary>Runs the example host with these lines; it must end with exit code 0.</summary>
+        public string Run(string input)
+        {
+            int exitCode;
+            string output = Run(input, out exitCode);
+            Assert.True(exitCode == 0, "exit code " + exitCode + ":\n" + output);
+            return output;
+        }
+
+        public string Run(string input, out int exitCode)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            info.UseShellExecute = false;
+            info.Environment["PRILETIA_DATA"] = Data;
+            info.Environment["PRILETIA_RESOURCES"] = Resources;
+            info.Environment["PRILETIA_HOSTS"] = _hosts;
+            using (Process process = Process.Start(info))
+            {
+                process.ErrorDataReceived += delegate { };
+                process.BeginErrorReadLine();
+                process.StandardInput.Write(input);
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                exitCode = process.ExitCode;
+                return output;
+            }
+        }
+
+        /// <summary>The output of one command line, up to the next one.</summary>
+        public static string After(string output, string command)
+        {
+            int start = output.IndexOf("> " + command);
+            Assert.True(start >= 0, "no output for " + command);
+            int end = output.IndexOf("\n> ", start + 2);
+            while (end >= 0 && output.Substring(end + 3).StartsWith("wait"))
+                end = output.IndexOf("\n> ", end + 3);
+            return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
+        }
+
+        static int[] FreePorts(int count)
+        {
+            TcpListener[] listeners = new TcpListener[count];
+            for (int i = 0; i < count; i++)
+            {
+                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
+                listeners[i].Start();
+            }
+            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
+            foreach (TcpListener listener in listeners)
+                listener.Stop();
+            return ports;
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+    }
+}
