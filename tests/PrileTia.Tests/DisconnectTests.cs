@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using GameServer;
@@ -156,43 +154,22 @@ namespace PrileTia.Tests
     }
 
     /// <summary>
-    /// The server stand-in on free ports with a copy of the Resources folder that points the client at them, and
-    /// example hosts run against it, each with its own data folder, fed line by line.
+    /// The stand-in servers (ServerTestHost) and example hosts run against them, each with its own data folder, fed
+    /// line by line.
     /// </summary>
     sealed class DisconnectEnv : IDisposable
     {
-        readonly string _resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
+        readonly ServerTestHost _servers = new ServerTestHost();
         readonly List<Host> _hosts = new List<Host>();
-        public readonly Server Server;
 
-        public DisconnectEnv()
+        public Server Server
         {
-            string root = new DirectoryInfo(AppContext.BaseDirectory).FullName;
-            while (!Directory.Exists(Path.Combine(root, "002_PrileTia", "Resources")))
-                root = Directory.GetParent(root).FullName;
-            Copy(Path.Combine(root, "002_PrileTia", "Resources"), _resources);
-
-            Settings settings = Settings.Load(Path.Combine(root, "stubs", "GameServer", "server.settings.json"));
-            settings.Resources = _resources;
-            int[] ports = FreePorts(5);
-            string configFile = Path.Combine(_resources, "local.game.config.txt");
-            File.WriteAllText(configFile, File.ReadAllText(configFile)
-                .Replace(":" + settings.Ports.Web, ":" + ports[0]).Replace(":" + settings.Ports.Leaderboard, ":" + ports[1])
-                .Replace(":" + settings.Ports.Lobby, ":" + ports[2]).Replace(":" + settings.Ports.Game, ":" + ports[3])
-                .Replace(":" + settings.Ports.Chat, ":" + ports[4]));
-            settings.Ports.Web = ports[0];
-            settings.Ports.Leaderboard = ports[1];
-            settings.Ports.Lobby = ports[2];
-            settings.Ports.Game = ports[3];
-            settings.Ports.Chat = ports[4];
-            settings.GameServerAddress = "127.0.0.1:" + ports[3];
-            Server = new Server(settings);
-            Server.Start();
+            get { return _servers.Server; }
         }
 
         public Host StartHost()
         {
-            Host host = new Host(_resources, Path.Combine(Path.GetTempPath(), "priletia-disc-" + Guid.NewGuid().ToString("N")));
+            Host host = new Host(_servers.Resources, Path.Combine(Path.GetTempPath(), "priletia-disc-" + Guid.NewGuid().ToString("N")));
             _hosts.Add(host);
             return host;
         }
@@ -213,31 +190,7 @@ namespace PrileTia.Tests
         {
             foreach (Host host in _hosts)
                 host.Dispose();
-            Server.Stop();
-            Directory.Delete(_resources, true);
-        }
-
-        static int[] FreePorts(int count)
-        {
-            TcpListener[] listeners = new TcpListener[count];
-            for (int i = 0; i < count; i++)
-            {
-                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
-                listeners[i].Start();
-            }
-            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
-            foreach (TcpListener listener in listeners)
-                listener.Stop();
-            return ports;
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            _servers.Dispose();
         }
 
         /// <summary>An example host process; Run sends lines and returns once it has run them all.</summary>
