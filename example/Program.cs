@@ -36,7 +36,8 @@ namespace PrileTia.Example
 			Step(FrameTime);
 			Scenes.LoadingPage.StartLoad();
 
-			if (!StepUntil(delegate { return _loaded; }, 20f))
+			StepUntil(delegate { return _loaded || LoadingPopup.LoadingEnded; }, 20f);
+			if (!_loaded)
 			{
 				Console.WriteLine("loading stopped before AppLoadedEvent");
 				Engine.Quit();
@@ -44,6 +45,7 @@ namespace PrileTia.Example
 			}
 			Console.WriteLine("AppLoadedEvent");
 			Commands.PrintLoaded();
+			Popups.Register();
 
 			Commands.Run(Console.In);
 			Engine.Quit();
