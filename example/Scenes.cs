@@ -1,6 +1,7 @@
 // The host's part: the objects of the game's two scenes, "Main" and "InGame", with the inspector fields
 // they need, built as Unity would build them from the scene files (the scene files themselves and all art
-// are not part of this project; a prefab the game loads and that is missing comes as a blank placeholder).
+// are not part of this project: the battle's prefabs carry only their view components (BattlePrefabs.cs), and any
+// other prefab the game loads comes as a blank placeholder).
 using PrileTia.Endgods.Net;
 using PrileTia.Endgods.Net.Chat;
 using PrileTia.Endgods.Net.Web;
