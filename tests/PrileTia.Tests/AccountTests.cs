@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -18,91 +15,25 @@ namespace PrileTia.Tests
     /// </summary>
     public class AccountTests : IDisposable
     {
-        readonly string _resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
-        readonly string _data = Path.Combine(Path.GetTempPath(), "priletia-account-" + Guid.NewGuid().ToString("N"));
-        readonly Server _server;
+        readonly ServerTestHost _host = new ServerTestHost();
 
         public AccountTests()
         {
-            string root = new DirectoryInfo(AppContext.BaseDirectory).FullName;
-            while (!Directory.Exists(Path.Combine(root, "002_PrileTia", "Resources")))
-                root = Directory.GetParent(root).FullName;
-            Copy(Path.Combine(root, "002_PrileTia", "Resources"), _resources);
-
-            Settings settings = Settings.Load(Path.Combine(root, "stubs", "GameServer", "server.settings.json"));
-            settings.Resources = _resources;
-            int[] ports = FreePorts(5);
-            string configFile = Path.Combine(_resources, "local.game.config.txt");
-            File.WriteAllText(configFile, File.ReadAllText(configFile)
-                .Replace(":" + settings.Ports.Web, ":" + ports[0]).Replace(":" + settings.Ports.Leaderboard, ":" + ports[1])
-                .Replace(":" + settings.Ports.Lobby, ":" + ports[2]).Replace(":" + settings.Ports.Game, ":" + ports[3])
-                .Replace(":" + settings.Ports.Chat, ":" + ports[4]));
-            settings.Ports.Web = ports[0];
-            settings.Ports.Leaderboard = ports[1];
-            settings.Ports.Lobby = ports[2];
-            settings.Ports.Game = ports[3];
-            settings.Ports.Chat = ports[4];
-            settings.GameServerAddress = "127.0.0.1:" + ports[3];
-            _server = new Server(settings);
-            _server.Start();
+            _host.Environment["PRILETIA_FB_USER"] = "100000000000001";
+            _host.Environment["PRILETIA_FB_TOKEN"] = "local-facebook-token";
+            _host.Environment["PRILETIA_GOPLAY_USER"] = "localplayer";
+            _host.Environment["PRILETIA_GOPLAY_PASSWORD"] = "localpass";
         }
 
         public void Dispose()
         {
-            _server.Stop();
-            Directory.Delete(_resources, true);
-            if (Directory.Exists(_data))
-                Directory.Delete(_data, true);
-        }
-
-        static int[] FreePorts(int count)
-        {
-            TcpListener[] listeners = new TcpListener[count];
-            for (int i = 0; i < count; i++)
-            {
-                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
-                listeners[i].Start();
-            }
-            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
-            foreach (TcpListener listener in listeners)
-                listener.Stop();
-            return ports;
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            _host.Dispose();
         }
 
         /// <summary>Runs the example host with these lines, the sign-in stand-ins set to their local accounts.</summary>
         string Run(string input)
         {
-            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
-            info.RedirectStandardInput = true;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            info.UseShellExecute = false;
-            info.Environment["PRILETIA_DATA"] = _data;
-            info.Environment["PRILETIA_RESOURCES"] = _resources;
-            info.Environment["PRILETIA_FB_USER"] = "100000000000001";
-            info.Environment["PRILETIA_FB_TOKEN"] = "local-facebook-token";
-            info.Environment["PRILETIA_GOPLAY_USER"] = "localplayer";
-            info.Environment["PRILETIA_GOPLAY_PASSWORD"] = "localpass";
-            using (Process process = Process.Start(info))
-            {
-                process.ErrorDataReceived += delegate { };
-                process.BeginErrorReadLine();
-                process.StandardInput.Write(input);
-                process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-                return output;
-            }
+            return _host.Run(input);
         }
 
         /// <summary>The output of each command line that starts so, up to the next line (waits included), in order.</summary>
@@ -125,14 +56,14 @@ namespace PrileTia.Tests
         /// <summary>A message of the result-string repo (31), as the shipped data has it.</summary>
         string ResultString(int id)
         {
-            JArray rows = JArray.Parse(File.ReadAllText(Path.Combine(_resources, "DB", "ResultString.json")));
+            JArray rows = JArray.Parse(File.ReadAllText(Path.Combine(_host.Resources, "DB", "ResultString.json")));
             return (string)rows.First(row => (string)row["id"] == id.ToString())["language"][0]["value"];
         }
 
         Account Find(Func<Account, bool> which)
         {
-            lock (_server.Sync)
-                return _server.Accounts.Values.Single(which);
+            lock (_host.Server.Sync)
+                return _host.Server.Accounts.Values.Single(which);
         }
 
         [Fact]
@@ -173,8 +104,8 @@ namespace PrileTia.Tests
 
             Assert.Equal("1", tester.GTokenId);
             Assert.Null(tester.FbUserId);
-            lock (_server.Sync)
-                Assert.Equal(2, _server.Accounts.Count);
+            lock (_host.Server.Sync)
+                Assert.Equal(2, _host.Server.Accounts.Count);
         }
 
         [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using GameServer;
@@ -18,64 +16,11 @@ namespace PrileTia.Tests
     /// </summary>
     public class PveTests : IDisposable
     {
-        readonly string _resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
-        readonly string _data = Path.Combine(Path.GetTempPath(), "priletia-pve-" + Guid.NewGuid().ToString("N"));
-        readonly Server _server;
-
-        public PveTests()
-        {
-            string root = new DirectoryInfo(AppContext.BaseDirectory).FullName;
-            while (!Directory.Exists(Path.Combine(root, "002_PrileTia", "Resources")))
-                root = Directory.GetParent(root).FullName;
-            Copy(Path.Combine(root, "002_PrileTia", "Resources"), _resources);
-
-            Settings settings = Settings.Load(Path.Combine(root, "stubs", "GameServer", "server.settings.json"));
-            settings.Resources = _resources;
-            int[] ports = FreePorts(5);
-            string configFile = Path.Combine(_resources, "local.game.config.txt");
-            File.WriteAllText(configFile, File.ReadAllText(configFile)
-                .Replace(":" + settings.Ports.Web, ":" + ports[0]).Replace(":" + settings.Ports.Leaderboard, ":" + ports[1])
-                .Replace(":" + settings.Ports.Lobby, ":" + ports[2]).Replace(":" + settings.Ports.Game, ":" + ports[3])
-                .Replace(":" + settings.Ports.Chat, ":" + ports[4]));
-            settings.Ports.Web = ports[0];
-            settings.Ports.Leaderboard = ports[1];
-            settings.Ports.Lobby = ports[2];
-            settings.Ports.Game = ports[3];
-            settings.Ports.Chat = ports[4];
-            settings.GameServerAddress = "127.0.0.1:" + ports[3];
-            _server = new Server(settings);
-            _server.Start();
-        }
+        readonly ServerTestHost _host = new ServerTestHost();
 
         public void Dispose()
         {
-            _server.Stop();
-            Directory.Delete(_resources, true);
-            if (Directory.Exists(_data))
-                Directory.Delete(_data, true);
-        }
-
-        static int[] FreePorts(int count)
-        {
-            TcpListener[] listeners = new TcpListener[count];
-            for (int i = 0; i < count; i++)
-            {
-                listeners[i] = new TcpListener(IPAddress.Loopback, 0);
-                listeners[i].Start();
-            }
-            int[] ports = listeners.Select(l => ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
-            foreach (TcpListener listener in listeners)
-                listener.Stop();
-            return ports;
-        }
-
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            _host.Dispose();
         }
 
         /// <summary>
@@ -90,8 +35,8 @@ namespace PrileTia.Tests
             info.RedirectStandardOutput = true;
             info.RedirectStandardError = true;
             info.UseShellExecute = false;
-            info.Environment["PRILETIA_DATA"] = _data;
-            info.Environment["PRILETIA_RESOURCES"] = _resources;
+            info.Environment["PRILETIA_DATA"] = _host.Data;
+            info.Environment["PRILETIA_RESOURCES"] = _host.Resources;
             StringBuilder output = new StringBuilder();
             using (Process process = Process.Start(info))
             {
@@ -186,9 +131,9 @@ namespace PrileTia.Tests
             Assert.Contains("\"comparebool\":false", After(output, "UIActionManager.CanJoinGame"));
             Assert.DoesNotContain("Exception", output);
 
-            lock (_server.Sync)
+            lock (_host.Server.Sync)
             {
-                GameServer.Account account = _server.Accounts.Values.Single();
+                GameServer.Account account = _host.Server.Accounts.Values.Single();
                 Assert.Equal(1, account.History.CompletedHeavenStage["1"]);
                 // The level's first-time reward (Level.json, stage 1: exp 100).
                 Assert.Equal(100, account.History.HeavenExp);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,8 @@ namespace PrileTia.Tests
         public readonly string Resources = Path.Combine(Path.GetTempPath(), "priletia-res-" + Guid.NewGuid().ToString("N"));
         public readonly string Data = Path.Combine(Path.GetTempPath(), "priletia-data-" + Guid.NewGuid().ToString("N"));
         public readonly Server Server;
+        /// <summary>More settings for the host process (e.g. the sign-in stand-ins' accounts).</summary>
+        public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
         readonly string _hosts;
 
         /// <param name="configure">Changes to the server's settings before it starts.</param>
@@ -89,6 +92,8 @@ namespace PrileTia.Tests
             info.Environment["PRILETIA_DATA"] = Data;
             info.Environment["PRILETIA_RESOURCES"] = Resources;
             info.Environment["PRILETIA_HOSTS"] = _hosts;
+            foreach (KeyValuePair<string, string> setting in Environment)
+                info.Environment[setting.Key] = setting.Value;
             using (Process process = Process.Start(info))
             {
                 process.ErrorDataReceived += delegate { };
