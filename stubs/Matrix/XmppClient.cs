@@ -447,8 +447,9 @@ namespace Matrix.Xmpp.Client
 		#endregion Connection
 	}
 
-	/// <summary>The field escaping of the line protocol described at the top of this file.</summary>
-	internal static class Wire
+	/// <summary>The field escaping of the line protocol described at the top of this file (the chat server stand-in
+	/// uses it too).</summary>
+	public static class Wire
 	{
 		public static string Encode(params string[] fields)
 		{

@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Matrix.Xmpp.Client;
 
 namespace GameServer.Chat
 {
@@ -152,7 +153,7 @@ namespace GameServer.Chat
 				string line;
 				while ((line = reader.ReadLine()) != null)
 				{
-					string[] f = Decode(line);
+					string[] f = Wire.Decode(line);
 					if (f.Length == 0)
 					{
 						continue;
@@ -224,7 +225,7 @@ namespace GameServer.Chat
 			}
 			try
 			{
-				session.Writer.Write(Encode(fields) + "\n");
+				session.Writer.Write(Wire.Encode(fields) + "\n");
 				session.Writer.Flush();
 			}
 			catch (Exception)
@@ -411,7 +412,7 @@ namespace GameServer.Chat
 			}
 			foreach (string line in s.Account.Stored)
 			{
-				Send(s, Decode(line));
+				Send(s, Wire.Decode(line));
 			}
 			s.Account.Stored.Clear();
 		}
@@ -610,7 +611,7 @@ namespace GameServer.Chat
 			}
 			else if (type == "chat")
 			{
-				AccountOf(to).Stored.Add(Encode("MSG", type, s.Full, subject, body, Stamp()));
+				AccountOf(to).Stored.Add(Wire.Encode("MSG", type, s.Full, subject, body, Stamp()));
 			}
 		}
 
@@ -697,7 +698,7 @@ namespace GameServer.Chat
 			}
 			else
 			{
-				AccountOf(jid).Stored.Add(Encode(fields));
+				AccountOf(jid).Stored.Add(Wire.Encode(fields));
 			}
 		}
 
@@ -762,79 +763,6 @@ namespace GameServer.Chat
 			return DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
 		}
 
-		/// <summary>Fields joined by spaces; '\' "\\", space "\s", LF "\n", CR "\r", empty "\-", null "\0".</summary>
-		private static string Encode(params string[] fields)
-		{
-			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < fields.Length; i++)
-			{
-				if (i > 0)
-				{
-					sb.Append(' ');
-				}
-				string field = fields[i];
-				if (field == null)
-				{
-					sb.Append("\\0");
-					continue;
-				}
-				if (field.Length == 0)
-				{
-					sb.Append("\\-");
-					continue;
-				}
-				foreach (char c in field)
-				{
-					switch (c)
-					{
-					case '\\': sb.Append("\\\\"); break;
-					case ' ': sb.Append("\\s"); break;
-					case '\n': sb.Append("\\n"); break;
-					case '\r': sb.Append("\\r"); break;
-					default: sb.Append(c); break;
-					}
-				}
-			}
-			return sb.ToString();
-		}
-
-		private static string[] Decode(string line)
-		{
-			string[] parts = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < parts.Length; i++)
-			{
-				string part = parts[i];
-				if (part == "\\0")
-				{
-					parts[i] = null;
-					continue;
-				}
-				if (part == "\\-")
-				{
-					parts[i] = "";
-					continue;
-				}
-				StringBuilder sb = new StringBuilder();
-				for (int j = 0; j < part.Length; j++)
-				{
-					char c = part[j];
-					if (c == '\\' && j + 1 < part.Length)
-					{
-						j++;
-						switch (part[j])
-						{
-						case 's': c = ' '; break;
-						case 'n': c = '\n'; break;
-						case 'r': c = '\r'; break;
-						default: c = part[j]; break;
-						}
-					}
-					sb.Append(c);
-				}
-				parts[i] = sb.ToString();
-			}
-			return parts;
-		}
 		#endregion Helpers
 	}
 }
