@@ -133,7 +133,11 @@ namespace PrileTia.Example
 					return array.Select(item => (DATASET)FromJson(item)).ToList();
 				return array.Select(item => (string)item).ToList();
 			}
-			return ((JValue)token).Value;
+			object value = ((JValue)token).Value;
+			// A whole number that fits is an int, as the UI's rows hold their ids.
+			if (value is long && (long)value >= int.MinValue && (long)value <= int.MaxValue)
+				return (int)(long)value;
+			return value;
 		}
 
 		static List<string> Split(string line)
@@ -181,11 +185,32 @@ namespace PrileTia.Example
 				settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
 				settings.Error = delegate(object sender, Newtonsoft.Json.Serialization.ErrorEventArgs e) { e.ErrorContext.Handled = true; };
 				settings.MaxDepth = 6;
+				settings.Converters.Add(new DelegateName());
 				return JsonConvert.SerializeObject(value, settings);
 			}
 			catch (Exception)
 			{
 				return value.ToString();
+			}
+		}
+
+		/// <summary>A delegate (a callback kept in a DATASET) is printed as its method's name.</summary>
+		class DelegateName : JsonConverter
+		{
+			public override bool CanConvert(Type objectType)
+			{
+				return typeof(Delegate).IsAssignableFrom(objectType);
+			}
+
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+			{
+				MethodInfo method = ((Delegate)value).Method;
+				writer.WriteValue(method.DeclaringType.Name + "." + method.Name);
+			}
+
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+			{
+				throw new NotSupportedException();
 			}
 		}
 	}
