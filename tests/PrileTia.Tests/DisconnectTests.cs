@@ -30,7 +30,7 @@ namespace PrileTia.Tests
         [Fact]
         public void ServerStoppedMidSession_ClientShowsTheRetryAndLogsInAgainOnceItIsBack()
         {
-            DisconnectEnv.Host host = _env.StartHost();
+            ServerTestHost.Host host = _env.StartHost();
             host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n");
             long uid = _env.OnlyAccount().UId;
 
@@ -62,8 +62,8 @@ namespace PrileTia.Tests
                 account.Password = "secret1";
             }
             const string login = "APIManager.Login {\"username\":\"tester1\",\"password\":\"secret1\"}\n";
-            DisconnectEnv.Host first = _env.StartHost();
-            DisconnectEnv.Host second = _env.StartHost();
+            ServerTestHost.Host first = _env.StartHost();
+            ServerTestHost.Host second = _env.StartHost();
             first.LogIn(login);
             second.LogIn(login);
 
@@ -84,7 +84,7 @@ namespace PrileTia.Tests
         [Fact]
         public void DataChangedOnTheServer_ClientReReadsOnlyThatPart()
         {
-            DisconnectEnv.Host host = _env.StartHost();
+            ServerTestHost.Host host = _env.StartHost();
             host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n");
 
             int mark = host.Output.Length;
@@ -116,8 +116,8 @@ namespace PrileTia.Tests
         public void ServerGoneForGood_ThreeRetriesOutsideBattle_NoneInBattle_ReloginPushOnlyRaisesItsEvent()
         {
             const string register = "APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n";
-            DisconnectEnv.Host lobby = _env.StartHost();
-            DisconnectEnv.Host battle = _env.StartHost();
+            ServerTestHost.Host lobby = _env.StartHost();
+            ServerTestHost.Host battle = _env.StartHost();
             lobby.LogIn(register);
             long uid = _env.OnlyAccount().UId;
             battle.LogIn(register);
@@ -154,24 +154,20 @@ namespace PrileTia.Tests
     }
 
     /// <summary>
-    /// The stand-in servers (ServerTestHost) and example hosts run against them, each with its own data folder, fed
-    /// line by line.
+    /// The stand-in servers (ServerTestHost) and example hosts run against them.
     /// </summary>
     sealed class DisconnectEnv : IDisposable
     {
         readonly ServerTestHost _servers = new ServerTestHost();
-        readonly List<Host> _hosts = new List<Host>();
 
         public Server Server
         {
             get { return _servers.Server; }
         }
 
-        public Host StartHost()
+        public ServerTestHost.Host StartHost()
         {
-            Host host = new Host(_servers.Resources, Path.Combine(Path.GetTempPath(), "priletia-disc-" + Guid.NewGuid().ToString("N")));
-            _hosts.Add(host);
-            return host;
+            return _servers.StartHost();
         }
 
         public Account OnlyAccount()
@@ -188,97 +184,7 @@ namespace PrileTia.Tests
 
         public void Dispose()
         {
-            foreach (Host host in _hosts)
-                host.Dispose();
             _servers.Dispose();
-        }
-
-        /// <summary>An example host process; Run sends lines and returns once it has run them all.</summary>
-        public sealed class Host : IDisposable
-        {
-            readonly Process _process;
-            readonly string _data;
-            readonly StringBuilder _output = new StringBuilder();
-            int _done;
-            int _sent;
-
-            public Host(string resources, string data)
-            {
-                _data = data;
-                ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
-                info.RedirectStandardInput = true;
-                info.RedirectStandardOutput = true;
-                info.RedirectStandardError = true;
-                info.UseShellExecute = false;
-                info.Environment["PRILETIA_DATA"] = data;
-                info.Environment["PRILETIA_RESOURCES"] = resources;
-                _process = Process.Start(info);
-                _process.ErrorDataReceived += delegate { };
-                _process.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e)
-                {
-                    if (e.Data == null)
-                        return;
-                    lock (_output)
-                    {
-                        _output.Append(e.Data).Append('\n');
-                        if (e.Data == "> wait 0")
-                            _done++;
-                    }
-                };
-                _process.BeginErrorReadLine();
-                _process.BeginOutputReadLine();
-            }
-
-            public string Output
-            {
-                get { lock (_output) return _output.ToString(); }
-            }
-
-            public void Run(string lines)
-            {
-                Send(lines);
-                Join();
-            }
-
-            /// <summary>Runs the login line, then frames until the player is logged in and a little more.</summary>
-            public void LogIn(string line)
-            {
-                Run(line);
-                for (int i = 0; i < 120 && !Output.Contains("DONE LOGIN"); i++)
-                    Run("wait 0.5\n");
-                Assert.Contains("DONE LOGIN", Output);
-                Run("wait 2\n");
-            }
-
-            public void Send(string lines)
-            {
-                _sent++;
-                _process.StandardInput.Write(lines + "wait 0\n");
-                _process.StandardInput.Flush();
-            }
-
-            public void Join()
-            {
-                DateTime end = DateTime.UtcNow.AddSeconds(90);
-                while (DateTime.UtcNow < end)
-                {
-                    lock (_output)
-                        if (_done >= _sent)
-                            return;
-                    Thread.Sleep(50);
-                }
-                Assert.Fail("the host did not run its lines in time:\n" + Output);
-            }
-
-            public void Dispose()
-            {
-                _process.StandardInput.Close();
-                if (!_process.WaitForExit(20000))
-                    _process.Kill();
-                _process.Dispose();
-                if (Directory.Exists(_data))
-                    Directory.Delete(_data, true);
-            }
         }
     }
 }

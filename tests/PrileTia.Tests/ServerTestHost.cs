@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using GameServer;
 using Xunit;
 
@@ -25,6 +27,7 @@ namespace PrileTia.Tests
         /// <summary>More settings for the host process (e.g. the sign-in stand-ins' accounts).</summary>
         public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
         readonly string _hosts;
+        readonly List<Host> _started = new List<Host>();
 
         /// <param name="configure">Changes to the server's settings before it starts.</param>
         public ServerTestHost(Action<Settings> configure = null)
@@ -57,6 +60,8 @@ namespace PrileTia.Tests
 
         public void Dispose()
         {
+            foreach (Host host in _started)
+                host.Dispose();
             Server.Stop();
             Directory.Delete(Resources, true);
             if (Directory.Exists(Data))
@@ -107,6 +112,14 @@ namespace PrileTia.Tests
             }
         }
 
+        /// <summary>Starts an example host against these servers, with its own data folder, fed line by line.</summary>
+        public Host StartHost()
+        {
+            Host host = new Host(Resources, _hosts, Path.Combine(Path.GetTempPath(), "priletia-host-" + Guid.NewGuid().ToString("N")));
+            _started.Add(host);
+            return host;
+        }
+
         /// <summary>The output of one command line, up to the next one.</summary>
         public static string After(string output, string command)
         {
@@ -139,6 +152,95 @@ namespace PrileTia.Tests
                 File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
             foreach (string dir in Directory.GetDirectories(from))
                 Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        /// <summary>An example host process; Run sends lines and returns once it has run them all.</summary>
+        public sealed class Host : IDisposable
+        {
+            readonly Process _process;
+            readonly string _data;
+            readonly StringBuilder _output = new StringBuilder();
+            int _done;
+            int _sent;
+
+            public Host(string resources, string hosts, string data)
+            {
+                _data = data;
+                ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
+                info.RedirectStandardInput = true;
+                info.RedirectStandardOutput = true;
+                info.RedirectStandardError = true;
+                info.UseShellExecute = false;
+                info.Environment["PRILETIA_DATA"] = data;
+                info.Environment["PRILETIA_RESOURCES"] = resources;
+                info.Environment["PRILETIA_HOSTS"] = hosts;
+                _process = Process.Start(info);
+                _process.ErrorDataReceived += delegate { };
+                _process.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e)
+                {
+                    if (e.Data == null)
+                        return;
+                    lock (_output)
+                    {
+                        _output.Append(e.Data).Append('\n');
+                        if (e.Data == "> wait 0")
+                            _done++;
+                    }
+                };
+                _process.BeginErrorReadLine();
+                _process.BeginOutputReadLine();
+            }
+
+            public string Output
+            {
+                get { lock (_output) return _output.ToString(); }
+            }
+
+            public void Run(string lines)
+            {
+                Send(lines);
+                Join();
+            }
+
+            /// <summary>Runs the login line, then frames until the player is logged in and a little more.</summary>
+            public void LogIn(string line)
+            {
+                Run(line);
+                for (int i = 0; i < 120 && !Output.Contains("DONE LOGIN"); i++)
+                    Run("wait 0.5\n");
+                Assert.Contains("DONE LOGIN", Output);
+                Run("wait 2\n");
+            }
+
+            public void Send(string lines)
+            {
+                _sent++;
+                _process.StandardInput.Write(lines + "wait 0\n");
+                _process.StandardInput.Flush();
+            }
+
+            public void Join()
+            {
+                DateTime end = DateTime.UtcNow.AddSeconds(90);
+                while (DateTime.UtcNow < end)
+                {
+                    lock (_output)
+                        if (_done >= _sent)
+                            return;
+                    Thread.Sleep(50);
+                }
+                Assert.Fail("the host did not run its lines in time:\n" + Output);
+            }
+
+            public void Dispose()
+            {
+                _process.StandardInput.Close();
+                if (!_process.WaitForExit(20000))
+                    _process.Kill();
+                _process.Dispose();
+                if (Directory.Exists(_data))
+                    Directory.Delete(_data, true);
+            }
         }
     }
 }
