@@ -120,6 +120,21 @@ namespace PrileTia.Tests
             return host;
         }
 
+        /// <summary>Starts an example host and logs it in as a new guest of that nickname.</summary>
+        public Host Guest(string nickname)
+        {
+            Host host = StartHost();
+            host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"" + nickname + "\"}\n");
+            return host;
+        }
+
+        /// <summary>The id of the one account of that nickname.</summary>
+        public long UId(string nickname)
+        {
+            lock (Server.Sync)
+                return Server.Accounts.Values.Single(a => a.Profile.Nickname == nickname).UId;
+        }
+
         /// <summary>The output of one command line, up to the next one.</summary>
         public static string After(string output, string command)
         {
