@@ -256,6 +256,7 @@ namespace GameServer
 				{
 					unlocked.Add(id);
 				}
+				UnlockHeroes(a);
 				break;
 			case ItemType.SKIN:
 				if (!a.Game.HeroSkinCollected.Contains(id))
@@ -309,6 +310,25 @@ namespace GameServer
 					{
 						GiveItem(a, ItemType.PORTRAIT, portrait);
 					}
+				}
+			}
+			UnlockHeroes(a);
+		}
+
+		/// <summary>
+		/// Unlocks each hero whose unlock conditions the account now fulfils (its faction level and
+		/// the heroes it owns). Called where levels and owned heroes change; those callers push GAMEINFO.
+		/// </summary>
+		public void UnlockHeroes(Account a)
+		{
+			foreach (HeroUnlockConditions condition in Data.UnlockConditions.Values)
+			{
+				List<int> unlocked = Data.HeroFaction(condition.HeroId) == Faction.HELL ? a.Game.HellHeroesUnlocked : a.Game.HeavenHeroesUnlocked;
+				HeroUnlockConditions progress = null;
+				if (!unlocked.Contains(condition.HeroId) && HeroUnlockConditions.HasFulfill_ReqPlayerLevelInfo(condition, ref progress, a.History, a.Game)
+					&& HeroUnlockConditions.HasFulfill_ReqHeroInfo(condition, ref progress, a.Game))
+				{
+					unlocked.Add(condition.HeroId);
 				}
 			}
 		}
