@@ -36,23 +36,6 @@ namespace PrileTia.Tests
             return _host.Run(input);
         }
 
-        /// <summary>The output of each command line that starts so, up to the next line (waits included), in order.</summary>
-        static string[] Each(string output, string command)
-        {
-            string[] parts = output.Split(new string[] { "\n> " }, StringSplitOptions.None);
-            List<string> found = new List<string>();
-            for (int i = 0; i < parts.Length; i++)
-            {
-                if (!parts[i].StartsWith(command))
-                    continue;
-                string text = parts[i];
-                for (int j = i + 1; j < parts.Length && parts[j].StartsWith("wait"); j++)
-                    text += "\n> " + parts[j];
-                found.Add(text);
-            }
-            return found.ToArray();
-        }
-
         /// <summary>A message of the result-string repo (31), as the shipped data has it.</summary>
         string ResultString(int id)
         {
@@ -85,20 +68,20 @@ namespace PrileTia.Tests
 
             Account gtoken = Find(a => a.Email == "n@example.org");
             Account tester = Find(a => a.Username == "tester1");
-            string[] gtokenLogins = Each(output, "APIManager.LoginGToken");
+            string[] gtokenLogins = ServerTestHost.Each(output, "APIManager.LoginGToken");
             Assert.Contains("GTOKEN REGISTER SUCCESS : newgp", output);
             Assert.Contains("callback APIManager.LoginGToken {\"comparebool\":true", gtokenLogins[0]);
             Assert.Contains("GetAccountInfoResult::SUCCESS " + gtoken.UId, gtokenLogins[0]);
             Assert.Contains("BindGTokenOperation::Request", gtokenLogins[1]);
             Assert.Contains("callback APIManager.LoginGToken {\"comparebool\":true", gtokenLogins[1]);
-            Assert.Contains("callback GameClientMgr.BindExternal Completed", Each(output, "GameClientMgr.BindExternal")[0]);
+            Assert.Contains("callback GameClientMgr.BindExternal Completed", ServerTestHost.Each(output, "GameClientMgr.BindExternal")[0]);
 
-            string[] facebookLogins = Each(output, "UIActionManager.AutoLogin");
+            string[] facebookLogins = ServerTestHost.Each(output, "UIActionManager.AutoLogin");
             Assert.Contains("LoginExternalOperation::Request", facebookLogins[0]);
             Assert.Contains("GetAccountInfoResult::SUCCESS " + tester.UId, facebookLogins[0]);
             Assert.Contains("\"FbUserId\":\"100000000000001\",\"GTokenId\":\"1\"", facebookLogins[0]);
             Assert.Contains("callback UIActionManager.AutoLogin {\"comparebool\":true", facebookLogins[0]);
-            Assert.Contains("callback GameClientMgr.UnbindExternal Completed", Each(output, "GameClientMgr.UnbindExternal")[0]);
+            Assert.Contains("callback GameClientMgr.UnbindExternal Completed", ServerTestHost.Each(output, "GameClientMgr.UnbindExternal")[0]);
             Assert.Contains("LoginAccountResult:USER_IS_NOT_REGISTERED", facebookLogins[1]);
             Assert.Contains("callback UIActionManager.AutoLogin {\"comparebool\":false", facebookLogins[1]);
 
@@ -125,11 +108,11 @@ namespace PrileTia.Tests
             Assert.Contains("callback APIManager.ChangeNickName {\"comparebool\":true", output);
             Assert.Contains("callback UIActionManager.ChangeEmail {\"comparebool\":true", output);
             Assert.Contains("callback UIActionManager.VerifyEmail {\"comparebool\":true", output);
-            string[] passwords = Each(output, "UIActionManager.ChangePassword");
+            string[] passwords = ServerTestHost.Each(output, "UIActionManager.ChangePassword");
             Assert.Contains("callback UIActionManager.ChangePassword {\"comparebool\":false,\"message\":\"" + ResultString(28) + "\"}", passwords[0]);
             Assert.Contains("callback UIActionManager.ChangePassword {\"comparebool\":true", passwords[1]);
             Assert.Contains("callback APIManager.ResetPassword {\"comparebool\":true", output);
-            string[] loginInfo = Each(output, "APIManager.HasLoginInfo");
+            string[] loginInfo = ServerTestHost.Each(output, "APIManager.HasLoginInfo");
             Assert.Contains("= True", loginInfo[0]);
             Assert.Contains("= False", loginInfo[1]);
 
@@ -154,7 +137,7 @@ namespace PrileTia.Tests
                 "APIManager.TranslateResultCodeToString 9 DUPLICATE_EMAIL\n" +
                 "APIManager.TranslateResultCodeToString 2 DUPLICATE_EMAIL\n");
 
-            string[] answers = Each(output, "APIManager.TranslateResultCodeToString");
+            string[] answers = ServerTestHost.Each(output, "APIManager.TranslateResultCodeToString");
             Assert.Contains("= " + ResultString(28), answers[0]);
             Assert.Contains("= " + ResultString(29), answers[1]);
             Assert.Contains("= " + ResultString(4), answers[2]);
@@ -180,7 +163,7 @@ namespace PrileTia.Tests
                 "UIActionManager.LogoutWithoutClearing _\nPreferences.Delete FacebookLogin\n" + guest +
                 "UIActionManager.AutoLogin _\nwait 1\n");
 
-            string[] logins = Each(output, "UIActionManager.AutoLogin");
+            string[] logins = ServerTestHost.Each(output, "UIActionManager.AutoLogin");
             string[] marks = { "LOGIN TO GTOKEN", "LoginActualOperation::Request", "LoginExternalOperation::Request", "LoginGuestOperation::Request" };
             for (int i = 0; i < marks.Length; i++)
                 for (int j = 0; j < marks.Length; j++)

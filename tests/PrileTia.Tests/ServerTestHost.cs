@@ -131,6 +131,23 @@ namespace PrileTia.Tests
             return end < 0 ? output.Substring(start) : output.Substring(start, end - start);
         }
 
+        /// <summary>The output of each command line that starts so, up to the next line (waits included), in order.</summary>
+        public static string[] Each(string output, string command)
+        {
+            string[] parts = output.Split(new string[] { "\n> " }, StringSplitOptions.None);
+            List<string> found = new List<string>();
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (!parts[i].StartsWith(command))
+                    continue;
+                string text = parts[i];
+                for (int j = i + 1; j < parts.Length && parts[j].StartsWith("wait"); j++)
+                    text += "\n> " + parts[j];
+                found.Add(text);
+            }
+            return found.ToArray();
+        }
+
         static int[] FreePorts(int count)
         {
             TcpListener[] listeners = new TcpListener[count];
