@@ -1,4 +1,4 @@
-// The host's part: "presses buttons". Each line names a static handler of the game and its data, invoked as a
+// The host's part: "presses buttons". Each line names a handler of the game and its data, invoked as a
 // prefab's UIEventDelegate would invoke it; what comes back (return values, callback DATASETs, raised UI events)
 // is printed.
 using System;
@@ -37,7 +37,8 @@ namespace PrileTia.Example
 		public static void Run(TextReader input)
 		{
 			string line;
-			while ((line = input.ReadLine()) != null)
+			// Application.Quit (the game's close button) ends the program as it ends the player.
+			while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
 			{
 				line = line.Trim();
 				if (line.Length == 0 || line.StartsWith("#"))
@@ -71,19 +72,40 @@ namespace PrileTia.Example
 			if (type == null)
 				throw new ArgumentException("no type " + typeName);
 			int argCount = words.Count - 1;
-			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Static)
-				.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == argCount)
-				?? type.GetMethods(BindingFlags.Public | BindingFlags.Static)
-				.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= argCount && m.GetParameters().Length >= argCount);
+			MethodInfo method = Find(type, BindingFlags.Static, methodName, argCount);
+			object target = null;
+			if (method == null && typeof(Component).IsAssignableFrom(type))
+			{
+				// A scene object's method, as a button's UIEventDelegate targets it: the first active object of that type.
+				target = UnityEngine.Object.FindObjectOfType(type);
+				method = target == null ? null : Find(type, BindingFlags.Instance, methodName, argCount);
+			}
+			FieldInfo field = method == null && argCount == 0 ? type.GetField(methodName) : null;
+			if (field != null)
+			{
+				Console.WriteLine("= " + Show(field.GetValue(target)));
+				return;
+			}
 			if (method == null)
-				throw new ArgumentException("no static " + typeName + "." + methodName + " taking " + argCount + " arguments");
+				throw new ArgumentException("no " + typeName + "." + methodName + " taking " + argCount + " arguments");
 			ParameterInfo[] parameters = method.GetParameters();
 			object[] values = new object[parameters.Length];
 			for (int i = 0; i < parameters.Length; i++)
 				values[i] = i < argCount ? Convert(words[i + 1], parameters[i].ParameterType, words[0]) : parameters[i].DefaultValue;
-			object result = method.Invoke(null, values);
+			object result = method.Invoke(target, values);
 			if (method.ReturnType != typeof(void))
 				Console.WriteLine("= " + Show(result));
+		}
+
+		/// <summary>A public method of that name taking argCount arguments, else one whose optional parameters make up the rest;
+		/// a property's getter when argCount is 0.</summary>
+		static MethodInfo Find(Type type, BindingFlags binding, string name, int argCount)
+		{
+			MethodInfo[] methods = type.GetMethods(BindingFlags.Public | binding);
+			PropertyInfo property = argCount == 0 ? type.GetProperty(name, BindingFlags.Public | binding) : null;
+			return methods.FirstOrDefault(m => m.Name == name && m.GetParameters().Length == argCount)
+				?? methods.FirstOrDefault(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= argCount && m.GetParameters().Length >= argCount)
+				?? (property != null ? property.GetGetMethod() : null);
 		}
 
 		static object Convert(string word, Type type, string handler)

@@ -4,8 +4,10 @@
 //
 // Lines:
 //   Type.Method arg ...   calls a static method of the game (UIActionManager, APIManager, ...) as a prefab's
-//                         UIEventDelegate would; numbers, true/false, "text" or text, {json} for an object
+//                         UIEventDelegate would, else the method of the scene's object of that type (a button's
+//                         target); numbers, true/false, "text" or text, {json} for an object
 //                         parameter, _ for a callback parameter (its DATASET is printed when it comes)
+//   Type.Member           prints a field's or property's value (static, or of the scene's object of that type)
 //   wait SECONDS          runs frames for that long (the server's answers come in the frame loop)
 //   # ...                 a comment
 using System;
@@ -21,6 +23,8 @@ namespace PrileTia.Example
 		public const float FrameTime = 1f / 30f;
 
 		static bool _loaded;
+		static int _sdkCalls;
+		static int _urls;
 
 		public static int Main(string[] args)
 		{
@@ -53,11 +57,17 @@ namespace PrileTia.Example
 		}
 
 		/// <summary>One frame, with the chat client's incoming events handed to the main thread as Unity's
-		/// XMPP plug-in expects.</summary>
+		/// XMPP plug-in expects; then prints the calls the SDK stand-ins recorded and the addresses given to
+		/// Application.OpenURL since the last frame.</summary>
 		public static void Step(float dt)
 		{
 			Engine.Step(dt);
 			Matrix.Xmpp.Client.XmppClient.Poll();
+			lock (SdkCalls.Log)
+				for (; _sdkCalls < SdkCalls.Log.Count; _sdkCalls++)
+					Console.WriteLine("sdk " + SdkCalls.Log[_sdkCalls]);
+			for (; _urls < Engine.OpenedUrls.Count; _urls++)
+				Console.WriteLine("url " + Engine.OpenedUrls[_urls]);
 		}
 
 		/// <summary>Runs frames for that many seconds, in real time as a device would, so that the servers'
