@@ -74,6 +74,23 @@ namespace PrileTia.Example
 			serverManager.ChatClient = chat;
 			serverManager.ServerTime = serverTime;
 
+			// The tutorial's objects: its commands holding the tutorial's gift, and the shop's hero entry whose listed
+			// hero counts as not bought until the tutorial's buy step (flag 4) is set; the share button's camera, off
+			// until a screenshot is scheduled.
+			UIActionTutorialCommands tutorial = Add<UIActionTutorialCommands>("TutorialCommands");
+			tutorial.TutorialGiftQuantity = 100;
+			tutorial.TutorialGiftMessageID = 205;
+			UIListItem_Hero shopHero = Add<UIListItem_Hero>("ShopHero");
+			shopHero.CheckCollected = true;
+			shopHero.CheckForceBuy = true;
+			shopHero.TutorilForceBuyHeroId.Add(101);
+			Camera shareCamera = Add<Camera>("ShareCamera");
+			shareCamera.enabled = false;
+			shareCamera.gameObject.AddComponent<UIActionTakeScreenshot>();
+			tutorial.transform.parent = uiRoot.transform;
+			shopHero.transform.parent = uiRoot.transform;
+			shareCamera.transform.parent = uiRoot.transform;
+
 			GameObject loadingPage = new GameObject("LoadingPage");
 			loadingPage.transform.parent = uiRoot.transform;
 			if (_settings.LoadFromBundle)
@@ -142,6 +159,8 @@ namespace PrileTia.Example
 			// The battle HUD under the UI root: health and mana bars with their values, the clock, the fade
 			// overlays, the floating damage text and one hero slot per hero of the selected deck.
 			InGameManager inGame = Add<InGameManager>("InGameManager");
+			// In tutorial mode the switch-side step (its event) comes once the player's throne has been hit.
+			inGame.TutorialHealthThreshold = 0.99f;
 			inGame.P1Health = Add<UISlider>("P1Health");
 			inGame.P2Health = Add<UISlider>("P2Health");
 			inGame.P1Mana = Add<UISlider>("P1Mana");
