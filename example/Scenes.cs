@@ -191,7 +191,8 @@ namespace PrileTia.Example
 			foreach (UIBase slot in inGame.HeroItems)
 				slot.transform.parent = uiRoot.transform;
 
-			Inspector.Defaults(Add<ClientBattleManager>("ClientBattleManager"));
+			// The scene offers the replay buttons, so its battle manager records when the player turns recording on.
+			Inspector.Defaults(Add<ClientBattleManager>("ClientBattleManager")).EnableRecording = true;
 			Add<AIManager>("AIManager");
 			SpectatorManager spectatorManager = Add<SpectatorManager>("SpectatorManager");
 			spectatorManager.GameCamGrp = gameCamera;
