@@ -141,22 +141,12 @@ namespace GameServer
 					Photon.Close(old);
 				}
 			}
-			else if (!_spectators.Contains(s))
-			{
-				_spectators.Add(s);
-			}
 			s.Room = this;
 			s.PlayerIndex = index;
-			response = new ClientGameRegisterResponse() { PlayerIndex = index, PlayerDecks = Match.Decks.ToList() };
+			// A spectator is set up as watching from player 0's side.
+			response = new ClientGameRegisterResponse() { PlayerIndex = Math.Max(0, index), PlayerDecks = Match.Decks.ToList() };
 			BattleJoinSucceedEventMsg joined = new BattleJoinSucceedEventMsg() { Success = true, RoomTypeId = Match.RoomTypeId, RoomId = (int)Match.MatchId, PlayerIndex = index };
 			Photon.Later(delegate { Photon.Push(s, ClientEventCode.BattleRoomJoinSucceedEvent, joined); });
-			if (_match != null && _match.Status == MatchStatus.Started)
-			{
-				// Someone arriving in a running battle hears of its start, with the players, as the others did.
-				BattleReadyEventMsg ready = new BattleReadyEventMsg() { Args = new BattleReadyEventArgs() { Players = _match.Players }, PlayerIndex = (byte)Math.Max(0, index),
-					TeamIndex = (byte)Math.Max(0, index) };
-				Photon.Later(delegate { Photon.Push(s, ClientEventCode.BattleReadyEvent, ready); Photon.Push(s, ClientEventCode.BattleStartEvent, new BattleStartEventMsg()); });
-			}
 			if (_match == null && _players[0] != null && _players[1] != null)
 			{
 				CreateMatch();
@@ -223,6 +213,17 @@ namespace GameServer
 			int index = s.PlayerIndex;
 			if (request == ClientRequestCode.GetMatchSyncDataRequest)
 			{
+				if (index < 0 && !_spectators.Contains(s))
+				{
+					// A spectator asks once its battle scene is up; from then on it hears the battle, first of its start,
+					// with the players, if the battle runs already.
+					_spectators.Add(s);
+					if (_match != null && _match.Status == MatchStatus.Started)
+					{
+						Photon.Push(s, ClientEventCode.BattleReadyEvent, new BattleReadyEventMsg() { Args = new BattleReadyEventArgs() { Players = _match.Players } });
+						Photon.Push(s, ClientEventCode.BattleStartEvent, new BattleStartEventMsg());
+					}
+				}
 				response = new BattleSyncRespondMsg() { SyncData = _match != null ? _match.GetMatchSyncData() : new MatchSyncDataArgs() };
 				return ServerResult.SUCCESS;
 			}

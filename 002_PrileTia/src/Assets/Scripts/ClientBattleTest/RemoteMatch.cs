@@ -181,6 +181,16 @@ namespace Assets.Scripts.ClientBattleTest
 				Status = MatchStatus.Started;
 				RaiseEvent(new BattleStartedEventArgs());
 				break;
+			case ClientEventCode.BattleMatchUpdateEvent:
+				// The server's periodic update carries the player's state, which the views read from the player.
+				BattleMatchUpdateEventArgs update = (BattleMatchUpdateEventArgs)photonEvent.Payload;
+				Player player = Players[update.PlayerIndex];
+				player.CurrentHealth = update.Health;
+				player.CurrentMana = update.Mana;
+				player.Cooldown = update.CooldownValues;
+				player.ComboCooldown = update.ComboCooldownValues;
+				RaiseEvent(update);
+				break;
 			case ClientEventCode.BattleHeroSpawnFailedEvent:
 				RaiseEvent(((BattleHeroSpawnedFailedEventMsg)photonEvent.Payload).Args);
 				break;
