@@ -1,5 +1,5 @@
-// The host's part: "presses buttons". Each line names a static handler of the game and its data, invoked as a
-// prefab's UIEventDelegate would invoke it; what comes back (return values, callback DATASETs, raised UI events)
+// The host's part: "presses buttons". Each line names a static handler of the game (or a method of a scene object) and its data,
+// invoked as a prefab's UIEventDelegate would invoke it; what comes back (return values, callback DATASETs, raised UI events)
 // is printed.
 using System;
 using System.Collections.Generic;
@@ -75,13 +75,21 @@ namespace PrileTia.Example
 				.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == argCount)
 				?? type.GetMethods(BindingFlags.Public | BindingFlags.Static)
 				.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Count(p => !p.IsOptional) <= argCount && m.GetParameters().Length >= argCount);
+			object target = null;
 			if (method == null)
-				throw new ArgumentException("no static " + typeName + "." + methodName + " taking " + argCount + " arguments");
+			{
+				// A handler on a scene object (a UIEventDelegate whose target is that object): the class's Instance.
+				PropertyInfo instance = type.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
+				method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == argCount);
+				target = instance != null && method != null ? instance.GetValue(null) : null;
+				if (target == null)
+					throw new ArgumentException("no handler " + typeName + "." + methodName + " taking " + argCount + " arguments");
+			}
 			ParameterInfo[] parameters = method.GetParameters();
 			object[] values = new object[parameters.Length];
 			for (int i = 0; i < parameters.Length; i++)
 				values[i] = i < argCount ? Convert(words[i + 1], parameters[i].ParameterType, words[0]) : parameters[i].DefaultValue;
-			object result = method.Invoke(null, values);
+			object result = method.Invoke(target, values);
 			if (method.ReturnType != typeof(void))
 				Console.WriteLine("= " + Show(result));
 		}
