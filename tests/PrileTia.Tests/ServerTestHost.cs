@@ -175,7 +175,13 @@ namespace PrileTia.Tests
                 info.Environment["PRILETIA_RESOURCES"] = resources;
                 info.Environment["PRILETIA_HOSTS"] = hosts;
                 _process = Process.Start(info);
-                _process.ErrorDataReceived += delegate { };
+                // The game's errors and exceptions (the engine stand-in writes them to stderr) are kept too, marked.
+                _process.ErrorDataReceived += delegate (object sender, DataReceivedEventArgs e)
+                {
+                    if (e.Data != null)
+                        lock (_output)
+                            _output.Append("ERR ").Append(e.Data).Append('\n');
+                };
                 _process.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e)
                 {
                     if (e.Data == null)
