@@ -24,8 +24,7 @@ namespace PrileTia.Tests
             // Other players have fought the boss down to its last 50 points, so one fight of half a minute kills it.
             lock (Env.Server.Sync)
                 Env.Server.Bosses.Single(b => b.BossId == 1).CurHealth = 50;
-            ServerTestHost.Host host = Env.StartHost();
-            host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n");
+            ServerTestHost.Host host = Env.Guest("Tester");
             host.Run("UIActionManager.SetFactionAsHeaven\n" +
                 "UIActionManager.SetSelectedDeck [{\"id\":101},{\"id\":102},{\"id\":201},{\"id\":202}]\n" +
                 "UIActionManager.SetReplayRecording\n" +

@@ -172,8 +172,7 @@ namespace PrileTia.Tests
 
         public Account OnlyAccount()
         {
-            lock (Server.Sync)
-                return Assert.Single(Server.Accounts.Values);
+            return _servers.OnlyAccount();
         }
 
         /// <summary>The last value a handler returned in that output.</summary>

@@ -63,12 +63,6 @@ namespace PrileTia.Tests
             a.Join();
         }
 
-        Account Account(string nickname)
-        {
-            lock (_servers.Server.Sync)
-                return _servers.Server.Accounts.Values.Single(a => a.Profile.Nickname == nickname);
-        }
-
         [Fact]
         public void RandomMatch_LeftThenRejectedThenAcceptedByBoth_PlayedToAResultWithRewards()
         {
@@ -91,8 +85,8 @@ namespace PrileTia.Tests
             bob.Run("wait 2\nUIActionManager.RejectMatch\nwait 1\n");
             alice.Join();
             string aliceOffer = alice.Output.Substring(marks[0]), bobOffer = bob.Output.Substring(marks[1]);
-            Assert.Contains("popup 21 {\"UID\":" + Account("Bob").UId + ",\"nickname\":\"Bob\"", aliceOffer);
-            Assert.Contains("popup 21 {\"UID\":" + Account("Alice").UId + ",\"nickname\":\"Alice\"", bobOffer);
+            Assert.Contains("popup 21 {\"UID\":" + _servers.Account("Bob").UId + ",\"nickname\":\"Bob\"", aliceOffer);
+            Assert.Contains("popup 21 {\"UID\":" + _servers.Account("Alice").UId + ",\"nickname\":\"Alice\"", bobOffer);
             Assert.Contains("callback UIActionManager.JoinGame {\"comparebool\":false,\"message\":\"Your opponent declined the battle.\"}", aliceOffer);
             Assert.Contains("callback UIActionManager.JoinGame {\"comparebool\":false,\"message\":\"You declined the battle.\"}", bobOffer);
 
@@ -117,7 +111,7 @@ namespace PrileTia.Tests
             Assert.Contains("JoinLobbyOperation::RegisterResult:Completed", reward);
             Assert.DoesNotContain("ERR ", aliceMatch + bobMatch);
 
-            Account a = Account("Alice"), b = Account("Bob");
+            Account a = _servers.Account("Alice"), b = _servers.Account("Bob");
             lock (_servers.Server.Sync)
             {
                 // The room's entrance fee (100 gold) is paid by both; the loser gets 20 gold, the winner 100 and a spin.
@@ -135,7 +129,7 @@ namespace PrileTia.Tests
         {
             ServerTestHost.Host[] hosts = Players("Alice", "Bob");
             ServerTestHost.Host alice = hosts[0], bob = hosts[1];
-            long aliceId = Account("Alice").UId, bobId = Account("Bob").UId;
+            long aliceId = _servers.Account("Alice").UId, bobId = _servers.Account("Bob").UId;
             alice.Run("UIActionManager.AddFriend {\"UID\":" + bobId + "} _\nwait 1\n");
             bob.Run("wait 1\nAPIManager.FriendReqAccept {\"UID\":" + aliceId + "}\nwait 2\n");
             alice.Run("wait 1\n");
@@ -160,8 +154,8 @@ namespace PrileTia.Tests
             Assert.DoesNotContain("ERR ", aliceMatch + bobMatch);
             lock (_servers.Server.Sync)
             {
-                Assert.Equal(1, Account("Bob").Wins);
-                Assert.Equal(1000 + 20, Account("Alice").Player.Gold);
+                Assert.Equal(1, _servers.Account("Bob").Wins);
+                Assert.Equal(1000 + 20, _servers.Account("Alice").Player.Gold);
             }
         }
 
@@ -170,7 +164,7 @@ namespace PrileTia.Tests
         {
             ServerTestHost.Host[] hosts = Players("Alice", "Bob", "Carol");
             ServerTestHost.Host alice = hosts[0], bob = hosts[1], carol = hosts[2];
-            long aliceId = Account("Alice").UId, bobId = Account("Bob").UId;
+            long aliceId = _servers.Account("Alice").UId, bobId = _servers.Account("Bob").UId;
             Offered(alice, bob, 1);
             Accepted(alice, bob);
             alice.Run("UIActionManager.InGameSelectHero {\"id\":101}\nUIActionManager.InGameSelectLane {\"id\":1}\nwait 1\n");

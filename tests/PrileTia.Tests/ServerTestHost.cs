@@ -128,11 +128,18 @@ namespace PrileTia.Tests
             return host;
         }
 
-        /// <summary>The id of the one account of that nickname.</summary>
-        public long UId(string nickname)
+        /// <summary>The one account of that nickname.</summary>
+        public Account Account(string nickname)
         {
             lock (Server.Sync)
-                return Server.Accounts.Values.Single(a => a.Profile.Nickname == nickname).UId;
+                return Server.Accounts.Values.Single(a => a.Profile.Nickname == nickname);
+        }
+
+        /// <summary>The server's only account.</summary>
+        public Account OnlyAccount()
+        {
+            lock (Server.Sync)
+                return Assert.Single(Server.Accounts.Values);
         }
 
         /// <summary>The output of one command line, up to the next one.</summary>

@@ -15,11 +15,6 @@ namespace PrileTia.Tests
     {
         const string Register = "APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\nwait 4\n";
 
-        static Account Only(ServerTestHost host)
-        {
-            return Assert.Single(host.Server.Accounts.Values);
-        }
-
         [Fact]
         public void Collection_AvatarSetsTheFaction_PortraitAndSkinOnlyOnceOwned()
         {
@@ -42,7 +37,7 @@ namespace PrileTia.Tests
                 Assert.Contains("= {\"id\":\"1001\",\"heroid\":\"101\"", ServerTestHost.After(output, "UIActionManager.GetHeroSelectedSkin"));
                 lock (host.Server.Sync)
                 {
-                    Account account = Only(host);
+                    Account account = host.OnlyAccount();
                     Assert.Equal(2, account.Profile.AvatarId);
                     Assert.Equal(1, account.Profile.Portrait);
                     Assert.Equal(1001, account.Game.HeavenHeroesPurchased["101"].CurrentSkin);
@@ -85,7 +80,7 @@ namespace PrileTia.Tests
                 Assert.Contains("= [{\"id\":\"102\"", ServerTestHost.After(output, "UIActionManager.LoadDeck"));
                 lock (host.Server.Sync)
                 {
-                    Dictionary<string, Deck> decks = Only(host).Game.HeroesDeck;
+                    Dictionary<string, Deck> decks = host.OnlyAccount().Game.HeroesDeck;
                     Assert.Equal(new[] { "first", "hell", "third" }, decks.Keys.OrderBy(k => k).ToArray());
                     Assert.Equal(new List<int> { 102 }, decks["first"].SelectedHeroes);
                 }
@@ -122,7 +117,7 @@ namespace PrileTia.Tests
                 Assert.Contains("callback GameClientMgr.RemoveFromWishlist Completed", output);
                 lock (host.Server.Sync)
                 {
-                    Account account = Only(host);
+                    Account account = host.OnlyAccount();
                     Assert.Equal(new List<string> { "SKIN:1001" }, account.Wishlist);
                     Assert.Equal(1000, account.Player.Gold);
                     Assert.Equal(100, account.Player.Gem);
@@ -146,7 +141,7 @@ namespace PrileTia.Tests
                 string first = host.Run(Register +
                     "UIActionManager.CanBuyItem {\"id\":\"104\",\"type\":\"3\"}\nUIActionManager.BuyItem {\"id\":\"102\",\"type\":\"3\"} _\nwait 2\n");
                 lock (host.Server.Sync)
-                    Assert.Contains(104, Only(host).Game.HeavenHeroesUnlocked);
+                    Assert.Contains(104, host.OnlyAccount().Game.HeavenHeroesUnlocked);
                 string second = host.Run("UIActionManager.AutoLogin _\nwait 4\nUIActionManager.BuyItem {\"id\":\"104\",\"type\":\"3\"} _\nwait 1\n");
 
                 Assert.Contains("= {\"comparebool\":false,\"message\":\"That hero is not unlocked yet.\"}", ServerTestHost.After(first, "UIActionManager.CanBuyItem"));
@@ -159,7 +154,7 @@ namespace PrileTia.Tests
                 Assert.Contains("callback UIActionManager.BuyItem {\"comparebool\":true", ServerTestHost.After(second, "UIActionManager.BuyItem"));
                 lock (host.Server.Sync)
                 {
-                    Account account = Only(host);
+                    Account account = host.OnlyAccount();
                     Assert.True(account.Game.HeavenHeroesPurchased.ContainsKey("104"));
                     // 102 (250 gold, 250 gems) and 104 (400 gold, 400 gems).
                     Assert.Equal(350, account.Player.Gold);
@@ -190,7 +185,7 @@ namespace PrileTia.Tests
                 lock (host.Server.Sync)
                 {
                     Assert.Equal(50, host.Server.Donations[0].CurrentAmount);
-                    Assert.Equal(950, Only(host).Player.Gold);
+                    Assert.Equal(950, host.OnlyAccount().Player.Gold);
                 }
             }
         }
@@ -200,16 +195,9 @@ namespace PrileTia.Tests
         {
             using (ServerTestHost servers = new ServerTestHost())
             {
-                ServerTestHost.Host sender = servers.StartHost();
-                ServerTestHost.Host receiver = servers.StartHost();
-                sender.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Sender\"}\n");
-                receiver.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Receiver\"}\n");
-                long from, to;
-                lock (servers.Server.Sync)
-                {
-                    from = servers.Server.Accounts.Values.Single(a => a.Profile.Nickname == "Sender").UId;
-                    to = servers.Server.Accounts.Values.Single(a => a.Profile.Nickname == "Receiver").UId;
-                }
+                ServerTestHost.Host sender = servers.Guest("Sender");
+                ServerTestHost.Host receiver = servers.Guest("Receiver");
+                long from = servers.Account("Sender").UId, to = servers.Account("Receiver").UId;
 
                 sender.Run("GameClientMgr.GiftItem " + to + " PORTRAIT 1 _\nwait 1\n");
                 int mark = receiver.Output.Length;
@@ -241,13 +229,9 @@ namespace PrileTia.Tests
         {
             using (ServerTestHost servers = new ServerTestHost())
             {
-                ServerTestHost.Host winner = servers.StartHost();
-                ServerTestHost.Host loser = servers.StartHost();
-                winner.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Winner\"}\n");
-                loser.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Loser\"}\n");
-                Account account;
-                lock (servers.Server.Sync)
-                    account = servers.Server.Accounts.Values.Single(a => a.Profile.Nickname == "Winner");
+                ServerTestHost.Host winner = servers.Guest("Winner");
+                ServerTestHost.Host loser = servers.Guest("Loser");
+                Account account = servers.Account("Winner");
 
                 string room2 = Battle(winner, loser, 2);
                 int gold, gem;

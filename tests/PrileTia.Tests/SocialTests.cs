@@ -34,7 +34,7 @@ namespace PrileTia.Tests
         {
             ServerTestHost.Host alice = _servers.Guest("Alice");
             ServerTestHost.Host bobby = _servers.Guest("Bobby");
-            long a = _servers.UId("Alice"), b = _servers.UId("Bobby");
+            long a = _servers.Account("Alice").UId, b = _servers.Account("Bobby").UId;
             string bob = "{\"UID\":" + b + "}";
 
             alice.Run("UIActionManager.SearchForUser {\"input\":\"Bobby\"} _\nwait 1\n");
@@ -66,7 +66,7 @@ namespace PrileTia.Tests
         {
             ServerTestHost.Host alice = _servers.Guest("Alice");
             ServerTestHost.Host bobby = _servers.Guest("Bobby");
-            long a = _servers.UId("Alice"), b = _servers.UId("Bobby");
+            long a = _servers.Account("Alice").UId, b = _servers.Account("Bobby").UId;
             MakeFriends(alice, a, bobby, b);
 
             alice.Run("UIActionManager.SendChatMessage {\"UID\":" + b + ",\"input\":[\"Hello Bobby\"]} _\n" +
@@ -111,7 +111,7 @@ namespace PrileTia.Tests
         {
             ServerTestHost.Host alice = _servers.Guest("Alice");
             alice.Run("APIManager.CreateTeam {\"teamname\":\"Knights\",\"teammode\":0} _\nwait 1\n");
-            long a = _servers.UId("Alice"), c;
+            long a = _servers.Account("Alice").UId, c;
             int team;
             lock (_servers.Server.Sync)
             {
@@ -154,7 +154,7 @@ namespace PrileTia.Tests
         {
             ServerTestHost.Host alice = _servers.Guest("Alice");
             ServerTestHost.Host bobby = _servers.Guest("Bobby");
-            long a = _servers.UId("Alice"), b = _servers.UId("Bobby");
+            long a = _servers.Account("Alice").UId, b = _servers.Account("Bobby").UId;
 
             alice.Run("APIManager.CreateTeam {\"teamname\":\"Knights\",\"teammode\":0} _\nwait 1\n");
             int team;
@@ -208,7 +208,7 @@ namespace PrileTia.Tests
             string shorter = ServerTestHost.After(output, "UIActionManager.SearchForUser {\"input\":\"Bob\"}");
             Assert.Contains("callback UIActionManager.SearchForUser {\"comparebool\":false,\"message\":\"Search needs at least 4 characters.\"}", shorter);
             Assert.DoesNotContain("SearchUserOperation::Request", empty + shorter);
-            Assert.Contains("callback UIActionManager.SearchForUser {\"comparebool\":true,\"list\":[{\"UID\":\"" + _servers.UId("Bobby") + "\"",
+            Assert.Contains("callback UIActionManager.SearchForUser {\"comparebool\":true,\"list\":[{\"UID\":\"" + _servers.Account("Bobby").UId + "\"",
                 ServerTestHost.After(output, "UIActionManager.SearchForUser {\"input\":\"Bobb\"}"));
         }
 
@@ -237,7 +237,7 @@ namespace PrileTia.Tests
         {
             ServerTestHost.Host alice = _servers.Guest("Alice");
             ServerTestHost.Host bobby = _servers.Guest("Bobby");
-            long a = _servers.UId("Alice"), b = _servers.UId("Bobby");
+            long a = _servers.Account("Alice").UId, b = _servers.Account("Bobby").UId;
             string aliceId = "{\"UID\":" + a + "}", bobbyId = "{\"UID\":" + b + "}";
             const string refused = "{\"comparebool\":false,\"message\":\"Only the leader can do that.\"}";
 

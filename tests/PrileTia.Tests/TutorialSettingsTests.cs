@@ -27,8 +27,7 @@ namespace PrileTia.Tests
         [Fact]
         public void Tutorial_FlagsGiftForcedBuyProgress_SwitchSideStepInACampaignLevel()
         {
-            ServerTestHost.Host host = _host.StartHost();
-            host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n");
+            ServerTestHost.Host host = _host.Guest("Tester");
             host.Run(
                 "UIActionTutorialCommands.SetTutorialFlag 3\n" +
                 "UIActionManager.LogoutWithoutClearing _\n" +
