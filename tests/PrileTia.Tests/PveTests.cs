@@ -30,15 +30,8 @@ namespace PrileTia.Tests
         /// </summary>
         string Play(string setup, string tap, string closing, string endLine, int seconds)
         {
-            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
-            info.RedirectStandardInput = true;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            info.UseShellExecute = false;
-            info.Environment["PRILETIA_DATA"] = _host.Data;
-            info.Environment["PRILETIA_RESOURCES"] = _host.Resources;
             StringBuilder output = new StringBuilder();
-            using (Process process = Process.Start(info))
+            using (Process process = Process.Start(_host.StartInfo(_host.Data)))
             {
                 process.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e) { lock (output) output.AppendLine(e.Data); };
                 process.ErrorDataReceived += delegate { };

@@ -89,17 +89,7 @@ namespace PrileTia.Tests
 
         public string Run(string input, out int exitCode)
         {
-            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
-            info.RedirectStandardInput = true;
-            info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
-            info.UseShellExecute = false;
-            info.Environment["PRILETIA_DATA"] = Data;
-            info.Environment["PRILETIA_RESOURCES"] = Resources;
-            info.Environment["PRILETIA_HOSTS"] = _hosts;
-            foreach (KeyValuePair<string, string> setting in Environment)
-                info.Environment[setting.Key] = setting.Value;
-            using (Process process = Process.Start(info))
+            using (Process process = Process.Start(StartInfo(Data)))
             {
                 process.ErrorDataReceived += delegate { };
                 process.BeginErrorReadLine();
@@ -112,10 +102,27 @@ namespace PrileTia.Tests
             }
         }
 
+        /// <summary>The example host's process against these servers, with that data folder, its input and output redirected.</summary>
+        public ProcessStartInfo StartInfo(string data)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            info.UseShellExecute = false;
+            info.Environment["PRILETIA_DATA"] = data;
+            info.Environment["PRILETIA_RESOURCES"] = Resources;
+            info.Environment["PRILETIA_HOSTS"] = _hosts;
+            foreach (KeyValuePair<string, string> setting in Environment)
+                info.Environment[setting.Key] = setting.Value;
+            return info;
+        }
+
         /// <summary>Starts an example host against these servers, with its own data folder, fed line by line.</summary>
         public Host StartHost()
         {
-            Host host = new Host(Resources, _hosts, Path.Combine(Path.GetTempPath(), "priletia-host-" + Guid.NewGuid().ToString("N")));
+            string data = Path.Combine(Path.GetTempPath(), "priletia-host-" + Guid.NewGuid().ToString("N"));
+            Host host = new Host(StartInfo(data), data);
             _started.Add(host);
             return host;
         }
@@ -202,17 +209,9 @@ namespace PrileTia.Tests
             int _done;
             int _sent;
 
-            public Host(string resources, string hosts, string data)
+            public Host(ProcessStartInfo info, string data)
             {
                 _data = data;
-                ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "PrileTia.Example.dll") + "\"");
-                info.RedirectStandardInput = true;
-                info.RedirectStandardOutput = true;
-                info.RedirectStandardError = true;
-                info.UseShellExecute = false;
-                info.Environment["PRILETIA_DATA"] = data;
-                info.Environment["PRILETIA_RESOURCES"] = resources;
-                info.Environment["PRILETIA_HOSTS"] = hosts;
                 _process = Process.Start(info);
                 // The game's errors and exceptions (the engine stand-in writes them to stderr) are kept too, marked.
                 _process.ErrorDataReceived += delegate (object sender, DataReceivedEventArgs e)
