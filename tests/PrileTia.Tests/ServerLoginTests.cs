@@ -32,11 +32,7 @@ namespace PrileTia.Tests
 
         Account OnlyAccount()
         {
-            lock (_host.Server.Sync)
-            {
-                Assert.Single(_host.Server.Accounts);
-                return _host.Server.Accounts.Values.First();
-            }
+            return _host.OnlyAccount();
         }
 
         [Fact]
