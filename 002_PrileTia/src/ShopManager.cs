@@ -8,8 +8,8 @@ using PrileTia.Endgods.Net.Result;
 using PrileTia.Endgods.UserType;
 
 /// <summary>
-/// The shop's rules and purchases. Heroes, skins and portraits (ZODIAC) are bought with gold and
-/// gems at the prices in their repo rows ("gold", "crystal"), which the server's latest prices
+/// The shop's rules and purchases. Heroes are bought with gems ("crystal"), skins and portraits
+/// (ZODIAC) with gold ("gold"), at the prices in their repo rows, which the server's latest prices
 /// overwrite after login; GOLD and GEM items are in-app purchase offers. Answers carry their
 /// reason as the text of a result code in the shop's API context.
 /// </summary>
@@ -25,7 +25,8 @@ public static class ShopManager
 	#region Checks
 	/// <summary>
 	/// Checks, in order: a known item, not owned yet, unlocked (for a skin: its hero owned), still
-	/// on sale if it is a limited edition, and enough gold and gems. Offers only need to be known.
+	/// on sale if it is a limited edition, and enough gems for a hero or gold for a skin or portrait.
+	/// Offers only need to be known.
 	/// </summary>
 	public static bool CanBuyItem(int itemId, ITEM_TYPE type, ref string msg)
 	{
@@ -274,7 +275,7 @@ public static class ShopManager
 			return ServerResult.INVALID_NO_UNIT_AVAILABLE;
 
 		PlayerInfo player = GameClientMgr.GetMyPlayerInfo();
-		if (player == null || player.Gold < _getPrice(row[0], GoldKey) || player.Gem < _getPrice(row[0], GemKey))
+		if (player == null || (type == ITEM_TYPE.HERO ? player.Gem < _getPrice(row[0], GemKey) : player.Gold < _getPrice(row[0], GoldKey)))
 			return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
 
 		return ServerResult.Success;

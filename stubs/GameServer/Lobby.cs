@@ -431,7 +431,7 @@ namespace GameServer
 			_server.UnitsSold[key] = sold + 1;
 		}
 
-		/// <summary>Buys a hero, skin or portrait at its gold and gem price (both are paid, as the client's shop checks).</summary>
+		/// <summary>Buys a hero at its gem price, a skin or portrait at its gold price (as the client's shop checks).</summary>
 		private ServerResult Buy(Account a, ItemType type, int id)
 		{
 			object[] offer = Offer(type, id);
@@ -448,7 +448,7 @@ namespace GameServer
 			{
 				return ServerResult.INVALID_HERO_NOT_UNLOCKED;
 			}
-			if (!_server.Charge(a, (int)offer[0], (int)offer[1]))
+			if (!(type == ItemType.HERO ? _server.Charge(a, 0, (int)offer[1]) : _server.Charge(a, (int)offer[0], 0)))
 			{
 				return ServerResult.INSUFFICENT_GOLDS_OR_GEMS;
 			}

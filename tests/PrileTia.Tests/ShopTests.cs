@@ -41,9 +41,9 @@ namespace PrileTia.Tests
                     Assert.Equal(2, account.Profile.AvatarId);
                     Assert.Equal(1, account.Profile.Portrait);
                     Assert.Equal(1001, account.Game.HeavenHeroesPurchased["101"].CurrentSkin);
-                    // Portrait 1 (200 gold, 20 gems) and skin 1001 (300 gold, 30 gems).
+                    // Portrait 1 (200 gold) and skin 1001 (300 gold) are paid in gold alone.
                     Assert.Equal(500, account.Player.Gold);
-                    Assert.Equal(50, account.Player.Gem);
+                    Assert.Equal(100, account.Player.Gem);
                 }
             }
         }
@@ -88,17 +88,18 @@ namespace PrileTia.Tests
         }
 
         /// <summary>
-        /// The shop's refusals (owned, locked, too dear) are answered by the client's own checks; an in-app purchase is
-        /// refused by the billing stand-in and a PayPal order that was never made by the server.
+        /// The shop's refusals (owned, locked, too dear) are answered by the client's own checks: a player with gold and no
+        /// gems can't buy a hero (paid in gems) but buys a portrait (paid in gold). An in-app purchase is refused by the
+        /// billing stand-in and a PayPal order that was never made by the server.
         /// </summary>
         [Fact]
         public void Shop_RefusesOwnedLockedAndTooDear_IapRefused_Wishlist()
         {
-            using (ServerTestHost host = new ServerTestHost())
+            using (ServerTestHost host = new ServerTestHost(delegate(Settings s) { s.NewPlayer.Gem = 0; }))
             {
                 string output = host.Run(Register +
                     "UIActionManager.BuyItem {\"id\":\"101\",\"type\":\"3\"} _\nUIActionManager.BuyItem {\"id\":\"103\",\"type\":\"3\"} _\n" +
-                    "UIActionManager.BuyItem {\"id\":\"104\",\"type\":\"3\"} _\n" +
+                    "UIActionManager.BuyItem {\"id\":\"104\",\"type\":\"3\"} _\nUIActionManager.BuyItem {\"id\":\"1\",\"type\":\"5\"} _\nwait 1\n" +
                     "UIActionManager.BuyItem {\"id\":\"1\",\"type\":\"1\"} _\nwait 1\nUIActionManager.VerifyIAPPaypalResult\nwait 1\n" +
                     "GameClientMgr.AddToWishlist HERO 103 _\nwait 1\nGameClientMgr.AddToWishlist HERO 103 _\nwait 1\n" +
                     "GameClientMgr.AddToWishlist SKIN 1001 _\nwait 1\nGameClientMgr.RemoveFromWishlist HERO 103 _\nwait 1\n");
@@ -108,8 +109,9 @@ namespace PrileTia.Tests
                 Assert.Contains("callback UIActionManager.BuyItem {\"comparebool\":false,\"message\":\"That hero is not unlocked yet.\"}", buys[1]);
                 Assert.Contains("callback UIActionManager.BuyItem {\"comparebool\":false,\"message\":\"Not enough gold or gems.\"}", buys[2]);
                 Assert.DoesNotContain("BuyHeroOperation", string.Concat(buys.Take(3)));
-                Assert.Contains("IAPOperation::PurchaseFailed priletia.gold.small", buys[3]);
-                Assert.Contains("callback UIActionManager.BuyItem {\"comparebool\":false", buys[3]);
+                Assert.Contains("callback UIActionManager.BuyItem {\"comparebool\":true", buys[3]);
+                Assert.Contains("IAPOperation::PurchaseFailed priletia.gold.small", buys[4]);
+                Assert.Contains("callback UIActionManager.BuyItem {\"comparebool\":false", buys[4]);
                 Assert.Contains("IAPPaypalVerifyResult: INVALID_ORDERID", output);
                 string[] wishes = ServerTestHost.Each(output, "GameClientMgr.AddToWishlist");
                 Assert.Contains("callback GameClientMgr.AddToWishlist Completed", wishes[0]);
@@ -119,8 +121,8 @@ namespace PrileTia.Tests
                 {
                     Account account = host.OnlyAccount();
                     Assert.Equal(new List<string> { "SKIN:1001" }, account.Wishlist);
-                    Assert.Equal(1000, account.Player.Gold);
-                    Assert.Equal(100, account.Player.Gem);
+                    Assert.Equal(800, account.Player.Gold);
+                    Assert.Equal(0, account.Player.Gem);
                 }
             }
         }
@@ -156,8 +158,8 @@ namespace PrileTia.Tests
                 {
                     Account account = host.OnlyAccount();
                     Assert.True(account.Game.HeavenHeroesPurchased.ContainsKey("104"));
-                    // 102 (250 gold, 250 gems) and 104 (400 gold, 400 gems).
-                    Assert.Equal(350, account.Player.Gold);
+                    // 102 (250 gems) and 104 (400 gems) are paid in gems alone.
+                    Assert.Equal(1000, account.Player.Gold);
                     Assert.Equal(350, account.Player.Gem);
                 }
             }
