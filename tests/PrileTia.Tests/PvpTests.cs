@@ -145,6 +145,7 @@ namespace PrileTia.Tests
 
             string aliceMatch = alice.Output.Substring(aliceMark), bobMatch = bob.Output.Substring(bobMark);
             Assert.Contains("FriendInvitePVPOperation::Request " + bobId + " 1", aliceMatch);
+            Assert.Contains("popup 30 {\"UID\":" + aliceId + ",\"RoomID\":1,\"message\":\"Accept the request from player " + aliceId + "?\"", bobMatch);
             Assert.Contains("JoinFriendPvpOperation::Request " + aliceId + " 1", bobMatch);
             Assert.Contains("callback UIActionManager.JoinGame {\"comparebool\":true}", aliceMatch);
             Assert.Contains("callback UIActionManager.JoinGame {\"comparebool\":true}", bobMatch);

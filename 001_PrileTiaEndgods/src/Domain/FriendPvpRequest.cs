@@ -7,5 +7,11 @@ namespace PrileTia.Endgods.Domain
     {
         public long UId;
         public int RoomTypeId;
+
+        /// <summary>The sender's UId, as the invite popup names the player who sent it.</summary>
+        public override string ToString()
+        {
+            return UId.ToString();
+        }
     }
 }
