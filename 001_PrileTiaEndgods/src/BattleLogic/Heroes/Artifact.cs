@@ -143,10 +143,10 @@ namespace PrileTia.Endgods.BattleLogic.Heroes {
 
         public bool OnHit(IHero attacker, byte attackIndex, HeroSkillStats stats) {
             OnHitEvent?.Invoke(this, attacker, attackIndex, stats);
-            // Immunity blocks the hit unless every flag in stats.Type is also set in
+            // Immunity blocks the hit when every flag in stats.Type is also set in
             // CurrentImmunity. With no immunity flags set, every hit lands. The OnHitEvent above
             // fires either way, even for blocked hits.
-            if (CurrentImmunity != BattleAttackType.None && (CurrentImmunity & stats.Type) != stats.Type) {
+            if (CurrentImmunity != BattleAttackType.None && (CurrentImmunity & stats.Type) == stats.Type) {
                 return false;
             }
             // Damage is added, not subtracted, so the sign of stats.Damage alone decides whether
