@@ -123,11 +123,13 @@ namespace PrileTia.Endgods.BattleLogic {
         public void Ready(int playerIndex) {
             Players[playerIndex].IsReady = true;
 
+            bool allReady;
             lock (_readyPlayersCountLock) {
                 _readyPlayersCount++;
+                allReady = _readyPlayersCount == Players.Count;
             }
 
-            if (_readyPlayersCount == Players.Count) {
+            if (allReady) {
                 // Spawn artifacts
                 var heroStats = _heroesDict[999];
 
