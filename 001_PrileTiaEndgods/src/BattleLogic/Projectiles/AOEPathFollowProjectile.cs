@@ -102,6 +102,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
             _maxLanePos = Utilities.Clamp(_lanePosition + Stats.MaxTravelDist, 0, 1);
             // A MaxHits of zero means unlimited hits.
             _remainingHits = Stats.MaxHits == 0 ? int.MaxValue : Stats.MaxHits;
+            _ignoreList.Clear();
 
             // A lane index of -1 means the owner's current lane and path are used.
             if (laneIndex == -1)
@@ -122,13 +123,12 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
         }
 
         /// <summary>
-        /// Rebuilds the candidate list every step and also clears the ignore list, so heroes
-        /// already hit are not excluded on later steps.
+        /// Rebuilds the candidate list every step, leaving out heroes already hit by this
+        /// projectile.
         /// </summary>
         private void FindTargets()
         {
             _targets.Clear();
-            _ignoreList.Clear();
             for (int i = 0; i < _match.ActiveHeroes.Count; i++)
             {
                 var hero = _match.ActiveHeroes[i];
@@ -154,9 +154,9 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
 
                 if (conditionTypeMet && conditionLaneMet && condition4 && !_ignoreList.Contains(hero))
                 {
-                    // Estimated arrival time passed to PreHit mixes a path-fraction gap with the
-                    // world speed from Stats.
-                    float duration = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition) - LanePosition) / Stats.Speed;
+                    // Estimated arrival time passed to PreHit divides a path-fraction gap by the
+                    // path-fraction speed.
+                    float duration = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition) - LanePosition) / Speed;
 
                     // PreHit is called for every candidate each step, not only for heroes that end
                     // up hit.
@@ -183,14 +183,14 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
             {
                 var hero = _targets[i];
 
-                // A candidate within 5 world units triggers a full area check, and each such
-                // candidate uses one hit, so several close heroes can use several hits in one
-                // step.
+                // The first candidate within 5 world units triggers a full area check, which
+                // uses one hit, so at most one hit is used per step.
                 if ((hero.WorldPosition - WorldPos).Length < 5.0f && _remainingHits > 0)
                 {
                     Detect();
 
                     _remainingHits--;
+                    break;
                 }
             }
         }
