@@ -103,10 +103,12 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
                 // The hit event is raised once per projectile even when no hero was in range.
                 _owner.Match.RaiseProjectileHitEvent(UniqueId, Stats);
                 WantsRemove = true;
+                return;
             }
-            // This also runs on the arrival step; len is at least zero but non-zero while far, and
-            // on arrival the move is harmless since the projectile is already flagged.
-            WorldPos += offset/len*Stats.Speed*deltaTime;
+            // This runs only while not yet arrived, so len is non-zero; the step never passes
+            // the destination.
+            var step = Stats.Speed*deltaTime;
+            WorldPos = step >= len ? _targetLastPost : WorldPos + offset/len*step;
         }
 
         public void Destroy()
