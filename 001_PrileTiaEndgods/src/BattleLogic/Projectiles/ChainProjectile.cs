@@ -151,7 +151,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
             Vector3D diff = _targetLastPost - WorldPos;
             float length = diff.Length;
             float velocityModifierOverDeltaTime = Stats.Speed * deltaTime;
-            WorldPos += diff.Unit() * velocityModifierOverDeltaTime;
+            WorldPos += diff.Unit() * Math.Min(velocityModifierOverDeltaTime, length);
 
             // The distance is measured before the move this step, so a hit registers one step
             // after entering the radius.
