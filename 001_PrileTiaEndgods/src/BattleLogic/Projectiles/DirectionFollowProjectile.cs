@@ -88,8 +88,8 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
 
                 var condition1i = skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
                 var condition2i = hero == Owner && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
-                var condition3i = hero.PlayerIndex == Owner.PlayerIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
-                var condition4i = hero.TeamIndex == Owner.TeamIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
+                var condition3i = hero != Owner && hero.PlayerIndex == Owner.PlayerIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
+                var condition4i = hero != Owner && hero.TeamIndex == Owner.TeamIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
                 var condition5i = hero.TeamIndex != Owner.TeamIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
 
                 var condition1 = skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
