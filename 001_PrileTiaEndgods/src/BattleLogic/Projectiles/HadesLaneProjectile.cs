@@ -39,7 +39,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
         public uint UniqueId { get; private set; }
         public int TeamIndex { get; set; }
         public int PlayerIndex { get; set; }
-        public int LaneIndex { get; set; }
+        public int LaneIndex { get { return _laneIndex; } set { _laneIndex = value; } }
         public float LanePosition
         { get { return _lanePosition; } }
         public float Speed { get; set; }
@@ -99,9 +99,9 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
 
             if (!teamCheck || !laneCheck || !invisibilityCheck) return false;
 
-            // Both collision radii are subtracted as squares from the squared distance before
+            // The hero's collision radius is subtracted as a square from the squared distance before
             // comparing with the squared projectile radius.
-            var rangeCheck = (other.WorldPosition - WorldPos).LengthSquare - Stats.CollisionRadius*Stats.CollisionRadius - other.Stats.CollisionRadius*other.Stats.CollisionRadius <= _rangeSquared;
+            var rangeCheck = (other.WorldPosition - WorldPos).LengthSquare - other.Stats.CollisionRadius*other.Stats.CollisionRadius <= _rangeSquared;
 
             return teamCheck && laneCheck && invisibilityCheck && rangeCheck;
         }
