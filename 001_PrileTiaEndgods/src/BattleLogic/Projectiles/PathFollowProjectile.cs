@@ -122,9 +122,9 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
 
                 if (teamCheck && laneCheck && invisibilityCheck && !_ignoreList.Contains(hero))
                 {
-                    // The lag divides a path-fraction difference by the world-unit speed, not by
-                    // the per-fraction Speed used for movement.
-                    float lagTime = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition, 0.01f) - LanePosition) / Stats.Speed;
+                    // The lag divides a path-fraction difference by the per-fraction Speed used
+                    // for movement.
+                    float lagTime = Mathf.Abs(_path.GetPercentageWithPosition(hero.WorldPosition, 0.01f) - LanePosition) / Speed;
                     
                     // Assembling attack
                     hero.PreHit(_owner, _index, _skillStats, lagTime);
