@@ -73,7 +73,7 @@ namespace PrileTia.Endgods.BattleLogic.SkillEffects
                 _target.SpeedMultiplier /= Stats.SpeedMultiplier;
             }
 
-            if (Math.Abs(_target.AttackSpeedMuliplier - _exprectedAttackSpeedMul) < float.Epsilon)
+            if (Math.Abs(_target.AttackSpeedMuliplier - _exprectedAttackSpeedMul) < 0.00001f)
             {
                 _target.AttackSpeedMuliplier /= Stats.AttackSpeedMultiplier;
             }
