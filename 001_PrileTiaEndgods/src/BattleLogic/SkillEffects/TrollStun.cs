@@ -102,7 +102,7 @@ namespace PrileTia.Endgods.BattleLogic.SkillEffects
         public void Simulate(float deltaTime)
         {
             _timePassed += deltaTime;
-            if (_timePassed >= Stats.Delay && _switched == false)
+            if (_timePassed >= Stats.Delay && _switched == false && _target != null)
             {
                 _switched = true;
                 _target.ChangeState(HeroStatus.Stun);
@@ -122,9 +122,9 @@ namespace PrileTia.Endgods.BattleLogic.SkillEffects
             if (_timePassed >= Stats.Duration + Stats.Delay)
             {
                 WantsRemove = true;
-                // This throws if the owner's death has already set the target to null while the
+                // The owner's death may already have set the target to null while the
                 // effect is still being simulated.
-                _target.GotoNextState();
+                _target?.GotoNextState();
             }
         }
 
