@@ -138,7 +138,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             bool canTargetIncognito = other.CurrentInvisibility == BattleAttackType.None || (other.CurrentInvisibility != BattleAttackType.None && (other.CurrentInvisibility & _stats.Type) != _stats.Type);
             // A cosArc of -1 turns the arc test off.
             bool canTargetInArc = cosArc == -1 || Domain.Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition)) >= cosArc;
-            return canTarget && canTargetLane && canTargetIncognito && canTargetInArc && other.CurrentState != HeroStatus.Dead;
+            bool isInRange = (other.WorldPosition - _owner.WorldPosition).LengthSquare -
+                             _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius -
+                             other.Stats.CollisionRadius * other.Stats.CollisionRadius <= rangeSquared;
+            return canTarget && canTargetLane && canTargetIncognito && canTargetInArc && isInRange && other.CurrentState != HeroStatus.Dead;
         }
     }
 }
