@@ -140,10 +140,11 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 isVisible &&
                 !other.WantsRemove)
             {
-                // CosArc of -1 means no cone limit; the dot product uses the raw offset, not a
-                // unit vector, so it grows with distance.
+                // CosArc of -1 means no cone limit; the cosine is scaled by the offset length so the
+                // dot product with the raw offset is compared without dividing.
+                Vector3D offset = other.WorldPosition - _owner.WorldPosition;
                 bool angleCheck = _stats.CosArc == -1 ||
-                                 Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                                 Vector3D.Dot(_owner.Direction, offset) >= _stats.CosArc * (float)Math.Sqrt(offset.LengthSquare);
                 bool distanceCheck = false;
 
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle)
