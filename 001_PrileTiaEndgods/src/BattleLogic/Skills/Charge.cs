@@ -173,7 +173,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             {
                 // Spawns once each time the accumulated travel reaches Range. The counter resets
                 // to zero, so overshoot is dropped.
-                _distFromLastSpawn += _chargeSpeed * deltaTime;
+                _distFromLastSpawn += Stats.ChargeSpeed * deltaTime;
                 if (_distFromLastSpawn >= Stats.Range)
                 {
                     _distFromLastSpawn = 0;
