@@ -96,10 +96,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
 
                                                                   
-            // A CosArc of -1 disables the facing test. The offset is not normalised, so the dot
-            // product grows with distance.
+            // A CosArc of -1 disables the facing test. The offset is normalised, so the dot
+            // product does not depend on distance.
             var isCosArc = _stats.CosArc == -1 ||
-                           Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                           Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
 
             // Heroes whose effect invisibility includes InstantKill cannot be grabbed.
             var canRecieveInstantKill = (other.CurrentEffectInvisibility & BattleSkillEffectType.InstantKill) == 0;
