@@ -53,10 +53,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                     isInRange = distance <= RangeSquared;
                 }
 
-                // The offset is not normalised here, so the arc test scales with distance, unlike
+                // The offset is normalised here, so the arc test does not depend on distance, as in
                 // the base class.
                 var isCosArc = Stats.CosArc == -1 ||
-                                Vector3D.Dot(Owner.Direction, target.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+                                Vector3D.Dot(Owner.Direction, (target.WorldPosition - Owner.WorldPosition).Unit()) >= Stats.CosArc;
 
                 // A target is skipped if it is shielded from Possess or already carries an applied
                 // Possess effect.
