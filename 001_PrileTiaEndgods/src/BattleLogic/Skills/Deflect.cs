@@ -64,9 +64,9 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             _srcStats = heroSkillStats;
             _srcIndex = (byte)index;
             _wantsExecute = true;
-            // The wait is shortened by this skill's cycle length so the reflection can finish
+            // The wait is shortened by this skill's speed-adjusted cycle length so the reflection can finish
             // around the incoming hit's arrival. Example: eta 1.5 with CycleLength 0.5 waits 1.0.
-            _eta = eta - _stats.CycleLength;
+            _eta = eta - _stats.CycleLength / _owner.AttackSpeedMuliplier;
             _etaCheckStartTime = _owner.Match.GetTimeSinceBattleStart();
             Logger.WarnFormat("Deflect Prehit {0}, eta {1}", heroSkillStats.Type, _eta);
 
