@@ -81,13 +81,14 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 Vector3D unitRight = (Vector3D.CrossProduct(other.Direction, new Vector3D(0f, 1f, 0f))).Unit();
                 //直线垂直方向偏移距离
                 float lateral = Math.Abs(v.ScalarProject(unitRight)) - other.Stats.HalfWidth;
-                isRangeOk = longitudinal <= range && lateral < range;
+                float linearRange = (float)Math.Sqrt(range);
+                isRangeOk = longitudinal <= linearRange && lateral < linearRange;
             }
             else
             {
                 float checkDist = (other.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - other.Stats.CollisionRadius * other.Stats.CollisionRadius;
                 // For the circular case, range must already be squared by the caller. For
-                // rectangles, the same value is compared as a plain linear distance.
+                // rectangles, its square root is compared as a plain linear distance.
                 isRangeOk = checkDist <= range;
             }
 
