@@ -77,10 +77,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 bool isStealthOut = !(_stats.Type != BattleAttackType.Unblockable && 
                                       target.CurrentInvisibility != 0) ||
                                     !((target.CurrentInvisibility & _stats.Type) == _stats.Type);
-                // A CosArc of -1 disables the arc check. The direction vector is not normalized,
-                // so the dot product grows with distance.
+                // A CosArc of -1 disables the arc check. Both vectors are normalized, so the dot
+                // product is the cosine of the angle to the target.
                 bool isArcOk = _stats.CosArc == -1f ||
-                               Vector3D.Dot(_owner.Direction, target.WorldPosition - _owner.WorldPosition) >=
+                               Vector3D.Dot(_owner.Direction.Unit(), (target.WorldPosition - _owner.WorldPosition).Unit()) >=
                                _stats.CosArc;
 
                 bool isRangeOk = false;
