@@ -70,10 +70,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 if (!teamFilter || !laneFilter || !invisibleFilter || other.WantsRemove)
                     continue;
 
-                // A CosArc of -1 disables the facing check. The dot product uses the unnormalised
-                // offset, so the test grows with distance and is not a pure angle.
+                // A CosArc of -1 disables the facing check. The dot product uses the normalised
+                // offset, so the test is a pure angle.
                 var angleCheck = _stats.CosArc == -1f ||
-                                 Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >=
+                                 Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >=
                                  _stats.CosArc;
 
                 var rangeCheck = false;
@@ -115,6 +115,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             _useCount++;
             
             var wall = _owner.Match.SpawnHeroById(_owner.PlayerIndex, _stats.SpawnId, _owner.LaneIndex);
+            _wall = wall;
             // ChargeSpeed is used here as the lane offset from the owner at which the wall is
             // placed.
             wall.SetPosition(_owner.LanePosition + _stats.ChargeSpeed);
