@@ -98,8 +98,9 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             if (!teamFilter || !laneFilter || !invisibleFilter || other.WantsRemove)
                 return false;
 
+            var toOther = other.WorldPosition - Owner.WorldPosition;
             var angleCheck = Stats.CosArc == -1f ||
-                             Vector3D.Dot(Owner.Direction, other.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+                             Vector3D.Dot(Owner.Direction, toOther) >= Stats.CosArc * (float)Math.Sqrt(toOther.LengthSquare);
 
 
             var rangeCheck = false;
