@@ -94,7 +94,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 }
 
                 var angleCheck = Stats.CosArc == -1f ||
-                                 Vector3D.Dot(Owner.Direction, other.WorldPosition - Owner.WorldPosition) >=
+                                 Vector3D.Dot(Owner.Direction, (other.WorldPosition - Owner.WorldPosition).Unit()) >=
                                  Stats.CosArc;
 
                 if (teamFilter && laneFilter && invisibleFilter && rangeCheck && angleCheck)
@@ -142,12 +142,14 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
             var idx = _nextHitIndex;
             if (idx < Stats.Hits.Count &&
-                _currentCycleTime > Stats.Hits[_nextHitIndex] * Stats.CycleLength)
+                _currentCycleTime > Stats.Hits[idx] * Stats.CycleLength)
             {
-                // Each due hit fires MaxUses shots in one step, and each shot advances
-                // _nextHitIndex.
+                // Each due hit fires MaxUses shots in one step. Shoot counts its shots in
+                // _nextHitIndex from 0; the index then moves on to the next hit.
+                _nextHitIndex = 0;
                 for (var i = 0; i < Stats.MaxUses; i++)
                     Shoot();
+                _nextHitIndex = idx + 1;
             }
         }
 
