@@ -38,9 +38,9 @@ public class Heal : GenericAttack {
             var allowedSingle = (target.CurrentInvisibility == BattleAttackType.None && Stats.Type != BattleAttackType.Artifact)
                 || (target.CurrentInvisibility != BattleAttackType.None && (target.CurrentInvisibility & Stats.Type) != Stats.Type);
 
-            // A CosArc of -1 turns off the cone test. The dot product uses the raw offset, not a
-            // unit vector, so the result grows with distance.
-            var arcSingle = Stats.CosArc == -1f || Vector3D.Dot(Owner.Direction, target.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+            // A CosArc of -1 turns off the cone test. The dot product uses the unit offset, so the
+            // result does not depend on distance.
+            var arcSingle = Stats.CosArc == -1f || Vector3D.Dot(Owner.Direction, (target.WorldPosition - Owner.WorldPosition).Unit()) >= Stats.CosArc;
 
             var rangeSingle = false;
             if (target.Stats.ShapeType == HeroShapeType.Rectangle) {
