@@ -79,8 +79,9 @@ public class MinionSpawningExtra {
                 // The faction comes from the player's first chosen hero, so ChosenHeroes must not
                 // be empty. Other factions spawn nothing.
                 Faction faction = _match.GetPlayer(_owner.PlayerIndex).ChosenHeroes[0].Faction;
-                if(faction == Faction.HEAVEN) {
-                    // _extra is null when Extra was missing, and this line then throws.
+                if(_extra == null) {
+                    // _extra is null when Extra was missing, and then nothing spawns.
+                } else if(faction == Faction.HEAVEN) {
                     _match.SpawnById(_owner, _index, _stats.SpawnType, _extra.HeavenSpawn);
                 } else if(faction == Faction.HELL) {
                     _match.SpawnById(_owner, _index, _stats.SpawnType, _extra.HellSpawn);
