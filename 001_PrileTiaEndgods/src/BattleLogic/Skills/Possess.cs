@@ -117,6 +117,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
         public void Enter()
         {
             _nextHitIndex = 0;
+            _currentCycleTime = 0;
         }
 
         public void Simulate(float deltaTime)
@@ -168,10 +169,18 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                         }
                     }
 
-                    // A use is counted even when OnHit returns false, yet the stun still follows.
+                    // A use is counted even when OnHit returns false; the stun follows only a hit.
                     _useCount++;
-                    _owner.CurrentInvisibility = BattleAttackType.Undetectable;
-                    _owner.ChangeState(HeroStatus.Stun);
+                    _cooldownStartTime = _match.GetTimeSinceBattleStart();
+                    if (hit)
+                    {
+                        _owner.CurrentInvisibility = BattleAttackType.Undetectable;
+                        _owner.ChangeState(HeroStatus.Stun);
+                    }
+                    else
+                    {
+                        _owner.GotoNextState();
+                    }
                 }
                 else
                 {
