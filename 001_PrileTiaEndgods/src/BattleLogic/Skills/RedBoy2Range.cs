@@ -92,9 +92,9 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
                     correctShape = distSquared <= RangeSquared;
                 }
 
-                // CosArc of -1 turns off the arc test. The offset is not normalised, so the dot
-                // product grows with distance.
-                var correctDirection = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, otherHero.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+                // CosArc of -1 turns off the arc test. The offset is normalised, so the dot
+                // product does not depend on distance.
+                var correctDirection = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, (otherHero.WorldPosition - Owner.WorldPosition).Unit()) >= Stats.CosArc;
 
                 if (sameTeamNotMe && correctLane && correctStealth && correctShape && correctDirection)
                     Targets.Add(otherHero);
@@ -132,10 +132,15 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
             }
 
             // Each hit time is a fraction of CycleLength. Crossing one fires all MaxUses shots in
-            // the same frame, and each Shoot call advances _nextHitIndex.
-            if (_nextHitIndex < Stats.Hits.Count && _currentCycleTime > Stats.Hits[_nextHitIndex] * Stats.CycleLength)
+            // the same frame; Shoot counts its shots in _nextHitIndex from 0, and the index then
+            // moves on to the next hit.
+            var idx = _nextHitIndex;
+            if (idx < Stats.Hits.Count && _currentCycleTime > Stats.Hits[idx] * Stats.CycleLength) {
+                _nextHitIndex = 0;
                 for (var i = 0; i < Stats.MaxUses; i++)
                     Shoot(i);
+                _nextHitIndex = idx + 1;
+            }
         }
 
         protected virtual void Shoot(int i) {
