@@ -77,7 +77,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
 
             var correctDirection = _stats.CosArc == -1 ||
                                    Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >=
-                                   _stats.CosArc;
+                                   _stats.CosArc * System.Math.Sqrt((other.WorldPosition - _owner.WorldPosition).LengthSquare);
 
             return sameTeamNotMe && correctLane && correctStealth && correctShape && correctDirection && other.CurrentState != HeroStatus.Dead;
         }
