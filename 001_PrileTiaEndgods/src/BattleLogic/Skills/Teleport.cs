@@ -82,6 +82,13 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             {
                 targetLane = _owner.CurrentPath;
             }
+            if (targetLane == null)
+            {
+                _owner.CurrentImmunity = _owner.Stats.Immunity;
+                _owner.CurrentEffectInvisibility = _owner.Stats.EffectImmunity;
+                _isTeleporting = false;
+                return;
+            }
 
             _attacker = attacker;
             _oldLanePos = _owner.LanePosition;
@@ -114,6 +121,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             // The use is counted on Enter, not when the hit triggers, so a trigger that never
             // enters the state costs nothing.
             _useCount++;
+            _cooldownStartTime = _match.GetTimeSinceBattleStart();
             _wantsExecute = false;
             _currentCycleTime = 0;
             _nextHitIndex = 0;
