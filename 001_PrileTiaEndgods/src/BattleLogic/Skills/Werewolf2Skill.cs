@@ -64,11 +64,15 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             if (_stats.Extra != null)
             {
                 // Round-trips through JSON to turn the untyped Extra value into the typed class.
-                // If Extra is null, _extra stays null and Enter would then throw.
+                // If Extra is null, the defaults of WerewolfSkillExtraInfo are used instead.
                 _extra = JsonConvert.DeserializeObject<WerewolfSkillExtraInfo>(JsonConvert.SerializeObject(_stats.Extra));
                 _lifeSteal = _extra.LifeSteal;
                 _manaSteal = _extra.ManaSteal;
                 _manaStealAmount = _extra.ManaStealAmount;
+            }
+            else
+            {
+                _extra = new WerewolfSkillExtraInfo();
             }
         }
 
@@ -108,7 +112,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
         private bool IsValidTarget(IHero other)
         {
-            bool isValidTarget =(_stats.TargetType == BattleTargetFilter.Self || other == _owner
+            bool isValidTarget =(other == _owner
                 && _stats.TargetType == BattleTargetFilter.Self
                 || other.PlayerIndex == _owner.PlayerIndex && other.UniqueId != _owner.UniqueId
                 && _stats.TargetType == BattleTargetFilter.Ally
@@ -175,10 +179,12 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 duration *= _stats.Hits[0];
             duration += _currentTransformDelay;
             
-            // Skips re-subscribing and PreHit when the target is the same one handled in the last
-            // Enter, so the death handler is not attached twice.
+            // Skips re-subscribing and PreHit when the target is the same one already subscribed,
+            // so the death handler is not attached twice.
             if (_currentTarget != null && !_currentTarget.Equals(_newTarget))
             {
+                if (_newTarget != null)
+                    _newTarget.OnStateChange -= OnTargetChangeState;
                 _currentTarget.PreHit(_owner, _index, _stats, duration);
                 _currentTarget.OnStateChange += OnTargetChangeState;
                 _newTarget = _currentTarget;
@@ -216,6 +222,11 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                         if (target == null)
                         {
                             _currentReverseTransformDelay = _extra.ReverseTranformDelay;
+                            if (_currentReverseTransformDelay <= 0)
+                            {
+                                _cooldownStartTime = _owner.Match.GetTimeSinceBattleStart();
+                                _owner.GotoNextState();
+                            }
                             return;
                         }
 
@@ -226,6 +237,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
                         _currentTarget = target;
                         _currentTarget.OnStateChange += OnTargetChangeState;
+                        _newTarget = target;
                     }
 
                     _nextHitIndex = 0;
