@@ -84,7 +84,7 @@ public class AIManager : MonoBehaviour
 
     public static Dictionary<int, float> GetPlayerHeroCooldown(int playerIndex)
     {
-        if (playerIndex > 0 && playerIndex < Instance._heroCooldown.Count)
+        if (playerIndex >= 0 && playerIndex < Instance._heroCooldown.Count)
         {
             return Instance._heroCooldown[playerIndex];
         }
@@ -92,7 +92,7 @@ public class AIManager : MonoBehaviour
     }
     public static float GetPlayerHeroCooldown(int playerIndex, int heroId)
     {
-        if (playerIndex > 0 && playerIndex < Instance._heroCooldown.Count 
+        if (playerIndex >= 0 && playerIndex < Instance._heroCooldown.Count 
             && Instance._heroCooldown[playerIndex].ContainsKey(heroId))
         {
             return Instance._heroCooldown[playerIndex][heroId];
