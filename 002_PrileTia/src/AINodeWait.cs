@@ -35,9 +35,9 @@ public class AINodeWait : AINodes
         if (parm.ContainsKey("randomize"))
             Randomize = string.IsNullOrEmpty(parm["randomize"]) ? false : System.Convert.ToBoolean(parm["randomize"]);
 
-        // Clamped once at Init; e.g. value 5, min 1, max 3 gives 3. Without "min" and "max" both
-        // stay 0, so WaitTime becomes 0.
-        WaitTime = Mathf.Clamp(WaitTime, MinWaitTime, MaxWaitTime);
+        // Clamped once at Init; e.g. value 5, min 1, max 3 gives 3. A missing "min" or "max"
+        // leaves that side of WaitTime unbounded.
+        WaitTime = Mathf.Clamp(WaitTime, parm.ContainsKey("min") ? MinWaitTime : WaitTime, parm.ContainsKey("max") ? MaxWaitTime : WaitTime);
     }
 
     public override IEnumerator Execute()
