@@ -188,12 +188,14 @@ public static class AIRepo
                     if (reader.MoveToAttribute("className"))
                     {
                         info.ClassName = reader.Value;
+                        reader.MoveToElement();
                     }
-                    // Iteration resumes from the current attribute. With className present, only
-                    // the attributes after it reach Parm; without it, every attribute does.
+                    // Iteration starts from the element, so every attribute other than className
+                    // reaches Parm.
                     while (reader.MoveToNextAttribute())
                     {
-                        info.Parm[reader.Name] = reader.Value;
+                        if (reader.Name != "className")
+                            info.Parm[reader.Name] = reader.Value;
                     }
                     reader.MoveToElement();
                 }
