@@ -52,8 +52,8 @@ public class AISequence : AINodes {
 		if (parm.ContainsKey("loop")) Loop = string.IsNullOrEmpty(parm["loop"]) ? 0 : System.Convert.ToInt32(parm["loop"]);
 		if (parm.ContainsKey("loopincrement")) LoopIncrement = string.IsNullOrEmpty(parm["loopincrement"]) ? 0 : System.Convert.ToInt32(parm["loopincrement"]);
 		if(parm.ContainsKey("maxloopincrement")) MaxLoopIncrement = string.IsNullOrEmpty(parm["maxloopincrement"]) ? int.MaxValue : System.Convert.ToInt32(parm["maxloopincrement"]);
-		if (parm.ContainsKey("minvarincrement")) MinVarIncrement = string.IsNullOrEmpty(parm["minvarincrement"]) ? int.MaxValue : System.Convert.ToInt32(parm["minvarincrement"]);
-		if (parm.ContainsKey("maxvarincrement")) MaxVarIncrement = string.IsNullOrEmpty(parm["maxvarincrement"]) ? int.MaxValue : System.Convert.ToInt32(parm["maxvarincrement"]);
+		if (parm.ContainsKey("minvarincrement")) MinVarIncrement = string.IsNullOrEmpty(parm["minvarincrement"]) ? 0 : System.Convert.ToInt32(parm["minvarincrement"]);
+		if (parm.ContainsKey("maxvarincrement")) MaxVarIncrement = string.IsNullOrEmpty(parm["maxvarincrement"]) ? 0 : System.Convert.ToInt32(parm["maxvarincrement"]);
 	}
 
 	//---------------------------------------------------------------------------------------------------
