@@ -3284,8 +3284,9 @@ public class APIManager : MonoBehaviour
         }
         DATASET dataset = new DATASET();
         List<LeaderboardEntry> lbEntries = (List<LeaderboardEntry>)obj;
-        // Sorting runs before the result check, so a failed request with a null list throws here.
-        lbEntries.Sort(CompareRank);
+        // Sorting runs before the result check and is skipped when the list is null.
+        if(lbEntries != null)
+            lbEntries.Sort(CompareRank);
         if( result == ServerResult.Success )
         {
             dataset.Add("comparebool", true);
@@ -4395,14 +4396,14 @@ public class APIManager : MonoBehaviour
 		
         DATASET searchDs = new DATASET();
         SearchTeamResponse searchTeamListResponse = (SearchTeamResponse)obj;
-        List<TeamInfo> teams = searchTeamListResponse.TeamList;
+        List<TeamInfo> teams = (searchTeamListResponse != null) ? searchTeamListResponse.TeamList : null;
 		
         if( result == ServerResult.Success )
         {
             searchDs.Add("comparebool", true);
             
             List<DATASET> teamList = new List<DATASET>();
-            for(int i=0;i<teams.Count; i++)
+            for(int i=0;teams != null && i<teams.Count; i++)
             {
                 TeamInfo teamInfo = teams[i];
                 DATASET teamDs = new DATASET();
