@@ -1042,8 +1042,8 @@ public class ClientBattleManager : MonoBehaviour
 							{"heroesspawned",playerStats.HeroesSpawned},
 							{"dmggiven", playerStats.TotalDamageGiven},
 							{"dmgtaken", playerStats.TotalDamageTaken},
-							{"herodmgtaken", playerStats.TotalHeroDamageGiven},
-							{"herodmggiven", playerStats.TotalHeroDamageTaken},
+							{"herodmgtaken", playerStats.TotalHeroDamageTaken},
+							{"herodmggiven", playerStats.TotalHeroDamageGiven},
 							{"winnerindex", _winnerPlayerIndex},
 							{"sprite", GameManager.GetPlayerInfo(i)["sprite"]},
 							{"herolineup", herolineup},
@@ -1492,7 +1492,24 @@ public class ClientBattleManager : MonoBehaviour
 			}
 			
 			// Null args marks this as a precache load in PostHeroPrefabLoad.
-			ResourceManager.Load(oppDeckHeroInfo.path, oppDeckHeroInfo.bundle, false, PostHeroPrefabLoad, null, true);
+			if (oppDeckHeroInfo != null)
+			{
+				ResourceManager.Load(oppDeckHeroInfo.path, oppDeckHeroInfo.bundle, false, PostHeroPrefabLoad, null, true);
+			}
+			else if (!isCombo)
+			{
+				HeroStats fallbackStats = HeroesDict[h];
+				ResourceManager.Load(fallbackStats.Prefab, fallbackStats.Bundle, false, PostHeroPrefabLoad, null, true);
+			}
+			else
+			{
+				// No combo prefab to load; its heroes load from hero stats when spawned.
+				_precacheDoneCount ++;
+				if (IsReplayingMatch && _precacheDoneCount == _precacheCount)
+				{
+					_match.Ready(1);
+				}
+			}
 			
 			if (!isCombo)
 			{

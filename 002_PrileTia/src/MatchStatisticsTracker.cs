@@ -115,6 +115,11 @@ public class MatchStatisticsTracker
         if (hero != null)
         {
             _trackingData[hero.PlayerNo].TotalHeroDamageTaken += Math.Abs(e.Damage);
+            var attacker = ClientBattleManager.Instance.ActiveHeroes.Find(h => h.UniqueID == e.AttackerUniqueId);
+            if (attacker != null && attacker.PlayerNo != hero.PlayerNo)
+            {
+                _trackingData[attacker.PlayerNo].TotalHeroDamageGiven += Math.Abs(e.Damage);
+            }
         }
     }
 
