@@ -894,8 +894,9 @@ public class ClientHero : MonoBehaviour
 			_skin[i].gameObject.SetActive(false);
 		}
 
-		// Ring is used without a null check, unlike Hud.
-		Ring.gameObject.SetActive(false);
+		// Ring may be missing, like Hud.
+		if (Ring != null)
+			Ring.gameObject.SetActive(false);
 
 		if (Hud != null)
 			Hud.gameObject.SetActive(false);
@@ -908,7 +909,8 @@ public class ClientHero : MonoBehaviour
 			_skin[i].gameObject.SetActive(true);
 		}
 
-		Ring.gameObject.SetActive(true);
+		if (Ring != null)
+			Ring.gameObject.SetActive(true);
 
 		if (Hud != null)
 			Hud.gameObject.SetActive(true);
@@ -942,9 +944,12 @@ public class ClientHero : MonoBehaviour
 	{
 		if (isApplying)
 		{
-			// Hiding waits for the effect's delay. A removal within that window shows the mesh
-			// first, and the mesh is then hidden late.
+			// Hiding waits for the effect's delay. A removal within that window leaves the mesh
+			// shown.
 			yield return new WaitForSeconds(stats.Delay);
+
+			if (!_activeSkillEffect.ContainsKey(BattleSkillEffectType.OniChomp))
+				yield break;
 
 			this.HideMesh();
 			this.StopParticle();
