@@ -212,6 +212,7 @@ public class ClientProjectile : MonoBehaviour
         _currentLanePos = arg.Position;
         if(CachedTransform != null)
             CachedTransform.position = VectorUtil.FromVector3D(arg.Position3D);
+        _currentlyPos = VectorUtil.FromVector3D(arg.Position3D);
     }
 
     public virtual void ServerRemove()
