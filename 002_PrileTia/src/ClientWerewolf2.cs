@@ -22,8 +22,8 @@ public class ClientWerewolf2: ClientHero
         if (_skin == null)
             Start();
 
-        // The form changes only when the charge uses a different attack than last time, so
-        // repeated wolf attacks raise no event.
+        // The form changes only when the charge uses a different attack than last time; ending a
+        // wolf charge clears the last attack, so the next wolf charge changes the form again.
         if (args.CurrentState == PrileTia.Endgods.Domain.Enum.HeroStatus.Charging && _previousAtkIndex != args.AttackIndex)
         {
             if (args.AttackIndex == WolfFormSkillIndex)
@@ -40,6 +40,7 @@ public class ClientWerewolf2: ClientHero
         else if (args.CurrentState != PrileTia.Endgods.Domain.Enum.HeroStatus.Charging && _state == PrileTia.Endgods.Domain.Enum.HeroStatus.Charging && _previousAtkIndex == WolfFormSkillIndex)
         {
             UIRaiseEvent.RaiseEventByID(HumanFormEventId, this.gameObject);
+            _previousAtkIndex = -1;
         }
 
         // The base runs last, so _state above still holds the previous state.
