@@ -123,12 +123,12 @@ public static class ConfigManager
 
 		Hashtable configDict = new Hashtable ();
 		
-		// Pairs are split on ';' and each pair on '='; anything after a second '=' in a value is
-		// lost, and pieces without '=' are skipped. Later duplicate keys overwrite earlier ones.
+		// Pairs are split on ';' and each pair on its first '='; any later '=' stays in the value,
+		// and pieces without '=' are skipped. Later duplicate keys overwrite earlier ones.
 		string[] configs = fileContents.Split (new Char[] { ';' });
 		
 		for (int i = 0; i < configs.Length; i++) {
-			string[] coord = configs [i].Split (new Char[] { '=' });
+			string[] coord = configs [i].Split (new Char[] { '=' }, 2);
 			
 			if (coord.Length > 1) {
 				configDict [coord [0].Trim ()] = coord [1].Trim ();	
