@@ -261,7 +261,7 @@ public class FloatingText : MonoBehaviour
                 }
 
                 _prevCol = textColor;
-                _mesh.colors32 = _cols.buffer;
+                _mesh.colors32 = _cols.ToArray();
             }
         }
 
@@ -448,6 +448,6 @@ public class FloatingText : MonoBehaviour
             _cols[i] = col;
         }
 
-        _mesh.colors32 = _cols.buffer;
+        _mesh.colors32 = _cols.ToArray();
     }
 }
