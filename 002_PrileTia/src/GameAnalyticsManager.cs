@@ -15,6 +15,7 @@ public class GameAnalyticsManager : MonoBehaviour {
 	void Awake () {
         if (Instance != null)
         {
+            Destroy(gameObject);
             return;
         }
 
@@ -24,6 +25,10 @@ public class GameAnalyticsManager : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
+        if (_instance != this)
+        {
+            return;
+        }
         AnalyticsManager.Instance.OnSetGameSetup += OnSetGameSetup;
 	}
 
