@@ -305,28 +305,23 @@ public static class GameClientMgr
 	{
 		if( RemoveOnCallbackDictionary.ContainsKey(_Id) )
 		{
-			// Each one-shot entry is taken off the list before it is invoked. If a callback
-			// registers a new one-shot listener for the same type while it runs, the loop re-reads
-			// Count and runs that new listener with this same result in the same pass. A request
-			// issued from inside a callback can therefore be answered by the current result rather
-			// than its own.
-			while( RemoveOnCallbackDictionary[_Id].Count > 0 )
+			// The pending one-shot entries are taken off together before any is invoked. A
+			// one-shot listener registered by a callback while it runs waits for the next result
+			// of this type.
+			List<CallbackObj> _pending = RemoveOnCallbackDictionary[_Id];
+			RemoveOnCallbackDictionary[_Id] = new List<CallbackObj>();
+			foreach( CallbackObj _callbackObj in _pending )
 			{
-				CallbackObj _callbackObj = RemoveOnCallbackDictionary[_Id][0];
-				RemoveOnCallbackDictionary[_Id].RemoveAt(0);
-				
 				_callbackObj.callback(_Result, _Obj, _callbackObj.callbackParam);
 			}
 		}
 		
 		if( CallbackDictionary.ContainsKey(_Id) )
 		{
-			// Count is re-read on every pass, so listeners added during dispatch are also called
-			// in this pass. If a listener removes itself during dispatch, later entries shift down
-			// by one and the entry right after it is not called this time.
-			for(int i = 0; i < CallbackDictionary[_Id].Count; i++)
+			// The listeners are copied before dispatch, so adding or removing listeners during
+			// dispatch does not change who is called in this pass.
+			foreach( CallbackObj _callbackObj in CallbackDictionary[_Id].ToArray() )
 			{
-				CallbackObj _callbackObj = CallbackDictionary[_Id][i];
 				_callbackObj.callback(_Result, _Obj, _callbackObj.callbackParam);
 			}
 		}
@@ -765,19 +760,19 @@ public static class GameClientMgr
 	}
 	
 	/// <summary>
-	/// Same as above: listeners get NoError and null regardless of the server result.
+	/// Listeners get the server result and a null payload.
 	/// </summary>
 	private static void OnCompletePVELevelCallback(ServerResult result, object obj)
 	{
-		DoCallbacks(CallbackType.CBT_SAVE_PVEPROGRESS, ServerResult.NoError, null);
+		DoCallbacks(CallbackType.CBT_SAVE_PVEPROGRESS, result, null);
 	}
 	
 	/// <summary>
-	/// Listeners get NoError and null regardless of the server result.
+	/// Listeners get the server result and a null payload.
 	/// </summary>
 	private static void OnCompleteSaveTutorialCallback(ServerResult result, object obj)
 	{
-		DoCallbacks(CallbackType.CBT_SAVE_TUTORIAL_PROGRESS, ServerResult.NoError, null);
+		DoCallbacks(CallbackType.CBT_SAVE_TUTORIAL_PROGRESS, result, null);
 	}
 
 	private static void OnGetPlayerProfileCallback(ServerResult result, object obj)
