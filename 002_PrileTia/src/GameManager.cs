@@ -221,14 +221,14 @@ public class GameManager : MonoBehaviour {
 	#region unity functions
 
 	void Awake() {
-		// A second instance does nothing and keeps the first as the singleton; it is not
-		// destroyed.
-		if(Instance != null) return;
+		// A second instance removes itself and keeps the first as the singleton.
+		if(Instance != null) { Destroy(this); return; }
 		DontDestroyOnLoad(this);
         _instance = this;
 	}
 	
 	void OnEnable() {
+		if (_instance != this) return;
 		AppLoader.AppLoadedEvent += _onAppLoaded;
 		
 		ClientBattleManager.BattleStarted += _onBattleStarted;
@@ -237,6 +237,7 @@ public class GameManager : MonoBehaviour {
 	}
 	
 	void OnDisable() {
+		if (_instance != this) return;
 		AppLoader.AppLoadedEvent -= _onAppLoaded;
 		
 		ClientBattleManager.BattleStarted -= _onBattleStarted;
@@ -699,10 +700,14 @@ public class GameManager : MonoBehaviour {
 	static void _onFindMatchResult(NetResult result, object payload) {
         Debug.Log("_onFindMatchResult");
         ServerManager.Instance.OnFindMatchMakingCallback -= _onFindMatchResult;
+        ServerManager.Instance.OnFriendPvpInviteCallback -= _onFindMatchResult;
 
         if (result != NetResult.SUCCESS) {
             Debug.Log("fail to find match");
             ResetOpponentInfo();
+            ServerManager.Instance.OnAcceptMatchCallback -= _onOpponentResponseToMatch;
+            ServerManager.Instance.OnDeclineMatchCallback -= _onOpponentResponseToMatch;
+            ServerManager.Instance.OnLeaveMatchMakingCallback -= _onLeaveMatchMaking;
 
             if (_findMatchDefferedCallback != null) {
                 DATASET paramList = new DATASET();
@@ -885,6 +890,9 @@ public class GameManager : MonoBehaviour {
 
 	static void OnConnectToMatchAsSpectatorCallback(NetResult result, object payload) {
 		ServerManager.Instance.OnConnectToMatchCallback -= OnConnectToMatchAsSpectatorCallback;
+		if (result != NetResult.SUCCESS || !(payload is ClientGameRegisterResponse)) {
+			return;
+		}
 
 		ClientBattleManager.IsSpectatingMatch = true;
 
@@ -918,7 +926,7 @@ public class GameManager : MonoBehaviour {
 		GAMEFACTION faction = GAMEFACTION.HEAVEN;
 
 		//Faction
-		List<DATASET> result02 = RepoManager.GetRepoData (RepoManager.Instance.AvatarRepoID, _curMatchInfo.AvatarId);
+		List<DATASET> result02 = RepoManager.GetRepoData (RepoManager.Instance.AvatarRepoID, Convert.ToInt32(opponentInfo["avatarid"]));
 		if (result02 != null && result02.Count > 0 && result02[0].ContainsKey("faction")) {
 			faction = (GAMEFACTION)Convert.ToInt32(result02[0]["faction"]);
 		}
@@ -936,6 +944,17 @@ public class GameManager : MonoBehaviour {
     /// ClientGameRegisterResponse; the opponent's index is the other of 0 and 1.
     /// </summary>
     static void OnConnectToMatchCallback(NetResult result, object payload) {
+		if (result != NetResult.SUCCESS || !(payload is ClientGameRegisterResponse)) {
+			ServerManager.Instance.OnConnectToMatchCallback -= OnConnectToMatchCallback;
+			if (_findMatchDefferedCallback != null) {
+				DATASET failList = new DATASET();
+				failList.Add("comparebool", false);
+				failList.Add("message", APIManager.TranslateResultCodeToString(Instance.API_Find_Match, result));
+				_findMatchDefferedCallback(failList);
+			}
+			_findMatchDefferedCallback = null;
+			return;
+		}
 		var resp = (ClientGameRegisterResponse)payload;
 		int opponentIndex = 1 - resp.PlayerIndex;
 		// The flag is true when the opponent is player index 0, which means the local player is
@@ -957,7 +976,9 @@ public class GameManager : MonoBehaviour {
 			paramList.Add("comparebool", true);
             _findMatchDefferedCallback(paramList);
         }
-        UIRaiseEvent.RaiseEventByID(Instance.SpectatorJoinedEventID);
+        if (ClientBattleManager.IsSpectatingMatch) {
+            UIRaiseEvent.RaiseEventByID(Instance.SpectatorJoinedEventID);
+        }
 	}
 
 	/// <summary>
