@@ -634,15 +634,15 @@ public class InGameManager : MonoBehaviour {
 			
 			//player 2 mana
 			if(P2Mana != null) {
-				P2Mana.value = (float)args.Mana / ClientBattleManager.Instance.OpponentMaxMana;
-				bool changeCheck = !(P2Mana.value == ((float)args.Mana / ClientBattleManager.Instance.PlayerMaxMana));
+				float p2ManaRatio = (float)args.Mana / ClientBattleManager.Instance.OpponentMaxMana;
+				bool changeCheck = !(P2Mana.value == p2ManaRatio);
 				if(changeCheck) {
 					if(P2ManaValue != null)
 					{
 						P2ManaValue.text = args.Mana.ToString();
 					}
 
-					P2Mana.value = (float)args.Mana / ClientBattleManager.Instance.PlayerMaxMana;
+					P2Mana.value = p2ManaRatio;
 				}
 				
 			}
@@ -675,7 +675,7 @@ public class InGameManager : MonoBehaviour {
 					UIRaiseEventByUID.RaiseEventByUID(HeroSpawnEventID, _heroIDList[heroIndex], null);
 				}
 				
-				if(HeroSpawnedEvent != null)
+				if(HeroSpawnedEvent != null && heroIndex < _heroIDList.Count)
 				{
 					HeroSpawnedEvent(_heroIDList[heroIndex], spawnedByPlayer);
 				}
@@ -709,8 +709,9 @@ public class InGameManager : MonoBehaviour {
 			if(playCutsceneOnly)
 				return true;
 			
-			// The indexer throws when the combo has no ComboInfo entry, which happens for combos
-			// missing from GameDataRepo.
+			// Combos with no ComboInfo entry, such as those missing from GameDataRepo, raise no
+			// per-hero events.
+			if(_comboInfoDict.ContainsKey(comboId))
 			for(int i=0;i<_comboInfoDict[comboId].HeroIds.Count;i++)
 			{
 				if(HeroSpawnedEvent != null)
