@@ -240,6 +240,7 @@ namespace PrileTia.Endgods.Net.Chat
 		private void HandleOnError(object sender, ExceptionEventArgs e){
 			Logger.WarnFormat("ChatClient::HandleOnError: {0}", e.Exception.Message);
 			Logger.WarnFormat("ChatClient::HandleOnError: {0}", e.Exception.StackTrace);
+			DoCallback(OnErrorCallBack, ServerResult.ERROR, e);
 			Logout();
 		}
 		
