@@ -97,6 +97,10 @@ namespace PrileTia.Endgods.Net.Operation
 			Logger.Debug ("LoginChatOperation:XMPPCloseResult");
 			Manager.ChatClient.OnCloseCallback -= XMPPCloseResult;
 
+			Manager.ChatClient.OnRosterStartCallback -= XMPPRosterStartResult;
+			Manager.ChatClient.OnRosterItemCallback -= XMPPRosterItemResult;
+			Manager.ChatClient.OnRosterEndCallback -= XMPPRosterEndResult;
+			Manager.ChatClient.OnAuthErrorCallback -= XMPPAuthErrorResult;
 			Manager.ChatClient.OnRosterStartCallback += XMPPRosterStartResult;
 			Manager.ChatClient.OnRosterItemCallback += XMPPRosterItemResult;
 			Manager.ChatClient.OnRosterEndCallback += XMPPRosterEndResult;
@@ -204,9 +208,10 @@ namespace PrileTia.Endgods.Net.Operation
 					Manager.UserInfo = r.userInfo;
 					
 				} else {
-					// A failure responds early, yet acctReq is still set below, so CheckCanDispose
-					// may respond a second time.
+					// A failure responds early and returns without setting acctReq, so CheckCanDispose
+					// does not respond a second time.
 					Response (r.Result);
+					return;
 				}
 			}
 			else
