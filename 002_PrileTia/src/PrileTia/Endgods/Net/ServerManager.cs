@@ -2710,6 +2710,10 @@ namespace PrileTia.Endgods.Net
                     Debug.LogError("OnConnectToMatchCallback");
                 }
             }
+            else if (OnConnectToMatchCallback != null)
+            {
+                OnConnectToMatchCallback(result, null);
+            }
         }
 
 
@@ -2912,11 +2916,11 @@ namespace PrileTia.Endgods.Net
 
             if (OnGetTeamInfoCallback != null)
             {
-                OnGetTeamInfoCallback(result, resp.TeamInfo);
-                if (resp.TeamInfo.ID == this.TeamMemberInfo.TeamID)
-                {
-                    this.MyTeamInfoCached = resp.TeamInfo;
-                }
+                OnGetTeamInfoCallback(result, resp != null ? resp.TeamInfo : null);
+            }
+            if (resp != null && resp.TeamInfo != null && this.TeamMemberInfo != null && resp.TeamInfo.ID == this.TeamMemberInfo.TeamID)
+            {
+                this.MyTeamInfoCached = resp.TeamInfo;
             }
         }
 
