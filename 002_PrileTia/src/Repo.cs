@@ -126,6 +126,12 @@ public class DATASET : Dictionary<string, object>
             {
                 return (DATATABLE)this[key];
             }
+            else if (type == dataTableListType)
+            {
+                List<DATATABLE> list = (List<DATATABLE>)this[key];
+                if (list.Count >= 1)
+                    return list[0];
+            }
         }
         return null;
     }
