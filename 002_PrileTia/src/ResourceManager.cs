@@ -12,6 +12,7 @@ public class ResourceManager : MonoBehaviour {
 	protected static Dictionary<string, uint> _bundleCRCList = new Dictionary<string, uint>();
 	protected static List<string> _bundleLoadOnStart = new List<string>();
 	protected static Dictionary<string, int> _bundleRequestCount = new Dictionary<string, int>();
+	private static List<string> _bundleLoading = new List<string>();
 	protected static Dictionary<string, int> _vidVersionList = new Dictionary<string, int>();
 
 	public static bool IsUnreleasedClient = false;
@@ -398,7 +399,7 @@ public class ResourceManager : MonoBehaviour {
 				
 				if (_bundleRequestCount[bundleName] > 1)
 				{
-					while (!_loadedBundle.ContainsKey(bundleName))
+					while (!_loadedBundle.ContainsKey(bundleName) && _bundleLoading.Contains(bundleName))
 					{
 						yield return null;
 					}
@@ -413,6 +414,7 @@ public class ResourceManager : MonoBehaviour {
 						? Path.Combine( ConfigManager.CONFIG_URL, "Output" + Path.DirectorySeparatorChar )
 							: ConfigManager.ASSET_BUNDLE_URL + "version_" + bundleVersion.ToString() + "/";
 					url += bundleLoadName + ".unity3d";
+					_bundleLoading.Add( bundleName );
 
 					using ( WWW www = WWW.LoadFromCacheOrDownload( url, bundleVersion, crc ) ) {
 						yield return www;
@@ -426,10 +428,11 @@ public class ResourceManager : MonoBehaviour {
 							Debug.LogError( "Fail to load bundle: " + www.error );
 						}
 					} // using
+					_bundleLoading.Remove( bundleName );
 				} // if
 				
-				AssetBundleInfo info = _loadedBundle[ bundleName ];
-				if( info.Bundle != null )
+				AssetBundleInfo info;
+				if( _loadedBundle.TryGetValue( bundleName, out info ) && info.Bundle != null )
 				{
 					string finalName = string.Empty;
 					for( int i = 0; i < bundleItemName.Count; ++i )
