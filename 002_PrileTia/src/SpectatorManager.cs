@@ -233,10 +233,6 @@ public class SpectatorManager : MonoBehaviour
 	{
 		bool isActive = _target != null;
 		
-		// Overrides the line above, so the spectator group is always hidden, the game cameras
-		// always shown and the exit event always raised.
-		isActive = false;
-
 		SpectatorCamGrp.gameObject.SetActive(isActive);
 		GameCamGrp.gameObject.SetActive(!isActive);
 
