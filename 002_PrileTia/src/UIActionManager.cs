@@ -453,9 +453,10 @@ public static class UIActionManager {
                 return;
             }
 
-            // int.Parse throws on text that is not a whole number, and on numbers outside the int
-            // range.
-            int donateValue = int.Parse(input[0]);
+            // int.TryParse leaves 0 for text that is not a whole number, and for numbers outside
+            // the int range, so such input fails the check below.
+            int donateValue;
+            int.TryParse(input[0], out donateValue);
             DonationReward reward = APIManager.StoredActiveDonation;
             if (donateValue < 1) {
                 // Any currency other than Gem is shown with the gold wording.
@@ -1400,6 +1401,7 @@ public static class UIActionManager {
         for (int i = 0; i < itemInfoList.Count; i++) {
             if (itemInfoList[i].Obj == null) {
                 Debug.LogError("cannot instantiate " + itemInfoList[i].BundleName + ", " + itemInfoList[i].Name);
+                continue;
             }
 
             var tempObj = UnityEngine.Object.Instantiate(itemInfoList[i].Obj) as GameObject;
