@@ -12,10 +12,16 @@ public class UIActionShowByPlatform : UIAction
 	{
 		if(!base._onInit(parm)) return false;
 
-		// Every object takes the ShowAndroid flag. ShowPC and ShowIOS are never read here.
+		// Every object takes the flag for the current platform.
+		bool show = ShowPC;
+#if UNITY_ANDROID
+		show = ShowAndroid;
+#elif UNITY_IOS
+		show = ShowIOS;
+#endif
 		for (int i = 0; i < Obj.Count; i++)
 		{
-			Obj[i].SetActive(ShowAndroid);
+			Obj[i].SetActive(show);
 		}
 
 		_doneInit = true;
