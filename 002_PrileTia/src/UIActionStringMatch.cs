@@ -110,8 +110,8 @@ public class UIActionStringMatch : UIActionConditional
                 string str = (string)inputData[CompareKey];
                 bool found = false;
                 // The first pattern that matches wins. Its capture groups 1..n are added to the
-                // input dataset as "match1".."matchN", as Group objects. Add throws if those keys
-                // are already present, for example when the same dataset is matched twice.
+                // input dataset as "match1".."matchN", as Group objects. Keys already present under
+                // those names are overwritten, for example when the same dataset is matched twice.
                 for (int i = 0; i < CompareValues.Count; i++)
                 {
                     string compare = CompareValues[i];
@@ -125,7 +125,7 @@ public class UIActionStringMatch : UIActionConditional
                             GroupCollection groups = match.Groups;
                             for (int j = 1; j < groups.Count; j++)
                             {
-                                outputData.Add("match" + j, groups[j]);
+                                outputData["match" + j] = groups[j];
                             }
                         }
                         break;
