@@ -84,14 +84,16 @@ public class UIBase : UINode
         if (_isLocked) return;
 		if (UIManager.IsLoading) return;
 		
-		// Press time is recorded once per press; _isPressing is only cleared in OnClick, so a
-		// release without a click keeps the old time.
-		if (!_isPressing)
+		// Press time is recorded once per press; _isPressing is cleared on release, with or
+		// without a following click.
+		if (isDown)
 		{
 			_firedLongPressEvent = false;
 			_isPressing = true;
 			_pressTime = Time.time;
 		}
+		else
+			_isPressing = false;
 		
 		// A subclass returning false keeps the press scale unchanged.
 		if (!_onPress())
