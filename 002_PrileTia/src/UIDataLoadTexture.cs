@@ -32,6 +32,7 @@ public string Key = "url";
 			
 			if (!string.IsNullOrEmpty(texturePath))
 			{
+				Texture.gameObject.SetActive(true);
 				StartCoroutine(DownloadTexture(texturePath));
 			}
 		}
