@@ -90,6 +90,10 @@ public class UIDataViewSprite : UIDataView
 						}
 					}
 				}
+				else if (_defaultAtlas != null)
+				{
+					Sprite.atlas = _defaultAtlas;
+				}
 				
 				Sprite.spriteName = inputValue;
 			}
