@@ -70,6 +70,7 @@ public class UIDataViewTexture : UIDataView
 			if (tempMat != null)
 			{
 				Texture.mainTexture = tempMat;
+				Texture.gameObject.SetActive(true);
 			}
 		}
 	}
