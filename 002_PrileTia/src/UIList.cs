@@ -443,7 +443,9 @@ public class UIList : UIBase
 		UIBase item = itemObj.GetComponent<UIBase>();
 		if(item != null)
 		{
-			item.Index = index;
+			// Index is the position among this page's entries; "index" written into the data
+			// below stays the position in the whole list.
+			item.Index = _itemUIBaseList.Count;
 			
 			// Writes the list position into the caller's DATASET itself, changing the source data.
 			if(OverwriteIndex && parm != null && parm is DATASET && parm is DATASET)
@@ -496,7 +498,8 @@ public class UIList : UIBase
 	/// </summary>
 	private void _onGridReposition ()
 	{
-		ScrollView.ResetPosition();
+		if(ScrollView != null)
+			ScrollView.ResetPosition();
 	}	
 	#endregion
 }
