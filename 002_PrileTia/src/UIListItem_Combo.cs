@@ -189,9 +189,9 @@ public class UIListItem_Combo : UIListItem {
 	protected void _onComboSpawned(int heroID, bool spawnedByPlayer)
 	{
         if (!GameManager.IsStarted) return;
-        if (spawnedByPlayer && heroID == id)
+        // cooldownTimer is null when the stats held no cooldown, so such a combo restarts nothing.
+        if (spawnedByPlayer && heroID == id && cooldownTimer != null)
         {
-            // cooldownTimer is null when the stats held no cooldown.
             cooldownTimer.Restart();
         }
 	}
