@@ -322,7 +322,7 @@ public class UIListItem_Hero : UIListItem
         if (!GameManager.IsStarted) return;
 
         // Spawns during a pause do not start a cooldown.
-        if (spawnedByPlayer && heroID == id && !ClientBattleManager.Instance.IsPaused)
+        if (spawnedByPlayer && heroID == id && !ClientBattleManager.Instance.IsPaused && cooldownTimer != null)
         {
             _startCoolDown();
         }
