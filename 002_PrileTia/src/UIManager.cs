@@ -61,7 +61,10 @@ public class UIManager : MonoBehaviour {
 	{
 		// destroy if already exists
 		if( Instance != null )
+		{
+			Destroy( gameObject );
 			return;
+		}
 
 		DontDestroyOnLoad(this);
 		_instance = this;
@@ -76,7 +79,8 @@ public class UIManager : MonoBehaviour {
 
 	void OnEnable()
 	{
-		
+		if( Instance != this )
+			return;
 		CombineSkinMesh.DoneCombine += _onSkinMeshDoneCombine;
 		UIPopup.PopupClosedEvent += _onPopupClosed;
 		UIPopup.PopupAppearEvent += _onPopupAppear;
