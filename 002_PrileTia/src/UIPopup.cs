@@ -201,13 +201,12 @@ public class UIPopup : UIPage
 	{
 		// Fade in
 		if(FadeDuration > 0){
-			_fadeSeq = new Sequence();
+			_fadeSeq = new Sequence(new SequenceParms().OnComplete(_onFadeInDone));
 			_fadeSeq.autoKillOnComplete = true;
 			
 			for(int i=0; i<_uiWidget.Length; i++){
 				_uiWidget[i].alpha = 0;
 				_fadeSeq.Insert(0, HOTween.To(_uiWidget[i], FadeDuration, new TweenParms().Prop("alpha", _widgetColor[i].a)
-					.OnComplete(_onFadeInDone)
 					.Ease(EaseType.Linear)));
 			}
 			
@@ -261,12 +260,11 @@ public class UIPopup : UIPage
 
 		// Fade out
 		if(FadeDuration > 0){
-			_fadeSeq = new Sequence();
+			_fadeSeq = new Sequence(new SequenceParms().OnComplete(_onFadeOutDone));
 			_fadeSeq.autoKillOnComplete = true;
 			
 			for(int i=0; i<_uiWidget.Length; i++){
 				_fadeSeq.Insert(0, HOTween.To(_uiWidget[i], FadeDuration, new TweenParms().Prop("alpha", 0f)
-					.OnComplete(_onFadeOutDone)
 					.Ease(EaseType.Linear)));
 			}
 			

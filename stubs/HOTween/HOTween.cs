@@ -167,6 +167,17 @@ namespace Holoville.HOTween
 		}
 	}
 
+	public class SequenceParms
+	{
+		internal TweenDelegate.TweenCallback onComplete;
+
+		public SequenceParms OnComplete(TweenDelegate.TweenCallback p_function)
+		{
+			onComplete = p_function;
+			return this;
+		}
+	}
+
 	public class Tweener : ABSTweenComponent
 	{
 		class TweenProp
@@ -316,6 +327,11 @@ namespace Holoville.HOTween
 		{
 			paused = true;
 			HOTween.Add(this);
+		}
+
+		public Sequence(SequenceParms p_parms) : this()
+		{
+			onComplete = p_parms.onComplete;
 		}
 
 		internal override float duration
