@@ -84,6 +84,8 @@ public class UISpeechPopup : UIPopup
 	{
 		_curSpeechIndex = 0;
 		_speechList.Clear();
+		_speakerIdList.Clear();
+		_numSpeakersLoaded = 0;
 
 		DATASET data = null;
 		// For a list, only the first dataset is read.
@@ -174,8 +176,15 @@ public class UISpeechPopup : UIPopup
 			}
 		}
 		
-		// Preload speakers
-		_preloadSpeakers ();
+		// Preload speakers; with none to load, the first speech shows at once
+		if(_speakerIdList.Count == 0){
+			if(_speechList.Count > 0){
+				ShowSpeech ();
+			}
+		}
+		else{
+			_preloadSpeakers ();
+		}
 	}
 
 	private void _preloadSpeakers ()
@@ -218,7 +227,9 @@ public class UISpeechPopup : UIPopup
 	{
 		if(_curSpeechIndex < _speechList.Count){
 			for(int i=0; i<_curSpeakers.Count; i++){
-				_curSpeakers[i].gameObject.SetActive(false);
+				if(_curSpeakers[i] != null){
+					_curSpeakers[i].gameObject.SetActive(false);
+				}
 			}
 			_curSpeakers.Clear();
 
@@ -299,8 +310,11 @@ public class UISpeechPopup : UIPopup
 			Entity ent = go.GetComponent<Entity>();
 			go.SetActive(false);
 			
-			if(ent != null){
-				// Add throws on a repeated id, which _speakerIdList keeps unique.
+			if(_speakerCache.ContainsKey(id)){
+				// An id already cached from earlier data keeps its existing entity.
+				GameObject.Destroy(go);
+			}
+			else if(ent != null){
 				_speakerCache.Add(id, ent);
 			}
 			_numSpeakersLoaded++;
