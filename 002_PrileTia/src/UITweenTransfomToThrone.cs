@@ -32,13 +32,15 @@ public class UITweenTransfomToThrone : UITween
 	private Vector3 orginalPos;
 
 	/// <summary>
-	/// Needs Owner to carry a ClientHero; every SetObj/SetTarget call runs this again and adds
-	/// another pair of event handlers.
+	/// Needs Owner to carry a ClientHero; every SetObj/SetTarget call runs this again and keeps
+	/// a single pair of event handlers.
 	/// </summary>
 	public void SetUp()
 	{
 		_hero = Owner.GetComponent<ClientHero>();
         _playerIndex = _hero.PlayerNo;
+        ClientHero.RemoveEvent -= new ClientHero.ClientHeroEventHandler(_onHeroRemove);
+        ClientHero.PlayerIndexChangedEvent -= new ClientHero.ClientHeroEventHandler(playerIndexChanged);
         ClientHero.RemoveEvent += new ClientHero.ClientHeroEventHandler(_onHeroRemove);
         ClientHero.PlayerIndexChangedEvent += new ClientHero.ClientHeroEventHandler(playerIndexChanged);
     }
@@ -117,7 +119,7 @@ public class UITweenTransfomToThrone : UITween
 				_seq.Insert(Delay, HOTween.To(TweenObj[0], _duration, new TweenParms().Prop(LocalSpace ? "localPosition" : "position", LocalSpace ? TweenTargets[_targetIndex].localPosition : TweenTargets[_targetIndex].position).OnUpdate(new TweenDelegate.TweenCallback(_tweenUpdate)).OnComplete(new TweenDelegate.TweenCallback(_tweenEnd)).Ease(Curve)));	
 			
 			if(this.TweenRotation)
-				_seq.Insert(Delay, HOTween.To(TweenObj[0], _duration, new TweenParms().Prop(LocalSpace ? "localRotation" : "rotation", LocalSpace ? TweenTargets[_targetIndex].localRotation : TweenTargets[_targetIndex].rotation).OnUpdate(new TweenDelegate.TweenCallback(_tweenUpdate)).OnComplete(new TweenDelegate.TweenCallback(_tweenEnd)).Ease(Curve)));	
+				_seq.Insert(Delay, HOTween.To(TweenObj[0], _duration, new TweenParms().Prop(LocalSpace ? "localRotation" : "rotation", LocalSpace ? TweenTargets[_targetIndex].localRotation : TweenTargets[_targetIndex].rotation).OnUpdate(new TweenDelegate.TweenCallback(_tweenUpdate)).OnComplete(new TweenDelegate.TweenCallback(_rotationEnd)).Ease(Curve)));	
 		}
 		else
 		{
@@ -130,7 +132,7 @@ public class UITweenTransfomToThrone : UITween
 				_seq.Insert(Delay, HOTween.To(TweenObj[0], _duration, new TweenParms().Prop(LocalSpace ? "localPosition" : "position", LocalSpace ? TweenTargets[_targetIndex].localPosition : TweenTargets[_targetIndex].position).OnUpdate(new TweenDelegate.TweenCallback(_tweenUpdate)).OnComplete(new TweenDelegate.TweenCallback(_tweenEnd)).Ease(EaseType)));
 				
 			if(this.TweenRotation)
-				_seq.Insert(Delay, HOTween.To(TweenObj[0], _duration, new TweenParms().Prop(LocalSpace ? "localRotation" : "rotation", LocalSpace ? TweenTargets[_targetIndex].localRotation : TweenTargets[_targetIndex].rotation).OnUpdate(new TweenDelegate.TweenCallback(_tweenUpdate)).OnComplete(new TweenDelegate.TweenCallback(_tweenEnd)).Ease(EaseType)));	
+				_seq.Insert(Delay, HOTween.To(TweenObj[0], _duration, new TweenParms().Prop(LocalSpace ? "localRotation" : "rotation", LocalSpace ? TweenTargets[_targetIndex].localRotation : TweenTargets[_targetIndex].rotation).OnUpdate(new TweenDelegate.TweenCallback(_tweenUpdate)).OnComplete(new TweenDelegate.TweenCallback(_rotationEnd)).Ease(EaseType)));	
 		}
 	}
 	
@@ -141,6 +143,13 @@ public class UITweenTransfomToThrone : UITween
 	{
 		DATASET data = new DATASET();
 		_tweenDone();
+	}
+	
+	private void _rotationEnd()
+	{
+		// With a position tween as well, its completion alone ends the tween.
+		if(!TweenPosition)
+			_tweenEnd();
 	}
 	
 	private void _onHeroRemove(ClientHero hero, object parm)
