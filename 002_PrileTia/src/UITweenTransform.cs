@@ -18,6 +18,7 @@ public class UITweenTransform : UITween
 	
 	private int _targetIndex;
 	private float _duration;
+	private int _pendingTweens;
 
 	public override void ResetTween ()
 	{			
@@ -40,6 +41,7 @@ public class UITweenTransform : UITween
 		_seq.loops = NumberOfLoops;
 		_seq.loopType = Loop;
 		_seq.autoKillOnComplete = KillOnComplete;
+		_pendingTweens = TweenObj.Count * ((this.TweenPosition ? 1 : 0) + (this.TweenRotation ? 1 : 0));
 		
 		for(int i = 0; i < TweenObj.Count; i ++)
 		{
@@ -53,10 +55,13 @@ public class UITweenTransform : UITween
 	
 	/// <summary>
 	/// Each completed leg builds the next sequence; _tweenDone runs only after the last target.
-	/// With several objects, every object's completion advances the index.
+	/// With several objects, the index advances once every tween of the leg has completed.
 	/// </summary>
 	protected void _tweenEnd()
 	{
+		if(--_pendingTweens > 0)
+			return;
+		
 		_targetIndex ++;
 		
 		if(_targetIndex < TweenTargets.Count)
