@@ -97,7 +97,7 @@ public class Helsing2ComboRangeInfo {
                 var allowedSingle = _stats.Type == BattleAttackType.Unblockable || target.CurrentInvisibility == BattleAttackType.None
                                              || (target.CurrentInvisibility & _stats.Type) != _stats.Type;
 
-                var arcSingle = _stats.CosArc == -1f || Vector3D.Dot(_owner.Direction, target.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                var arcSingle = _stats.CosArc == -1f || Vector3D.Dot(_owner.Direction.Unit(), (target.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
                 var rangeSingle = false;
 
                 if (target.Stats.ShapeType == HeroShapeType.Rectangle) {

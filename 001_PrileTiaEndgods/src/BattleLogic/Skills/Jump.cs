@@ -101,7 +101,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
                     var squareDist = (target.WorldPosition - _owner.WorldPosition).LengthSquare - _owner.Stats.CollisionRadius * _owner.Stats.CollisionRadius - target.Stats.CollisionRadius * target.Stats.CollisionRadius;
                     range = squareDist <= rangeSquared;
                 }
-                var arcSingle = _stats.CosArc == -1f || Vector3D.Dot(_owner.Direction, target.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                var arcSingle = _stats.CosArc == -1f || Vector3D.Dot(_owner.Direction, (target.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
                 if (allTarget && allRange && allowed && range && arcSingle) return true;
 
             }
@@ -149,7 +149,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
                     rangeSingle = squareDist <= _AttackingrangeSquared;
                 }
 
-                var arcSingle = _stats.CosArc == -1f || Vector3D.Dot(_owner.Direction, target.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                var arcSingle = _stats.CosArc == -1f || Vector3D.Dot(_owner.Direction, (target.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
 
 
                 if (allTargetSingle && allRangeSingle && allowedSingle && rangeSingle && arcSingle) _targets.Add(target);

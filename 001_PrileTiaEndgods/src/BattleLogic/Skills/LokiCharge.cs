@@ -116,7 +116,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 }
 
                 bool angleCheck = _stats.CosArc == -1 ||
-                                 Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >= _stats.CosArc;
+                                 Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >= _stats.CosArc;
 
                 bool distanceCheck = false;
                 float distSquare;

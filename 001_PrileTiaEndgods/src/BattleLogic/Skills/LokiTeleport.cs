@@ -96,7 +96,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             bool isVisible = (other.CurrentInvisibility == 0 && _stats.Type != BattleAttackType.Artifact) ||
                          (other.CurrentInvisibility != 0 && (other.CurrentInvisibility & _stats.Type) != _stats.Type);
             var angleCheck = _stats.CosArc == -1 ||
-                             Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >=
+                             Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >=
                              _stats.CosArc;
             if (!isValidTargetType || !isValidLaneType || !isVisible || other.WantsRemove || !angleCheck ) return false;
             bool distanceCheck = false;

@@ -59,7 +59,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                     continue;
 
                 // A CosArc of -1 turns the facing test off.
-                bool inFront = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, hero.WorldPosition - Owner.WorldPosition) >= Stats.CosArc;
+                bool inFront = Stats.CosArc == -1 || Vector3D.Dot(Owner.Direction, (hero.WorldPosition - Owner.WorldPosition).Unit()) >= Stats.CosArc;
 
                 bool rangeCheck = false;
                 float dist;

@@ -97,9 +97,9 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 inRange = distance <= _rangeSquared;
             }
             
-            // A CosArc of -1 means every direction counts. The direction vector is not normalised,
-            // so distance scales this dot product.
-            var inArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition)  >= _stats.CosArc;
+            // A CosArc of -1 means every direction counts. The offset is normalised, so distance
+            // does not scale this dot product.
+            var inArc = _stats.CosArc == -1 || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit())  >= _stats.CosArc;
             // A hero already possessed, or shielded against possession, can never be chosen, so
             // two possessors cannot share one host.
             var noPossess = ((other.CurrentEffectInvisibility & BattleSkillEffectType.Possess) != BattleSkillEffectType.Possess

@@ -81,7 +81,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
             if (!sameTeamNotMe || !correctLane || !correctStealth || other.WantsRemove) return false;
 
             var correctDirection = _stats.CosArc == -1 ||
-                                   Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) >=
+                                   Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) >=
                                    _stats.CosArc;
 
             var inRange = false;

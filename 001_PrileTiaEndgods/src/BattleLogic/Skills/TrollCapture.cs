@@ -94,9 +94,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             // branch below.
             var rangeSquared = _stats.Range * _stats.Range;
             
-            // The leading Self term makes every hero valid when TargetType is Self, not only the
-            // owner.
-            var isValidTarget = (_stats.TargetType == BattleTargetFilter.Self || other == _owner
+            var isValidTarget = (other == _owner
                                  && _stats.TargetType == BattleTargetFilter.Self
                                  || other.PlayerIndex == _owner.PlayerIndex 
                                  && _stats.TargetType == BattleTargetFilter.Ally
@@ -141,10 +139,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 hasValidDistance = distance <= rangeSquared;
             }
 
-            // A CosArc of -1 means no arc limit. The dot product uses an unnormalised offset, so
-            // its scale grows with distance.
+            // A CosArc of -1 means no arc limit. The offset is normalised, so the dot product does
+            // not grow with distance.
             var isWithinArc = _stats.CosArc == -1
-                              || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) 
+                              || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) 
                               >= _stats.CosArc;
 
             return isValidTarget && isValidLane && ignoresInvisibility && hasValidDistance && isWithinArc && other.CurrentState != HeroStatus.Dead;

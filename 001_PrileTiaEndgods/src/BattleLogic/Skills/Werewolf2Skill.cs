@@ -137,7 +137,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 return false;
 
             bool isWithinArc = _stats.CosArc == -1
-                || Vector3D.Dot(_owner.Direction, other.WorldPosition - _owner.WorldPosition) 
+                || Vector3D.Dot(_owner.Direction, (other.WorldPosition - _owner.WorldPosition).Unit()) 
                 >= _stats.CosArc;
 
             bool hasValidDistance = false;
