@@ -135,7 +135,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
 
                 var condition1i = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
                 var condition2i = hero == _owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
-                var condition3i = hero.PlayerIndex == _owner.PlayerIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
+                var condition3i = hero.PlayerIndex == _owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
                 var condition4i = hero.TeamIndex == _owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
                 var condition5i = hero.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
 
@@ -209,7 +209,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
 
                 var condition1i = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
                 var condition2i = hero == _owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
-                var condition3i = hero.PlayerIndex == _owner.PlayerIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
+                var condition3i = hero.PlayerIndex == _owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
                 var condition4i = hero.TeamIndex == _owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
                 var condition5i = hero.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
 

@@ -87,7 +87,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
         {
             var teamCheck = _skillStats.TargetType == BattleTargetFilter.Both ||
                             other == _owner && _skillStats.TargetType == BattleTargetFilter.Self ||
-                            other.PlayerIndex == _owner.PlayerIndex && _skillStats.TargetType == BattleTargetFilter.Ally ||
+                            other.PlayerIndex == _owner.PlayerIndex && other.UniqueId != _owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Ally ||
                             other.TeamIndex == _owner.TeamIndex && other.UniqueId != _owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Team ||
                             other.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == BattleTargetFilter.Enemy;
 

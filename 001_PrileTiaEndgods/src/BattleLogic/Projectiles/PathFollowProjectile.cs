@@ -109,7 +109,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
                 var hero = _match.ActiveHeroes[i];
                 var teamCheck = _skillStats.TargetType == BattleTargetFilter.Both ||
                                 hero == _owner && _skillStats.TargetType == BattleTargetFilter.Self ||
-                                hero.PlayerIndex == _owner.PlayerIndex && _skillStats.TargetType == BattleTargetFilter.Ally ||
+                                hero.PlayerIndex == _owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Ally ||
                                 hero.TeamIndex == _owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Team ||
                                 hero.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == BattleTargetFilter.Enemy;
 
