@@ -116,7 +116,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
                 _targetLastPost = _target.WorldPosition;
             Vector3D dir = _targetLastPost - WorldPos;
             float len = dir.Length;
-            WorldPos += dir.Unit() * Stats.Speed * deltaTime;
+            WorldPos += dir.Unit() * Math.Min(Stats.Speed * deltaTime, len);
 
             if (len < Stats.CollisionRadius)
             {
