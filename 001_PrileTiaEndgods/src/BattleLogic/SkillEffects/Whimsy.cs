@@ -85,8 +85,7 @@ namespace PrileTia.Endgods.BattleLogic.SkillEffects
                 _target.SpeedMultiplier /= Stats.SpeedMultiplier;
             }
 
-            // float.Epsilon needs an almost exact match, while speed allows 0.00001.
-            if (Math.Abs(_target.AttackSpeedMuliplier - _exprectedAttackSpeedMul) < float.Epsilon)
+            if (Math.Abs(_target.AttackSpeedMuliplier - _exprectedAttackSpeedMul) < 0.00001f)
             {
                 _target.AttackSpeedMuliplier /= Stats.AttackSpeedMultiplier;
             }
