@@ -53,8 +53,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             if (_stats.Extra != null)
             {
                 // Round-trips Extra through JSON to turn the loosely typed stats value into the
-                // typed extra; when Extra is null, _extra stays null and the mana steal in
-                // Simulate would throw.
+                // typed extra; when Extra is null, _extra stays null and Simulate steals no mana.
                 _extra = JsonConvert.DeserializeObject<Bloodhowler2MeleeExtra>(JsonConvert.SerializeObject(_stats.Extra));
             }
         }
@@ -229,7 +228,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                  _manaStealHitCount++;
                 // Counter persists across cycles and targets, so the steal fires on every Nth hit
                 // overall.
-                if (_manaStealHitCount >= _extra.ManaStealInterval)
+                if (_extra != null && _manaStealHitCount >= _extra.ManaStealInterval)
                 {
                     _manaStealHitCount = 0;
                     var targetPlayer = _owner.Match.Players[_owner.PlayerIndex];

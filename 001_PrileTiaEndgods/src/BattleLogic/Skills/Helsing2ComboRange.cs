@@ -49,9 +49,10 @@ public class Helsing2ComboRangeInfo {
             this._maxUses = stats.MaxUses == 0 ? int.MaxValue : stats.MaxUses;
 
             this._rangeSquared = stats.Range * stats.Range;
-            // Extra is re-serialized and parsed into the typed class. When Extra is null, _extra
-            // stays null, and Simulate and FindTargetsForProjectile read it without a check.
+            // Extra is re-serialized and parsed into the typed class. When Extra is null, an empty
+            // one fires no projectiles.
             if (_stats.Extra != null) this._extra = JsonConvert.DeserializeObject<Helsing2ComboRangeInfo>(JsonConvert.SerializeObject(_stats.Extra));
+            else this._extra = new Helsing2ComboRangeInfo { Hits = new List<float>() };
         }
 
         public bool CanExecute() {
