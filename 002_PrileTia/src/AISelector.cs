@@ -81,13 +81,11 @@ public class AISelector : AINodes
         if (parm.ContainsKey("maxloopincrement"))
             MaxLoopIncrement = string.IsNullOrEmpty(parm["maxloopincrement"]) ? int.MaxValue : System.Convert.ToInt32(parm["maxloopincrement"]);
 
-        // Empty values here give int.MaxValue, not 0; with both at int.MaxValue the variation from
-        // Random.Range(int, int) is 0.
         if (parm.ContainsKey("minvarincrement"))
-            MinVarIncrement = string.IsNullOrEmpty(parm["minvarincrement"]) ? int.MaxValue : System.Convert.ToInt32(parm["minvarincrement"]);
+            MinVarIncrement = string.IsNullOrEmpty(parm["minvarincrement"]) ? 0 : System.Convert.ToInt32(parm["minvarincrement"]);
 
         if (parm.ContainsKey("maxvarincrement"))
-            MaxVarIncrement = string.IsNullOrEmpty(parm["maxvarincrement"]) ? int.MaxValue : System.Convert.ToInt32(parm["maxvarincrement"]);
+            MaxVarIncrement = string.IsNullOrEmpty(parm["maxvarincrement"]) ? 0 : System.Convert.ToInt32(parm["maxvarincrement"]);
     }
 
     public override IEnumerator Execute()
