@@ -28,7 +28,8 @@ public class ClientDracula : ClientHero
 		    if (args.AttackIndex == BatFormSkillIndex)
 			{
                 HideMesh();
-                Ring.gameObject.SetActive(true);
+                if (Ring != null)
+                    Ring.gameObject.SetActive(true);
 
                 if (Hud != null)
                     Hud.gameObject.SetActive(true);
