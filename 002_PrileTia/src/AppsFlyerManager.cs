@@ -35,6 +35,10 @@ public class AppsFlyerManager : MonoBehaviour
     {
         // Start runs after every Awake in the scene, so AnalyticsManager.Instance is set by then
         // as long as both objects load together.
+        if (_instance != this)
+        {
+            return;
+        }
         AnalyticsManager.Instance.OnSetGameSetup += OnSetGameSetup;
     }
 

@@ -31,6 +31,9 @@ public class MATManager : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
+		if (_instance != this) {
+			return;
+		}
 		AnalyticsManager.Instance.OnSetGameSetup += OnSetGameSetup;
 	}
 
