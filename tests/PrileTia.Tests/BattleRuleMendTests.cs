@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PrileTia.Endgods.BattleLogic;
+using PrileTia.Endgods.BattleLogic.Heroes;
 using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Domain.Battle;
 using PrileTia.Endgods.Domain.Enum;
@@ -87,6 +88,35 @@ namespace PrileTia.Tests
             Assert.Contains(log.Of<BattleHeroStateChangeEventArgs>(), e => e.UniqueId == owner.UniqueId && e.CurrentState == HeroStatus.Dead);
             Assert.Contains(log.Of<BattleHeroHitEventArgs>(), e => e.UniqueId == target.UniqueId && e.AttackerUniqueId == owner.UniqueId && e.Damage == -30);
             Assert.Equal(70, target.Health);
+        }
+
+        /// <summary>
+        /// A half-second frame carries the arrow (speed 14) and the fireball (speed 10) past a
+        /// target 3 units away; the step stops at the target point, so both still land.
+        /// </summary>
+        [Fact]
+        public void Projectiles_ALongFrame_StopsAtTheTargetPointAndHits()
+        {
+            var projectiles = new Dictionary<int, ProjectileStats>
+            {
+                { 1, new ProjectileStats { ProjectileId = 1, Class = "Projectile", Speed = 14f, CollisionRadius = 1f, MaxHits = 1 } },
+                { 2, new ProjectileStats { ProjectileId = 2, Class = "AoeProjectile", Speed = 10f, CollisionRadius = 2.5f } }
+            };
+            foreach (int projectileId in projectiles.Keys)
+            {
+                var match = NewMatch(new[] { Dummy(1, 100, Skill("Range", -10, range: 5f)), Dummy(2) }, projectiles: projectiles);
+                Start(match, new List<HeroStats>(), new List<HeroStats>());
+                var owner = Place(match, 0, 1, 0.5f);
+                var target = Place(match, 1, 2, 0.5f);
+                target.WorldPosition = new Vector3D(0, 0, 28);
+
+                match.SpawnProjectile(owner, 0, projectileId, new List<IHero> { target });
+                for (int i = 0; i < 4; i++)
+                    match.Simulate(0.5f);
+
+                Assert.Equal(90, target.Health);
+                Assert.Empty(match.ActiveProjectiles);
+            }
         }
 
         [Fact]

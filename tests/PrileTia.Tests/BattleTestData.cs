@@ -85,7 +85,7 @@ namespace PrileTia.Tests
         /// hero 999. Players are not added yet.
         /// </summary>
         public static Match NewMatch(IEnumerable<HeroStats> heroes, int lanes = 1, Dictionary<int, TrapInfo> traps = null,
-            Dictionary<int, ComboInfo> combos = null, bool singleplayer = false)
+            Dictionary<int, ComboInfo> combos = null, bool singleplayer = false, Dictionary<int, ProjectileStats> projectiles = null)
         {
             var heroesDict = new Dictionary<int, HeroStats>
             {
@@ -95,7 +95,7 @@ namespace PrileTia.Tests
                 heroesDict[hero.HeroId] = hero;
 
             var match = new Match(heroesDict, combos ?? new Dictionary<int, ComboInfo>(),
-                new Dictionary<int, ProjectileStats>(), traps ?? new Dictionary<int, TrapInfo>());
+                projectiles ?? new Dictionary<int, ProjectileStats>(), traps ?? new Dictionary<int, TrapInfo>());
             match.Init(singleplayer, Map(lanes));
             return match;
         }

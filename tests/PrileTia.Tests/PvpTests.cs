@@ -208,6 +208,7 @@ namespace PrileTia.Tests
             string result = ServerTestHost.After(watched, "UIActionManager.GetMatchResultData");
             Assert.Contains("\"winnerindex\":1", result);
             Assert.Matches("\"herodmggiven\":[1-9]", result);
+            Assert.Matches("\"herodmgtaken\":[1-9]", result);
             Assert.DoesNotContain("ERR ", watched);
         }
     }
