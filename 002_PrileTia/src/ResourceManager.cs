@@ -134,7 +134,7 @@ public class ResourceManager : MonoBehaviour {
 		string[] bundleInfo = bundleInfoString.Split( ';' );
 
 		if( bundleInfo.Length <= 0 )
-			return 1;
+			return ReadBundleResultData.READ_ERROR;
 		
 		_bundleVersion = 0;
 
@@ -153,7 +153,7 @@ public class ResourceManager : MonoBehaviour {
 				int buildVersion = Convert.ToInt32( buildData[ 1 ].Trim());
 				if( buildVersion > ConfigManager.BUILD_VERSION )
 				{
-					return 2;
+					return ReadBundleResultData.CLIENT_OUTDATED;
 				}
 				else if( buildVersion < ConfigManager.BUILD_VERSION )
 				{
@@ -162,7 +162,7 @@ public class ResourceManager : MonoBehaviour {
 					ConfigManager.ASSET_BUNDLE_LIST = ConfigManager.S3URL + "endgods_bundle_unreleased.txt";
 					if( !stopAfterBundleVersion )
 					{
-						return 3;
+						return ReadBundleResultData.SUCCESS;
 					}
 				}
 			}
