@@ -743,19 +743,19 @@ public class GameManager : MonoBehaviour {
 			opponentInfo.Add("portraitid", _curMatchInfo.OpponentPortraitId);
 
 			//Portrait
-			List<DATASET> result01 = DataRepo.Get(RepoManager.Instance.PortraitRepoID, _curMatchInfo.OpponentPortraitId);
-			if (result01.Count > 0 && result01[0].ContainsKey("sprite")) {
-				opponentInfo.Add("sprite", result01[0]["sprite"]);
+			List<DATASET> portraitRows = DataRepo.Get(RepoManager.Instance.PortraitRepoID, _curMatchInfo.OpponentPortraitId);
+			if (portraitRows.Count > 0 && portraitRows[0].ContainsKey("sprite")) {
+				opponentInfo.Add("sprite", portraitRows[0]["sprite"]);
 			}
 
 			// Heaven is the default when the avatar record has no faction.
 			GAMEFACTION faction = GAMEFACTION.HEAVEN;
 
 			//Faction
-			List<DATASET> result02 = RepoManager.GetRepoData (RepoManager.Instance.AvatarRepoID, _curMatchInfo.AvatarId);
-			if (result02 != null && result02.Count > 0 && result02[0].ContainsKey("faction"))
+			List<DATASET> avatarRows = RepoManager.GetRepoData (RepoManager.Instance.AvatarRepoID, _curMatchInfo.AvatarId);
+			if (avatarRows != null && avatarRows.Count > 0 && avatarRows[0].ContainsKey("faction"))
 			{
-				faction = (GAMEFACTION)Convert.ToInt32(result02[0]["faction"]);
+				faction = (GAMEFACTION)Convert.ToInt32(avatarRows[0]["faction"]);
 			}
 
 			UISetFlag.SetFlag(Instance.BattleOpponentFactionFlagID, faction == GAMEFACTION.HEAVEN, "Opponent Faction");
@@ -918,17 +918,17 @@ public class GameManager : MonoBehaviour {
 		opponentInfo.Add ("portraitid", _curMatchInfo.OpponentPortraitId);
 		
 		//Portrait
-		List<DATASET> result01 = DataRepo.Get(RepoManager.Instance.PortraitRepoID, _curMatchInfo.OpponentPortraitId);
-		if (result01.Count > 0 && result01[0].ContainsKey("sprite")) {
-			opponentInfo.Add ("sprite", result01[0]["sprite"]);
+		List<DATASET> portraitRows = DataRepo.Get(RepoManager.Instance.PortraitRepoID, _curMatchInfo.OpponentPortraitId);
+		if (portraitRows.Count > 0 && portraitRows[0].ContainsKey("sprite")) {
+			opponentInfo.Add ("sprite", portraitRows[0]["sprite"]);
 		}
 
 		GAMEFACTION faction = GAMEFACTION.HEAVEN;
 
 		//Faction
-		List<DATASET> result02 = RepoManager.GetRepoData (RepoManager.Instance.AvatarRepoID, Convert.ToInt32(opponentInfo["avatarid"]));
-		if (result02 != null && result02.Count > 0 && result02[0].ContainsKey("faction")) {
-			faction = (GAMEFACTION)Convert.ToInt32(result02[0]["faction"]);
+		List<DATASET> avatarRows = RepoManager.GetRepoData (RepoManager.Instance.AvatarRepoID, Convert.ToInt32(opponentInfo["avatarid"]));
+		if (avatarRows != null && avatarRows.Count > 0 && avatarRows[0].ContainsKey("faction")) {
+			faction = (GAMEFACTION)Convert.ToInt32(avatarRows[0]["faction"]);
 		}
 
 		UISetFlag.SetFlag(Instance.BattleOpponentFactionFlagID, faction == GAMEFACTION.HEAVEN, "Opponent Faction");
@@ -1380,14 +1380,14 @@ public class GameManager : MonoBehaviour {
     private static void OnStartBossFightCallback(NetResult result, object payload) {
         ServerManager.Instance.OnStartBossFightCallback -= OnStartBossFightCallback;
 
-        List<DATASET> bossInfo01 = RepoManager.GetRepoData(RepoManager.Instance.BossRepoID, (int)selectedBossInfo["id"]);
+        List<DATASET> bossRows = RepoManager.GetRepoData(RepoManager.Instance.BossRepoID, (int)selectedBossInfo["id"]);
 
         if (payload is BossFightResponse) {
             var bossFightResponse = (BossFightResponse)payload;
             selectedBossInfo["health"] = bossFightResponse.SelectedBoss.Health;
             selectedBossInfo["curHealth"] = bossFightResponse.SelectedBoss.CurHealth;
-            if (bossInfo01.Count > 0 && bossInfo01[0].ContainsKey("matchduration")) {
-                selectedBossInfo["matchDuration"] = Convert.ToInt32(bossInfo01[0]["matchduration"]);
+            if (bossRows.Count > 0 && bossRows[0].ContainsKey("matchduration")) {
+                selectedBossInfo["matchDuration"] = Convert.ToInt32(bossRows[0]["matchduration"]);
             }
             if (bossFightResponse.SelectedBoss.MatchDuration > 0) {
                 selectedBossInfo["matchDuration"] = bossFightResponse.SelectedBoss.MatchDuration;
@@ -1396,8 +1396,8 @@ public class GameManager : MonoBehaviour {
             UIActionManager.SetupForLocalMatch(GetSelectedDeck (), RepoManager.Instance.BossRepoID, _bossFightDeferredCallback);
         } else {
             string bossNameStr = null;
-            if (bossInfo01.Count > 0 && bossInfo01[0].ContainsKey("bossname")) {
-                bossNameStr = LanguageManager.ExtractFromLanguage(bossInfo01[0].GetTableList("bossname"));
+            if (bossRows.Count > 0 && bossRows[0].ContainsKey("bossname")) {
+                bossNameStr = LanguageManager.ExtractFromLanguage(bossRows[0].GetTableList("bossname"));
             }
 
             List<string> msgParam = new List<string>();
@@ -1416,8 +1416,6 @@ public class GameManager : MonoBehaviour {
     /// </summary>
     private static void OnEndBossFightCallback(NetResult result, object payload) {
         ServerManager.Instance.OnEndBossFightCallback -= OnEndBossFightCallback;
-        
-        List<DATASET> bossInfo01 = RepoManager.GetRepoData(RepoManager.Instance.BossRepoID, (int)selectedBossInfo["id"]);
 
         if (payload is BossFightResponse) {
             var bossFightResponse = (BossFightResponse)payload;
@@ -1468,15 +1466,15 @@ public class GameManager : MonoBehaviour {
         }
 
         if (_gameType == GAMETYPE.PVP) {
-            List<DATASET> pvp01 = UIActionManager.GetRepoData(RepoManager.Instance.PVPRoomRepoID, GetSelectedStageID());
-            if (pvp01.Count > 0) {
+            List<DATASET> pvpRoomRows = UIActionManager.GetRepoData(RepoManager.Instance.PVPRoomRepoID, GetSelectedStageID());
+            if (pvpRoomRows.Count > 0) {
                 int cost_gold = 0;
                 int cost_gems = 0;
-                if (pvp01[0].ContainsKey("cost_gold")) {
-                    cost_gold = Convert.ToInt32(pvp01[0]["cost_gold"]);
+                if (pvpRoomRows[0].ContainsKey("cost_gold")) {
+                    cost_gold = Convert.ToInt32(pvpRoomRows[0]["cost_gold"]);
                 }
-                if (pvp01[0].ContainsKey("cost_gems")) {
-                    cost_gems = Convert.ToInt32(pvp01[0]["cost_gems"]);
+                if (pvpRoomRows[0].ContainsKey("cost_gems")) {
+                    cost_gems = Convert.ToInt32(pvpRoomRows[0]["cost_gems"]);
                 }
 
                 if (cost_gold > 0) {
@@ -1700,9 +1698,9 @@ public class GameManager : MonoBehaviour {
 		// A PVP win in a room with spinreward keeps the server connection for the spin instead of
 		// leaving at once.
 		if(b && !IsGameTypeLocalOrBoss() && !ClientBattleManager.IsReplayingMatch) {
-			List<DATASET> result02 = RepoManager.GetRepoData (RepoManager.Instance.PVPRoomRepoID, GetSelectedStageID ());
-			if (result02 != null && result02.Count > 0 && result02[0].ContainsKey("spinreward")) {
-				bool doSpinReward = Convert.ToBoolean(result02[0]["spinreward"]);
+			List<DATASET> pvpRoomRows = RepoManager.GetRepoData (RepoManager.Instance.PVPRoomRepoID, GetSelectedStageID ());
+			if (pvpRoomRows != null && pvpRoomRows.Count > 0 && pvpRoomRows[0].ContainsKey("spinreward")) {
+				bool doSpinReward = Convert.ToBoolean(pvpRoomRows[0]["spinreward"]);
 				if(doSpinReward) {
 					APIManager.SpinForReward(_doneSpinReward);
 					immediatelyLeaveServer = false;
