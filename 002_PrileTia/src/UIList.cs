@@ -448,13 +448,11 @@ public class UIList : UIBase
 			item.Index = _itemUIBaseList.Count;
 			
 			// Writes the list position into the caller's DATASET itself, changing the source data.
-			if(OverwriteIndex && parm != null && parm is DATASET && parm is DATASET)
+			if(OverwriteIndex && parm is DATASET)
 			{
 				DATASET data = (DATASET)parm;
 				
 				data["index"] = index;
-				
-				parm = data;
 			}
 				
 				item.Init(parm);
