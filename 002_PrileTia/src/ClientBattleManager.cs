@@ -1642,15 +1642,15 @@ public class ClientBattleManager : MonoBehaviour
 		List<DATASET> cooldownList = new List<DATASET>();
 		for (int i = 0; i < player.Cooldown.Count; i++)
 		{
-			float cooldown = (float)player.Cooldown[i];
-			cooldownList.Add(new DATASET{ {"value", (int)Mathf.RoundToInt(cooldown)}, {"percentage", cooldown/ (float)player.ChosenHeroes[i].Recharge} });
+			float cooldown = player.Cooldown[i];
+			cooldownList.Add(new DATASET{ {"value", Mathf.RoundToInt(cooldown)}, {"percentage", cooldown/ player.ChosenHeroes[i].Recharge} });
 		}
 		
 		List<DATASET> comboCooldownList = new List<DATASET>();
 		for (int i = 0; i < player.ComboCooldown.Count; i++)
 		{
-			float cooldown = (float)player.ComboCooldown[i];
-			comboCooldownList.Add(new DATASET{ {"value", (int)Mathf.RoundToInt(cooldown)}, {"percentage", cooldown/ (float)player.ChosenCombos[i].Cooldown} });
+			float cooldown = player.ComboCooldown[i];
+			comboCooldownList.Add(new DATASET{ {"value", Mathf.RoundToInt(cooldown)}, {"percentage", cooldown/ player.ChosenCombos[i].Cooldown} });
 		}
 		
 		DATASET result = new DATASET {

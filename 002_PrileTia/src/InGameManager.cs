@@ -295,7 +295,7 @@ public class InGameManager : MonoBehaviour {
 			if (GameManager.GameType == GAMETYPE.BOSS)
 			{
 				P2HealthValue.text = ClientBattleManager.Instance.CurrentOpponentHealth.ToString();
-				P2Health.value = (float) ((float) ClientBattleManager.Instance.CurrentOpponentHealth / (float) ClientBattleManager.Instance.OpponentMaxHealth);
+				P2Health.value = (float) ClientBattleManager.Instance.CurrentOpponentHealth / (float) ClientBattleManager.Instance.OpponentMaxHealth;
 			}
 			else
 			{

@@ -22,10 +22,8 @@ public static class LanguageManager
 
 	public static string GetString (int id, object parm = null)
 	{
-		string retString = string.Empty;
-
 		// The language column is chosen from the message row by ConfigManager.GAME_LANGUAGE.
-		retString = ExtractFromLanguage (RepoManager.GetRepoDataTableList (RepoManager.Instance.MessageRepoID, id, (string)"language"));
+		string retString = ExtractFromLanguage (RepoManager.GetRepoDataTableList (RepoManager.Instance.MessageRepoID, id, "language"));
 
 		if (parm != null) {
 			// An object[] must hold the placeholder char at index 0 and a List<string> at index 1,

@@ -44,7 +44,7 @@ public class UIDataViewPrefab : UIDataView
 		
 		if (dict is DATASET)
 		{
-			DATASET valueDict = (DATASET)dict;
+			DATASET valueDict = dict;
 
 			if (valueDict.ContainsKey(PathKey))
 			{

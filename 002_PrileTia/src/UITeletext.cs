@@ -193,7 +193,7 @@ public class UITeletext : UIBase
 		label_proxy.transform.localScale = label.transform.localScale = Vector3.one;
 		// New labels are chained directly behind the previous one, offset by its stored length;
 		// the first one starts at the start edge.
-		label_proxy.transform.localPosition = label.transform.localPosition = _labels.Count > 0 ? _labels[_labels.Count-1].transform.localPosition + (Vector3)scrollDir*_labelSizeList[_labelSizeList.Count-1] : startPos;
+		label_proxy.transform.localPosition = label.transform.localPosition = _labels.Count > 0 ? _labels[_labels.Count-1].transform.localPosition + scrollDir*_labelSizeList[_labelSizeList.Count-1] : startPos;
 
 		_labelProxy.Add(label_proxy);
 		_labels.Add(label);
