@@ -1137,8 +1137,6 @@ public class APIManager : MonoBehaviour
     private System.Collections.IEnumerator _getLeaderboard(DATASET input)
     {
         System.Action<DATASET> callback = null;       
-        LeaderboardType keyword = LeaderboardType.CURRENT;
-        RoomType roomKeyworld = RoomType.NORMAL;
         int leaderboardType = 0;
         if( input.ContainsKey("leaderboardtype") )
         {
@@ -1164,8 +1162,6 @@ public class APIManager : MonoBehaviour
     {
         System.Action<DATASET> callback = null;
         
-        LeaderboardType keyword = LeaderboardType.MONTHLY;
-        RoomType  roomKeyword      = RoomType.NORMAL;
         // When the input gives no year or month, the request uses these fixed defaults.
         int year    = 2015;          
         if( input.ContainsKey("year") )         

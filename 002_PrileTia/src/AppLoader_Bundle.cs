@@ -211,7 +211,6 @@ public class AppLoader_Bundle : AppLoader
 
                 string filename = string.Empty;
                 int version = 0;
-                int vidCount = 0;
 
                 string localFullFileName = string.Empty;
                 string localFileName = string.Empty;
@@ -242,7 +241,6 @@ public class AppLoader_Bundle : AppLoader
                 Dictionary<string, int> vidVersionList = ResourceManager.GetVidInfo();
                 foreach (var pair in vidVersionList)
                 {
-                    vidCount++;
                     filename = pair.Key;
                     version = Convert.ToInt32(pair.Value);
 
@@ -347,7 +345,6 @@ public class AppLoader_Bundle : AppLoader
 
 	IEnumerator DownloadAndCacheBundles()
 	{
-		string url = string.Empty;
 
 		// The cache limit is set before any download so it applies to all of them.
 		Caching.maximumAvailableDiskSpace = ConfigManager.MAX_CACHE_SPACE;
@@ -394,8 +391,6 @@ public class AppLoader_Bundle : AppLoader
 		downloadThread = 0;
 		string bundleName = string.Empty;
 		string bundleLoadName = string.Empty;
-		int numBundle = ResourceManager.BundleVersionList.Count;
-		float percent = 0;
 		int size = 0;
 		int version = 0;
 		uint crc = 0;
@@ -406,7 +401,6 @@ public class AppLoader_Bundle : AppLoader
 			size = ResourceManager.GetBundleSize(bundleName);
 			bundleLoadName = bundleName;
 
-			size = ResourceManager.GetBundleSize(bundleName);
 
 			crc = ResourceManager.GetBundleCRC(bundleName);
 			string bundleurl = ConfigManager.READ_LOCAL_BUNDLE ? Path.Combine(ConfigManager.CONFIG_URL, "Output" + Path.DirectorySeparatorChar) : ConfigManager.ASSET_BUNDLE_URL + "version_" + version + "/";
@@ -550,7 +544,6 @@ public class AppLoader_Bundle : AppLoader
 
 		List<RepoInfo> repoList = RepoManager.GetRepoInfo();
 		_dbLoadedCount = 0;
-		int count = 0;
 		int totalCount = repoList.Count;
 		for (int i = 0; i < repoList.Count; ++i)
 		{
@@ -580,14 +573,11 @@ public class AppLoader_Bundle : AppLoader
 
 				string filename = string.Empty;
 				int version = 0;
-				int vidCount = 0;
-				float percent = 0;
 
                 Dictionary<string, int> vidVersionList = ResourceManager.GetVidInfo();
 
 				foreach (var pair in vidVersionList)
 				{
-					vidCount++;
 					filename = pair.Key;
 					version = Convert.ToInt32(pair.Value);
 

@@ -292,10 +292,8 @@ public class PlayerManager : MonoBehaviour
 	
 	public static List<int> GetCollectedPortraits()
 	{
-		List<int> collectedHeroList = new List<int>();
 		// Throws if no game info is loaded, for example before login.
-		collectedHeroList = GameClientMgr.GetMyGameInfo().PortraitsCollected;
-		return collectedHeroList;
+		return GameClientMgr.GetMyGameInfo().PortraitsCollected;
 	}
 	
 	public static List<int> GetCollectedHeroes(GAMEFACTION faction)

@@ -141,7 +141,6 @@ public class UITweenTransfomToThrone : UITween
 	/// </summary>
 	protected void _tweenEnd()
 	{
-		DATASET data = new DATASET();
 		_tweenDone();
 	}
 	

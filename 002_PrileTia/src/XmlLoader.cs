@@ -24,7 +24,6 @@ public static class XmlLoader
 
         reader.MoveToContent();
         int depth = 0;
-        int count = 0;
         int key = 0;
         string name = string.Empty;
         string nodeName = string.Empty;
@@ -69,13 +68,11 @@ public static class XmlLoader
                         {
                             r[key].Add(nodeName, new List<DATATABLE>());
                         }
-                        count = 1;
                         while (reader.MoveToNextAttribute())
                         {
                             name = reader.Name;
                             nodeValue = reader.Value;
                             dict.Add(name, nodeValue);
-                            count++;
                         }
                         ((List<DATATABLE>)r[key][nodeName]).Add(dict);
                         reader.MoveToElement();

@@ -51,7 +51,6 @@ namespace PrileTia.Endgods.Net.Operation
                 if (res.profileInfo.UId == UId)
                 {
                     //cache friendInfo object
-                    FriendInfo = new ProfileInfo();
                     FriendInfo = res.profileInfo; 
 
                     Manager.ChatClient.OnRosterItemCallback += AddFriendOperationResult;
