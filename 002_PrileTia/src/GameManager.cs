@@ -1595,9 +1595,9 @@ public class GameManager : MonoBehaviour {
 				int myHealthAfterLost = ClientBattleManager.Instance.CurrentOpponentHealth;
 				int bossHealthLost = myHealthBeforeLost - myHealthAfterLost;
 				int timeTaken = (int)ClientBattleManager.Instance.CurMatch.GetTimeSinceBattleStart();
-                // The boss faction here is named HEAVEN when the player faction is 0, otherwise
+                // The boss faction here is named HEAVEN when the player faction is HEAVEN, otherwise
                 // HELL.
-                PrileTia.Endgods.UserType.Faction bossFaction = (int)PlayerManager.Faction == 0 ? PrileTia.Endgods.UserType.Faction.HEAVEN : PrileTia.Endgods.UserType.Faction.HELL;
+                PrileTia.Endgods.UserType.Faction bossFaction = PlayerManager.Faction == GAMEFACTION.HEAVEN ? PrileTia.Endgods.UserType.Faction.HEAVEN : PrileTia.Endgods.UserType.Faction.HELL;
                 ServerManager.Instance.OnEndBossFightCallback += OnEndBossFightCallback;
 				ServerManager.Instance.EndBossFight((int)selectedBossInfo["id"], bossHealthLost, timeTaken, bossFaction);
 
@@ -1685,7 +1685,7 @@ public class GameManager : MonoBehaviour {
         // history record.
         if (_gameType == GAMETYPE.LOCAL && !ClientBattleManager.IsReplayingMatch) {
             Debug.Log("CompletePVELevel: " + GetSelectedStageID());
-			if ((int)PlayerManager.Faction == 0) {
+			if (PlayerManager.Faction == GAMEFACTION.HEAVEN) {
 				GameClientMgr.CompletePVELevel(PrileTia.Endgods.UserType.Faction.HEAVEN, GetSelectedStageID(), b ? 1 : 0, null, null);
 			} else if (PlayerManager.Faction == GAMEFACTION.HELL) {
 				GameClientMgr.CompletePVELevel(PrileTia.Endgods.UserType.Faction.HELL, GetSelectedStageID(), b ? 1 : 0, null, null);
@@ -1795,9 +1795,9 @@ public class GameManager : MonoBehaviour {
 
 		HistoryRecord record = GameClientMgr.GetMyHistoryRecord();
 		if(record != null) {
-			// Faction value 0 is handled as Heaven here, matching the HEAVEN branch used elsewhere
-			// for boss and PVE completion.
-			if((int)PlayerManager.Faction == 0) {
+			// The HEAVEN faction matches the HEAVEN branch used elsewhere for boss and PVE
+			// completion.
+			if(PlayerManager.Faction == GAMEFACTION.HEAVEN) {
 				level = record.HeavenLevel;
 				// Example: level 2 with HeavenExp 100 gives 100 - cumulativeExp(1) = 100 - 40 = 60
 				// into level 2, which needs levelformula(2) = 90.
