@@ -279,12 +279,12 @@ public class APIManager : MonoBehaviour
             int randID = UnityEngine.Random.Range(0, msgList.Count);
             repoID = System.Convert.ToInt32( msgList[randID].GetValue("id"));
             formattedString = LanguageManager.ExtractFromLanguage(RepoManager.GetRepoDataTableList(RepoManager.Instance.AnnouncementStringRepoID, repoID, "language"));  
-            List<DATATABLE> xsv = AnnouncementByContext[context].GetTableList("order");
-            if( xsv != null){ 
+            List<DATATABLE> orderTables = AnnouncementByContext[context].GetTableList("order");
+            if( orderTables != null){ 
                 // "order" lists the param names in placeholder order, comma separated, for example
                 // "heroId,currencyType". Each name is replaced in place by its display text, and
                 // the array is then handed on as the replacement values.
-                orderKeys = LanguageManager.ExtractFromLanguage(xsv).ToString().Split(',');
+                orderKeys = LanguageManager.ExtractFromLanguage(orderTables).ToString().Split(',');
             }
             if(orderKeys != null && paramDS != null)
             {
@@ -2675,7 +2675,7 @@ public class APIManager : MonoBehaviour
         {  
             // The popup opens only when the list actually grew, no battle is running and no other
             // popup is open. Otherwise it waits for ShowNewUnlockedHero.
-            int previousUnlockedList = _newUnlockedHeroList.Count;
+            int previousUnlockedCount = _newUnlockedHeroList.Count;
             
             DATATABLE repoDataTable = null;
             
@@ -2689,7 +2689,7 @@ public class APIManager : MonoBehaviour
                 }
             }
             
-            if(previousUnlockedList != _newUnlockedHeroList.Count && InGameManager.Instance == null && !UIPopup.PopupVisible)
+            if(previousUnlockedCount != _newUnlockedHeroList.Count && InGameManager.Instance == null && !UIPopup.PopupVisible)
             {  
                 ShowNewUnlockedHero();
             }

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 
 public class OneSignalPushRegister : MonoBehaviour
 {
-    private const string OneSignalApiKey = "YOUR_ONESIGNAL_APP_ID";
-    private const string AndrodProjectNumber = "YOUR_GCM_PROJECT_NUMBER";
+    private const string OneSignalAppId = "YOUR_ONESIGNAL_APP_ID";
+    private const string GoogleProjectNumber = "YOUR_GCM_PROJECT_NUMBER";
 
     // Use this for initialization
     void Start ()
     {
         // Registers once at Start, with a static handler.
-        OneSignal.Init(OneSignalApiKey, AndrodProjectNumber, HandleNotification);
+        OneSignal.Init(OneSignalAppId, GoogleProjectNumber, HandleNotification);
     }
 
     // Notification Handler

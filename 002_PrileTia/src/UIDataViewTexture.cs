@@ -65,11 +65,11 @@ public class UIDataViewTexture : UIDataView
 		if (obj != null && obj.Count > 0)
 		{
 			// Loaded objects that are not a Texture2D are ignored, keeping the previous texture.
-			Texture2D tempMat = obj[0].Obj as Texture2D;
+			Texture2D texture = obj[0].Obj as Texture2D;
 			
-			if (tempMat != null)
+			if (texture != null)
 			{
-				Texture.mainTexture = tempMat;
+				Texture.mainTexture = texture;
 				Texture.gameObject.SetActive(true);
 			}
 		}

@@ -42,7 +42,7 @@ public class UIList : UIBase
     /// Holds the sorted source data for all pages, while ItemList holds only the built entries of
     /// the current page.
     /// </summary>
-    protected List<object> itemlist = new List<object>();
+    protected List<object> _sourceItems = new List<object>();
 
 	#region Mono		
 	/// <summary>
@@ -130,7 +130,7 @@ public class UIList : UIBase
 	/// </param>
 	public void Populate(object itemData)
 	{
-		itemlist.Clear();
+		_sourceItems.Clear();
 
 		// Accepts a list of sets or tables, or one set or table whose ListKey entry is a list;
 		// anything else empties the list. The current page index is kept, not reset.
@@ -163,7 +163,7 @@ public class UIList : UIBase
 				sortList = datasetList;
 			}
 			
-			itemlist.AddRange(sortList.ToArray());
+			_sourceItems.AddRange(sortList.ToArray());
 		}
 		else if (itemData is DATASET || itemData is DATATABLE)
 		{
@@ -191,7 +191,7 @@ public class UIList : UIBase
 					sortList = (List<DATASET>)data[ListKey];
                 }
 				
-				itemlist .AddRange(sortList.ToArray());
+				_sourceItems .AddRange(sortList.ToArray());
             }
         }
 		
@@ -203,15 +203,15 @@ public class UIList : UIBase
 		_cleanUp();
         // Despite its name this is the end index of the page, e.g. 5 per page on page 1 of 12
         // items gives 10.
-        int totalPage = MaxEntriesPerPage > 0 ? Mathf.Min(MaxEntriesPerPage * (_curPageIndex + 1), itemlist.Count) : itemlist.Count;
+        int totalPage = MaxEntriesPerPage > 0 ? Mathf.Min(MaxEntriesPerPage * (_curPageIndex + 1), _sourceItems.Count) : _sourceItems.Count;
         // Page count rounds up, e.g. 12 items at 5 per page gives 3; without paging it is 1, or 0
         // when empty.
-        _maxPageNum = MaxEntriesPerPage > 0 ? Mathf.CeilToInt((float)itemlist.Count / (float)MaxEntriesPerPage) : (itemlist.Count > 0 ? 1 : 0);
+        _maxPageNum = MaxEntriesPerPage > 0 ? Mathf.CeilToInt((float)_sourceItems.Count / (float)MaxEntriesPerPage) : (_sourceItems.Count > 0 ? 1 : 0);
  
         // Without paging the start is 0 because the size multiplier is 0.
         for (int i = _curPageIndex * MaxEntriesPerPage; i < totalPage; i++)
 		{
-			_createItem(itemlist[i], i);			
+			_createItem(_sourceItems[i], i);			
 		}
 		
 		_populate();
@@ -302,7 +302,7 @@ public class UIList : UIBase
 		if(itemData is DATASET)
 		{
 			// Appends beyond the page limit, and the entry is lost on the next ShowPage since it
-			// is not kept in itemlist.
+			// is not kept in _sourceItems.
 			_createItem(itemData, ItemList.Count);
 			_populate();
             

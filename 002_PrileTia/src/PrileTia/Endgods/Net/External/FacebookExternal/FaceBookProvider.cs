@@ -332,13 +332,13 @@ namespace PrileTia.Endgods.Net.External.FacebookExternal
         /// </summary>
         private void _getFriendsCallback(FBResult result)
         {
-            var jsonTdo = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Hashtable>(result.Text);
+            var response = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Hashtable>(result.Text);
 
             List<string> facebookIds = new List<string>();
 
-            if (jsonTdo.ContainsKey("data"))
+            if (response.ContainsKey("data"))
             {
-                JArray jsonArray = jsonTdo["data"] as JArray;
+                JArray jsonArray = response["data"] as JArray;
 
                 if (jsonArray != null)
                 {
@@ -412,13 +412,13 @@ namespace PrileTia.Endgods.Net.External.FacebookExternal
             {
                 return;
             }
-            var jsonTdo = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Hashtable>(result.Text);
+            var response = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Hashtable>(result.Text);
 
             // The parsed response is kept and passed as parm, so FliterEndgodsFriends can reuse
             // names and pictures after the server maps ids to UIDs.
-            if (jsonTdo.ContainsKey("data"))
+            if (response.ContainsKey("data"))
             {
-                JArray jsonArray = jsonTdo["data"] as JArray;
+                JArray jsonArray = response["data"] as JArray;
 
                 if (jsonArray != null)
                 {
@@ -438,7 +438,7 @@ namespace PrileTia.Endgods.Net.External.FacebookExternal
                     }
                     else
                     {
-                        GameClientMgr.GetFbFriends(fbFriends.ToArray(), false, FliterEndgodsFriends, jsonTdo);
+                        GameClientMgr.GetFbFriends(fbFriends.ToArray(), false, FliterEndgodsFriends, response);
                     }
                 }
             }
@@ -454,15 +454,15 @@ namespace PrileTia.Endgods.Net.External.FacebookExternal
             {
                 if (parm != null && obj != null)
                 {
-                    var jsonTdo = parm as System.Collections.Hashtable;
+                    var response = parm as System.Collections.Hashtable;
 
                     List<DATASET> endGodsFbFriends = new List<DATASET>();
                     Dictionary<string, long> fbUids = obj as Dictionary<string, long>;
 
 
-                    if (jsonTdo.ContainsKey("data"))
+                    if (response.ContainsKey("data"))
                     {
-                        JArray jsonArray = jsonTdo["data"] as JArray;
+                        JArray jsonArray = response["data"] as JArray;
 
                         if (jsonArray != null)
                         {
@@ -588,15 +588,15 @@ namespace PrileTia.Endgods.Net.External.FacebookExternal
             Debug.LogWarning("_getInvitableFriendsCallback " + result.Text);
             if (result != null)
             {
-                var jsonTdo = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Hashtable>(result.Text);
+                var response = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Hashtable>(result.Text);
 
                 // The dialog response contains "cancelled" when dismissed and "request" when sent;
                 // other shapes are ignored.
-                if (jsonTdo.ContainsKey("cancelled"))
+                if (response.ContainsKey("cancelled"))
                 {
                     Debug.LogWarning("Invite cancelled " + result.Text);
                 }
-                else if (jsonTdo.ContainsKey("request"))
+                else if (response.ContainsKey("request"))
                 {
                     Debug.LogWarning("Invite sent " + result.Text);
                 }
