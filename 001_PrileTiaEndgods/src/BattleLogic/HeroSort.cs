@@ -50,10 +50,10 @@ namespace PrileTia.Endgods.BattleLogic
         {
             // Squared lengths are compared, which gives the same order as real distances without a
             // square root.
-            float x2g = (x.WorldPosition - Owner.WorldPosition).LengthSquare;
-            float y2g = (y.WorldPosition - Owner.WorldPosition).LengthSquare;
+            float xDistSq = (x.WorldPosition - Owner.WorldPosition).LengthSquare;
+            float yDistSq = (y.WorldPosition - Owner.WorldPosition).LengthSquare;
 
-            return x2g > y2g ? 1 : x2g < y2g ? -1 : 0;
+            return xDistSq > yDistSq ? 1 : xDistSq < yDistSq ? -1 : 0;
         }
 	}
 }

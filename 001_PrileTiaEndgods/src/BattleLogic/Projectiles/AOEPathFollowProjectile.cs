@@ -133,26 +133,26 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
             {
                 var hero = _match.ActiveHeroes[i];
 
-                var condition1i = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
-                var condition2i = hero == _owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
-                var condition3i = hero.PlayerIndex == _owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
-                var condition4i = hero.TeamIndex == _owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
-                var condition5i = hero.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
+                var targetAll = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
+                var targetSelf = hero == _owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
+                var targetAlly = hero.PlayerIndex == _owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
+                var targetTeam = hero.TeamIndex == _owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
+                var targetEnemy = hero.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
 
-                var condition1 = _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
-                var condition2 = hero.LaneIndex == _laneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
-                var condition3 = hero.LaneIndex != _laneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
+                var laneAny = _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
+                var laneSame = hero.LaneIndex == _laneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
+                var laneDifferent = hero.LaneIndex != _laneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
 
                 // A hero stays targetable unless its invisibility covers every bit of the skill
                 // type.
-                var condition4 = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility != BattleInvisibilityType.None && (hero.CurrentInvisibility & _skillStats.Type) != _skillStats.Type);
+                var isVisible = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility != BattleInvisibilityType.None && (hero.CurrentInvisibility & _skillStats.Type) != _skillStats.Type);
 
-                bool conditionTypeMet = condition1i || condition2i || condition3i || condition4i || condition5i;
-                bool conditionLaneMet = condition1 || condition2 || condition3;
+                bool conditionTypeMet = targetAll || targetSelf || targetAlly || targetTeam || targetEnemy;
+                bool conditionLaneMet = laneAny || laneSame || laneDifferent;
 
                 // Invisibility condition must NOT be met!
 
-                if (conditionTypeMet && conditionLaneMet && condition4 && !_ignoreList.Contains(hero))
+                if (conditionTypeMet && conditionLaneMet && isVisible && !_ignoreList.Contains(hero))
                 {
                     // Estimated arrival time passed to PreHit divides a path-fraction gap by the
                     // path-fraction speed.
@@ -207,27 +207,27 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
             {
                 var hero = _targets[i];
 
-                var condition1i = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
-                var condition2i = hero == _owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
-                var condition3i = hero.PlayerIndex == _owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
-                var condition4i = hero.TeamIndex == _owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
-                var condition5i = hero.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
+                var targetAll = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
+                var targetSelf = hero == _owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
+                var targetAlly = hero.PlayerIndex == _owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
+                var targetTeam = hero.TeamIndex == _owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
+                var targetEnemy = hero.TeamIndex != _owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
 
-                var condition1 = _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
+                var laneAny = _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
                 // Lane filtering here uses the owner's lane, while FindTargets uses the
                 // projectile's lane, so the two differ after LaneIndex changes.
-                var condition2 = hero.LaneIndex == _owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
-                var condition3 = hero.LaneIndex != _owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
+                var laneSame = hero.LaneIndex == _owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
+                var laneDifferent = hero.LaneIndex != _owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
 
-                var condition4 = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility != BattleInvisibilityType.None && (hero.CurrentInvisibility & _skillStats.Type) != (_skillStats.Type));
+                var isVisible = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility != BattleInvisibilityType.None && (hero.CurrentInvisibility & _skillStats.Type) != (_skillStats.Type));
 
                 float sqrDist = (hero.WorldPosition - WorldPos).LengthSquare;
 
-                bool conditionTypeMet = condition1i || condition2i || condition3i || condition4i || condition5i;
-                bool conditionLaneMet = condition1 || condition2 || condition3;
+                bool conditionTypeMet = targetAll || targetSelf || targetAlly || targetTeam || targetEnemy;
+                bool conditionLaneMet = laneAny || laneSame || laneDifferent;
                 bool conditionDistMet = sqrDist < squaredColRadius;
 
-                if (conditionTypeMet && conditionLaneMet && condition4 && conditionDistMet)
+                if (conditionTypeMet && conditionLaneMet && isVisible && conditionDistMet)
                 {
                     hero.OnHit(_owner, _index, _skillStats);
 

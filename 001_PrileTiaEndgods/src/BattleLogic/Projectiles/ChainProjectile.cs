@@ -65,22 +65,22 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
                 {
                     var hero = _match.ActiveHeroes[i];
 
-                    var condition1i = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
-                    var condition2i = hero == owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
-                    var condition3i = hero.PlayerIndex == owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
-                    var condition4i = hero.TeamIndex == owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
-                    var condition5i = hero.TeamIndex != owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
+                    var targetAll = _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
+                    var targetSelf = hero == owner && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
+                    var targetAlly = hero.PlayerIndex == owner.PlayerIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
+                    var targetTeam = hero.TeamIndex == owner.TeamIndex && hero.UniqueId != _owner.UniqueId && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
+                    var targetEnemy = hero.TeamIndex != owner.TeamIndex && _skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
 
-                    var condition1 = _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
-                    var condition2 = hero.LaneIndex == owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
-                    var condition3 = hero.LaneIndex != owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
+                    var laneAny = _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
+                    var laneSame = hero.LaneIndex == owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
+                    var laneDifferent = hero.LaneIndex != owner.LaneIndex && _skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
 
                     // Unlike the other projectiles, any overlap between invisibility and skill
                     // type hides the hero.
-                    var condition4 = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility & _skillStats.Type) == 0;
+                    var isVisible = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility & _skillStats.Type) == 0;
 
-                    bool conditionTypeMet = condition1i || condition2i || condition3i || condition4i || condition5i;
-                    bool conditionLaneMet = condition1 || condition2 || condition3;
+                    bool conditionTypeMet = targetAll || targetSelf || targetAlly || targetTeam || targetEnemy;
+                    bool conditionLaneMet = laneAny || laneSame || laneDifferent;
 
                     // Invisibility condition must NOT be met!
 
@@ -105,7 +105,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
                         targetRadiusCheck = sqrDist <= maxSqrDist;
                     }
 
-                    if ( conditionTypeMet && conditionLaneMet && condition4 && targetRadiusCheck)
+                    if ( conditionTypeMet && conditionLaneMet && isVisible && targetRadiusCheck)
                     {
                         Targets.Add(hero);
                         toFrom = hero.WorldPosition;

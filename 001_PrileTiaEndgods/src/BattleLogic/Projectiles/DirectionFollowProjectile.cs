@@ -86,24 +86,24 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
             {
                 var hero = _match.ActiveHeroes[i];
 
-                var condition1i = skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
-                var condition2i = hero == Owner && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
-                var condition3i = hero != Owner && hero.PlayerIndex == Owner.PlayerIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
-                var condition4i = hero != Owner && hero.TeamIndex == Owner.TeamIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
-                var condition5i = hero.TeamIndex != Owner.TeamIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
+                var targetAll = skillStats.TargetType == Domain.Enum.BattleTargetFilter.Default;
+                var targetSelf = hero == Owner && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Self;
+                var targetAlly = hero != Owner && hero.PlayerIndex == Owner.PlayerIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Ally;
+                var targetTeam = hero != Owner && hero.TeamIndex == Owner.TeamIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Team;
+                var targetEnemy = hero.TeamIndex != Owner.TeamIndex && skillStats.TargetType == Domain.Enum.BattleTargetFilter.Enemy;
 
-                var condition1 = skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
-                var condition2 = hero.LaneIndex == Owner.LaneIndex && skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
-                var condition3 = hero.LaneIndex != Owner.LaneIndex && skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
+                var laneAny = skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Default;
+                var laneSame = hero.LaneIndex == Owner.LaneIndex && skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Same;
+                var laneDifferent = hero.LaneIndex != Owner.LaneIndex && skillStats.LaneFilterType == Domain.Enum.BattleTargetLaneFilter.Different;
 
-                var condition4 = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility != BattleInvisibilityType.None && (hero.CurrentInvisibility & skillStats.Type) != (skillStats.Type));
+                var isVisible = hero.CurrentInvisibility == BattleInvisibilityType.None || (hero.CurrentInvisibility != BattleInvisibilityType.None && (hero.CurrentInvisibility & skillStats.Type) != (skillStats.Type));
 
-                bool conditionTypeMet = condition1i || condition2i || condition3i || condition4i || condition5i;
-                bool conditionLaneMet = condition1 || condition2 || condition3;
+                bool conditionTypeMet = targetAll || targetSelf || targetAlly || targetTeam || targetEnemy;
+                bool conditionLaneMet = laneAny || laneSame || laneDifferent;
 
                 // Ignore already hit heroes
 
-                if (!_ignoreList.Contains(hero) && conditionTypeMet && conditionLaneMet && condition4)
+                if (!_ignoreList.Contains(hero) && conditionTypeMet && conditionLaneMet && isVisible)
                 {
                     _targets.Add(hero);
                 }

@@ -75,23 +75,23 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
                 for (var i = 0; i < _match.ActiveHeroes.Count; i++)
                 {
                     var t = _match.ActiveHeroes[i];
-                    var tfl = _skillStats.TargetType == BattleTargetFilter.All;
-                    var tfs = t == owner && _skillStats.TargetType == BattleTargetFilter.Self;
-                    var tfa = t.PlayerIndex == owner.PlayerIndex && _skillStats.TargetType == BattleTargetFilter.Ally;
-                    var tft = t.TeamIndex == owner.TeamIndex && t.UniqueId != owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Team;
-                    var tfe = t.TeamIndex != owner.TeamIndex && _skillStats.TargetType == BattleTargetFilter.Enemy;
-                    var tf = tfl || tfs || tfa || tft || tfe;
-                    var trx = _skillStats.LaneFilterType == BattleTargetLaneFilter.All;
-                    var trs = t.LaneIndex == owner.LaneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Same;
-                    var trd = t.LaneIndex != owner.LaneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Different;
-                    var tr = trx || trs || trd;
+                    var targetAll = _skillStats.TargetType == BattleTargetFilter.All;
+                    var targetSelf = t == owner && _skillStats.TargetType == BattleTargetFilter.Self;
+                    var targetAlly = t.PlayerIndex == owner.PlayerIndex && _skillStats.TargetType == BattleTargetFilter.Ally;
+                    var targetTeam = t.TeamIndex == owner.TeamIndex && t.UniqueId != owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Team;
+                    var targetEnemy = t.TeamIndex != owner.TeamIndex && _skillStats.TargetType == BattleTargetFilter.Enemy;
+                    var targetOk = targetAll || targetSelf || targetAlly || targetTeam || targetEnemy;
+                    var laneAny = _skillStats.LaneFilterType == BattleTargetLaneFilter.All;
+                    var laneSame = t.LaneIndex == owner.LaneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Same;
+                    var laneDifferent = t.LaneIndex != owner.LaneIndex && _skillStats.LaneFilterType == BattleTargetLaneFilter.Different;
+                    var laneOk = laneAny || laneSame || laneDifferent;
                     // The hero is visible to this skill unless its invisibility covers every bit
                     // of the skill's type.
-                    var tinv = t.CurrentInvisibility == BattleInvisibilityType.Normal ||
+                    var isVisible = t.CurrentInvisibility == BattleInvisibilityType.Normal ||
                                ((t.CurrentInvisibility & _skillStats.Type) != _skillStats.Type);
                     // With no target chosen yet, -1 lets the first qualifying hero be taken.
-                    int c = _target == null ? -1 : sort.Compare(t, _target);
-                    if(tf && tr && tinv && c == -1)
+                    int sortResult = _target == null ? -1 : sort.Compare(t, _target);
+                    if(targetOk && laneOk && isVisible && sortResult == -1)
                     {
                         _target = t;
                         _targetLastPost = _target.WorldPosition;
