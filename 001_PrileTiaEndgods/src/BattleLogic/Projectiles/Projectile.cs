@@ -77,7 +77,7 @@ namespace PrileTia.Endgods.BattleLogic.Projectiles
                     var t = _match.ActiveHeroes[i];
                     var targetAll = _skillStats.TargetType == BattleTargetFilter.All;
                     var targetSelf = t == owner && _skillStats.TargetType == BattleTargetFilter.Self;
-                    var targetAlly = t.PlayerIndex == owner.PlayerIndex && _skillStats.TargetType == BattleTargetFilter.Ally;
+                    var targetAlly = t.PlayerIndex == owner.PlayerIndex && t.UniqueId != owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Ally;
                     var targetTeam = t.TeamIndex == owner.TeamIndex && t.UniqueId != owner.UniqueId && _skillStats.TargetType == BattleTargetFilter.Team;
                     var targetEnemy = t.TeamIndex != owner.TeamIndex && _skillStats.TargetType == BattleTargetFilter.Enemy;
                     var targetOk = targetAll || targetSelf || targetAlly || targetTeam || targetEnemy;
