@@ -28,8 +28,8 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
             // Assumes an artifact of the same player and lane exists at setup; Find returns null
             // otherwise.
-            var artifacts = owner.Match.ActiveHeroes.Find(h => h is Artifact && h.LaneIndex == owner.LaneIndex && h.PlayerIndex == owner.PlayerIndex);
-            _targetPos = owner.CurrentPath.GetPercentageWithPositionReversed(artifacts.WorldPosition, 0.01f);
+            var artifact = owner.Match.ActiveHeroes.Find(h => h is Artifact && h.LaneIndex == owner.LaneIndex && h.PlayerIndex == owner.PlayerIndex);
+            _targetPos = owner.CurrentPath.GetPercentageWithPositionReversed(artifact.WorldPosition, 0.01f);
         }
 
         public bool CanExecute()

@@ -231,16 +231,16 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 if (_extra != null && _manaStealHitCount >= _extra.ManaStealInterval)
                 {
                     _manaStealHitCount = 0;
-                    var targetPlayer = _owner.Match.Players[_owner.PlayerIndex];
+                    var ownerPlayer = _owner.Match.Players[_owner.PlayerIndex];
                     // Lower bound is the current mana, so the gain can never reduce it; it is
                     // capped at InitialMana.
-                    targetPlayer.CurrentMana = Utilities.Clamp(targetPlayer.CurrentMana + _extra.ManaStealAmount,
-                        targetPlayer.CurrentMana, targetPlayer.InitialMana);
-                    Player playerTwo = _owner.Match.Players[_currentTarget.PlayerIndex];
+                    ownerPlayer.CurrentMana = Utilities.Clamp(ownerPlayer.CurrentMana + _extra.ManaStealAmount,
+                        ownerPlayer.CurrentMana, ownerPlayer.InitialMana);
+                    Player targetPlayer = _owner.Match.Players[_currentTarget.PlayerIndex];
                     // The target's player loses the amount but never drops below zero, so the
                     // owner can gain more than was taken.
-                    playerTwo.CurrentMana = Utilities.Clamp(playerTwo.CurrentMana - _extra.ManaStealAmount, 0,
-                        playerTwo.InitialMana);
+                    targetPlayer.CurrentMana = Utilities.Clamp(targetPlayer.CurrentMana - _extra.ManaStealAmount, 0,
+                        targetPlayer.InitialMana);
                 }
                 
             }

@@ -107,10 +107,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
                 // Strictly greater, so when two targets are tied, the first one in ActiveHeroes is
                 // kept.
-                bool findClose = checkDist > _longestRangeSq;
+                bool isFarther = checkDist > _longestRangeSq;
 
                 if (isFilter && isLaneCheckOut && isStealthOut &&
-                    isRangeOk && isArcOk && findClose)
+                    isRangeOk && isArcOk && isFarther)
                 {
                     hasTarget = true;
                     _curTarget = target;

@@ -134,10 +134,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             _currentCycleTime += deltaTime;
             if (_currentCycleTime >= _stats.CycleLength )
             {
-                var randomNewLane = FindNewLane();
+                var newLane = FindNewLane();
                 
                 // Only the lane changes; the position along the lane is kept.
-                _owner.SetPosition(_owner.LanePosition, randomNewLane, false);
+                _owner.SetPosition(_owner.LanePosition, newLane, false);
                 _isTeleporting = false;
                 _owner.GotoNextState();
                 Logger.DebugFormat("Teleport done teleportation ");

@@ -85,8 +85,8 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
                 // The first hero in range is taken as is. A later one replaces it only when
                 // Sorter.Compare returns -1.
-                int team = _currentTarget == null ? -1 : Sorter.Compare(hero, _currentTarget);
-                if (rangeCheck && inFront && team == -1)
+                int sortResult = _currentTarget == null ? -1 : Sorter.Compare(hero, _currentTarget);
+                if (rangeCheck && inFront && sortResult == -1)
                 {
                     _currentTarget = hero;
                     _smalestRangeSq = dist;

@@ -69,9 +69,8 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
         private bool CanAttack(IHero other)
         {
-            // Despite the name, this is true when the other hero belongs to the opposing player.
-            var sameplayer = other.PlayerIndex != _owner.PlayerIndex;
-            var sameplayerOrNotApplicable = sameplayer && _stats.TargetType == BattleTargetFilter.Enemy;
+            var isOpponent = other.PlayerIndex != _owner.PlayerIndex;
+            var isEnemyTarget = isOpponent && _stats.TargetType == BattleTargetFilter.Enemy;
             // Because && binds tighter than ||, NoLaneCheck on the target skips both the lane
             // match and the lane filter.
             var sameLaneOrNotApplicable = other.Stats.NoLaneCheck || other.LaneIndex == _owner.LaneIndex && _stats.LaneFilterType == BattleTargetLaneFilter.Same;
@@ -105,7 +104,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             var noPossess = ((other.CurrentEffectInvisibility & BattleSkillEffectType.Possess) != BattleSkillEffectType.Possess
                 && ((other.AppliedSkillEffectTypes & BattleSkillEffectType.Possess) != BattleSkillEffectType.Possess));
           
-            return noPossess && sameplayerOrNotApplicable && sameLaneOrNotApplicable && notAffectedByAttakType && inArc && inRange &&
+            return noPossess && isEnemyTarget && sameLaneOrNotApplicable && notAffectedByAttakType && inArc && inRange &&
                     other.CurrentState != HeroStatus.Dead;
         }
 

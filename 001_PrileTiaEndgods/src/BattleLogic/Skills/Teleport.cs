@@ -50,12 +50,12 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             _cooldownStartTime = float.MinValue;
         }
 
-        private void OwnerOnPreHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats arg3, float eta)
+        private void OwnerOnPreHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats stats, float eta)
         {
-            OwnerOnHitEvent(hero, attacker, i, arg3);
+            OwnerOnHitEvent(hero, attacker, i, stats);
         }
 
-        private void OwnerOnHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats arg3)
+        private void OwnerOnHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats stats)
         {
             if (!CanExecute() || _isTeleporting) return;
             Logger.DebugFormat("Teleport OwnerOnOnHitEvent {0}, {1}",CanExecute(),_isTeleporting);

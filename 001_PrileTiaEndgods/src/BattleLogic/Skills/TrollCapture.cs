@@ -222,12 +222,12 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             }
         }
 
-        private void OwnerOnHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats arg3)
+        private void OwnerOnHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats stats)
         {
             if (_captive != null)
             {
                 // Passes on only the damage value of the hit the owner took, not the skill stats.
-                _captive.OnHit(attacker, arg3.Damage);
+                _captive.OnHit(attacker, stats.Damage);
             }
         }
 

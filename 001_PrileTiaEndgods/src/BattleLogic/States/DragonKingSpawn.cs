@@ -58,11 +58,11 @@ namespace PrileTia.Endgods.BattleLogic.States
             }
         }
 
-        private void ArtifactOnHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats arg3)
+        private void ArtifactOnHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats stats)
         {
             // Damage is passed on as the skill damage times the attacker's multiplier, truncated
             // to an int.
-            _owner.OnHit(attacker, (int)(arg3.Damage * attacker.DamageMultiplier));
+            _owner.OnHit(attacker, (int)(stats.Damage * attacker.DamageMultiplier));
         }
 
         public void Enter()

@@ -19,7 +19,7 @@ namespace PrileTia.Endgods.BattleLogic.States
         private float _timePassed;
         private float _startTime;
         private IceDragonSpawnExTraInfo _extra;
-        private float _lanePosMultiple;
+        private float _lanePosOffset;
         public void Setup(IHero owner)
         {
             _owner = owner;
@@ -28,10 +28,10 @@ namespace PrileTia.Endgods.BattleLogic.States
                 // Extra is round-tripped through JSON to turn an untyped object into this type.
                 // With no Extra, the offset stays 0.
                 _extra = JsonConvert.DeserializeObject<IceDragonSpawnExTraInfo>(JsonConvert.SerializeObject(_owner.Stats.Extra));
-                _lanePosMultiple = _extra.LanePosition;
+                _lanePosOffset = _extra.LanePosition;
             }
             // The spawn position is moved forward along the lane by the configured offset.
-            _owner.LanePosition += _lanePosMultiple;
+            _owner.LanePosition += _lanePosOffset;
             _owner.WorldPosition = _owner.CurrentPath.GetPositionByPercentage(_owner.LanePosition);
             _owner.SetPosition(_owner.LanePosition);
         }

@@ -155,7 +155,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
 
                 // Passes when the lane filter is None, Same with an equal lane, or Different with
                 // another lane; a hero whose lane equals LaneCount passes any filter.
-                bool isMatchCount = !(_skillStats.LaneFilterType != BattleTargetLaneFilter.None
+                bool isMatchLane = !(_skillStats.LaneFilterType != BattleTargetLaneFilter.None
                     && (currentHero.LaneIndex != LaneIndex || _skillStats.LaneFilterType != BattleTargetLaneFilter.Same)
                     && (currentHero.LaneIndex == LaneIndex || _skillStats.LaneFilterType != BattleTargetLaneFilter.Different)) || currentHero.LaneIndex == _owner.Match.Map.LaneCount;
 
@@ -171,7 +171,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
                 // Has whimsy
                 bool hasWhimsy = (currentHero.AppliedSkillEffectTypes & BattleSkillEffectType.Whimsy) == BattleSkillEffectType.Whimsy;
 
-                if (isInRange && isMatchTarget && isMatchCount && isMatchInvisibility && !_ignoreList.Contains(currentHero) && !hasWhimsy)
+                if (isInRange && isMatchTarget && isMatchLane && isMatchInvisibility && !_ignoreList.Contains(currentHero) && !hasWhimsy)
                 {
                     if (!_ignoreList.Contains(currentHero))
                     {

@@ -109,7 +109,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
                         (currentHero.TeamIndex != _owner.TeamIndex && targetType == BattleTargetFilter.Enemy)
                     );
 
-                bool isMatchCount = !(_skillStats.LaneFilterType != BattleTargetLaneFilter.None
+                bool isMatchLane = !(_skillStats.LaneFilterType != BattleTargetLaneFilter.None
                     && (currentHero.LaneIndex != LaneIndex || _skillStats.LaneFilterType != BattleTargetLaneFilter.Same)
                     && (currentHero.LaneIndex == LaneIndex || _skillStats.LaneFilterType != BattleTargetLaneFilter.Different)) || currentHero.LaneIndex == _owner.Match.Map.LaneCount;
 
@@ -124,7 +124,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
 
                 // Heroes are never removed from the ignore list, so leaving and re-entering does
                 // not cause a second hit.
-                if (isInRange && isMatchTarget && isMatchCount && isMatchInvisibility && !_ignoreList.Contains(currentHero))
+                if (isInRange && isMatchTarget && isMatchLane && isMatchInvisibility && !_ignoreList.Contains(currentHero))
                 {
                     if (!_ignoreList.Contains(currentHero))
                     {

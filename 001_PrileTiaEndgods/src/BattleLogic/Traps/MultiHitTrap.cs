@@ -147,7 +147,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
                         (currentHero.TeamIndex != _owner.TeamIndex && targetType == BattleTargetFilter.Enemy)
                     );
 
-                bool isMatchCount = !(_skillStats.LaneFilterType != BattleTargetLaneFilter.None
+                bool isMatchLane = !(_skillStats.LaneFilterType != BattleTargetLaneFilter.None
                     && (currentHero.LaneIndex != LaneIndex || _skillStats.LaneFilterType != BattleTargetLaneFilter.Same)
                     && (currentHero.LaneIndex == LaneIndex || _skillStats.LaneFilterType != BattleTargetLaneFilter.Different)) || currentHero.LaneIndex == _owner.Match.Map.LaneCount;
 
@@ -159,7 +159,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
                 bool isInRange = (currentHero.WorldPosition - WorldPosition).LengthSquare - Info.CollisionRadius * Info.CollisionRadius - currentHero.Stats.CollisionRadius * currentHero.Stats.CollisionRadius <= 1e-05f;
 
                 // No ignore list: a hero inside during several triggers is hit each time.
-                if (isInRange && isMatchTarget && isMatchCount && isMatchInvisibility)
+                if (isInRange && isMatchTarget && isMatchLane && isMatchInvisibility)
                 {
                     currentHero.PreHit(_owner, _attackIndex, _skillStats, 0);
                     currentHero.OnHit(_owner, _attackIndex, _skillStats);

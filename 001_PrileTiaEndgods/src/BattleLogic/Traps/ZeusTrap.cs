@@ -84,7 +84,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
             activeHero.OnHitEvent += OnArtifactHitEvent;
         }
 
-        private void OnArtifactHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats arg3)
+        private void OnArtifactHitEvent(IHero hero, IHero attacker, int i, HeroSkillStats stats)
         {
             bool handled = false;
             
