@@ -682,7 +682,7 @@ namespace PrileTia.Endgods.BattleLogic {
                 }
 
                 if (comboToSpawn.Type == BattleComboType.Hero) {
-                    var comboHero = SpawnHeroById( playerIndex, comboToSpawn.SpawnId, laneIndex, true,
+                    SpawnHeroById( playerIndex, comboToSpawn.SpawnId, laneIndex, true,
                         comboToSpawn.ComboId, worldPos, null, true );
                 }
 

@@ -84,11 +84,11 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 if (other.Stats.ShapeType == HeroShapeType.Rectangle)
                 {
                     var D = (_owner.WorldPosition - other.WorldPosition);
-                    var distanceFront = (float)Math.Abs(D.ScalarProject(other.Direction)) - other.Stats.CollisionRadius;
+                    var distanceFront = Math.Abs(D.ScalarProject(other.Direction)) - other.Stats.CollisionRadius;
                     // The sideways axis is the cross product of the facing with world up,
                     // normalised.
                     var sideDirection = Vector3D.CrossProduct(other.Direction, new Vector3D(0, 1, 0)).Unit();
-                    var distanceWidth = (float)Math.Abs(D.ScalarProject(sideDirection)) - other.Stats.HalfWidth;
+                    var distanceWidth = Math.Abs(D.ScalarProject(sideDirection)) - other.Stats.HalfWidth;
 
                     rangeCheck = distanceFront <= _stats.Range && distanceWidth < _stats.Range;
                 }

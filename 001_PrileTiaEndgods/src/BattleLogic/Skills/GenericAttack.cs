@@ -108,10 +108,10 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             if (other.Stats.ShapeType == HeroShapeType.Rectangle)
             {
                 var D = (Owner.WorldPosition - other.WorldPosition);
-                var distanceFront = (float)Math.Abs(D.ScalarProject(other.Direction)) - other.Stats.CollisionRadius;
+                var distanceFront = Math.Abs(D.ScalarProject(other.Direction)) - other.Stats.CollisionRadius;
                 var sideDirection =
                     Vector3D.CrossProduct(other.Direction, new Vector3D(0, 1, 0)).Unit();
-                var distanceWidth = (float)Math.Abs(D.ScalarProject(sideDirection)) - other.Stats.HalfWidth;
+                var distanceWidth = Math.Abs(D.ScalarProject(sideDirection)) - other.Stats.HalfWidth;
 
                 rangeCheck = distanceFront <= Stats.Range && distanceWidth < Stats.Range;
             }

@@ -23,9 +23,8 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
             _owner = owner;
             _index = index;
 
-            var ownerOwnerOnStateChange = _owner;
             // The handler is never unsubscribed, not even in Destroy.
-            ownerOwnerOnStateChange.OnStateChange += OwnerOnStateChange;
+            _owner.OnStateChange += OwnerOnStateChange;
         }
 
         private void OwnerOnStateChange(HeroStatus heroStatus) {

@@ -153,7 +153,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                 {
                     // The spawned unit appears at the spot the owner left, but in the owner's new
                     // lane index.
-                    var spawnHero = _match.SpawnHeroById(_owner.PlayerIndex, _stats.SpawnId, _owner.LaneIndex, false,
+                    _match.SpawnHeroById(_owner.PlayerIndex, _stats.SpawnId, _owner.LaneIndex, false,
                         0, _oldWorldPos);
                 }
             }
