@@ -380,7 +380,7 @@ namespace PrileTia.Endgods.BattleLogic.Heroes
                 OnHitEvent(this, attacker, attackIndex, stats);
 
             // 出于无敌状态
-            if (CurrentImmunity != 0u && (CurrentImmunity & stats.Type) == stats.Type)
+            if (CurrentImmunity != BattleAttackType.None && (CurrentImmunity & stats.Type) == stats.Type)
             {
                 Match.RaiseHeroHitEvent(UniqueId, 0, attacker, attackIndex, true);
                 return false;

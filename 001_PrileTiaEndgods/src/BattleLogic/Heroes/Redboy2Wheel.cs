@@ -312,7 +312,7 @@ namespace PrileTia.Endgods.BattleLogic.Heroes {
 			OnHitEvent?.Invoke(this, attacker, attackIndex, stats);
 			// The hero is immune only when every bit of the attack type is in its immunity mask; a
 			// partial overlap still deals damage.
-			if (CurrentImmunity != 0 && (CurrentImmunity & stats.Type) == stats.Type) {
+			if (CurrentImmunity != BattleAttackType.None && (CurrentImmunity & stats.Type) == stats.Type) {
 				Match.RaiseHeroHitEvent(UniqueId, 0, attacker, attackIndex, true);
 				return false;
 			}

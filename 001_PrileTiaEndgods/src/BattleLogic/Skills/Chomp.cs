@@ -52,7 +52,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
         {
             // A TargetType of 0 accepts every hero. The Ally case here does not exclude the owner
             // itself.
-            var canTargetType = (_stats.TargetType == 0) || (other == _owner && _stats.TargetType == BattleTargetFilter.Self)
+            var canTargetType = (_stats.TargetType == BattleTargetFilter.All) || (other == _owner && _stats.TargetType == BattleTargetFilter.Self)
                                                          || (other.PlayerIndex == _owner.PlayerIndex &&
                                                              _stats.TargetType == BattleTargetFilter.Ally)
                                                          || (other.TeamIndex == _owner.TeamIndex &&
@@ -63,7 +63,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
             // Heroes flagged NoLaneCheck pass regardless of the lane filter; a LaneFilterType of 0
             // accepts any lane.
-            var canLaneTarget = other.Stats.NoLaneCheck || ((_stats.LaneFilterType == 0) || (other.LaneIndex == _owner.LaneIndex &&
+            var canLaneTarget = other.Stats.NoLaneCheck || ((_stats.LaneFilterType == BattleTargetLaneFilter.All) || (other.LaneIndex == _owner.LaneIndex &&
                                                                 _stats.LaneFilterType == BattleTargetLaneFilter.Same)
                                                             || (other.LaneIndex != _owner.LaneIndex &&
                                                                 _stats.LaneFilterType == BattleTargetLaneFilter.Different));

@@ -56,7 +56,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
             for (var b = 0; b < Match.ActiveHeroes.Count; b++)
             {
                 var target = Match.ActiveHeroes[b];
-                var canTargetType = (Stats.TargetType == 0) || (target == Owner && Stats.TargetType == BattleTargetFilter.Self)
+                var canTargetType = (Stats.TargetType == BattleTargetFilter.All) || (target == Owner && Stats.TargetType == BattleTargetFilter.Self)
                                                             || (target.PlayerIndex == Owner.PlayerIndex && target.UniqueId != Owner.UniqueId &&
                                                                 Stats.TargetType == BattleTargetFilter.Ally)
                                                             || (target.TeamIndex == Owner.TeamIndex && target.UniqueId != Owner.UniqueId &&
@@ -64,7 +64,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                                                             || (target.TeamIndex != Owner.TeamIndex &&
                                                                 Stats.TargetType == BattleTargetFilter.Enemy);
 
-                var canLaneTarget = target.Stats.NoLaneCheck || ((Stats.LaneFilterType == 0) || (target.LaneIndex == Owner.LaneIndex &&
+                var canLaneTarget = target.Stats.NoLaneCheck || ((Stats.LaneFilterType == BattleTargetLaneFilter.All) || (target.LaneIndex == Owner.LaneIndex &&
                                                                  Stats.LaneFilterType == BattleTargetLaneFilter.Same)
                                                                 || (target.LaneIndex != Owner.LaneIndex &&
                                                                     Stats.LaneFilterType == BattleTargetLaneFilter.Different))
