@@ -173,12 +173,9 @@ namespace PrileTia.Endgods.BattleLogic.Traps
 
                 if (isInRange && isMatchTarget && isMatchLane && isMatchInvisibility && !_ignoreList.Contains(currentHero) && !hasWhimsy)
                 {
-                    if (!_ignoreList.Contains(currentHero))
-                    {
-                        currentHero.PreHit(_owner, _attackIndex, _skillStats, 0);
-                        currentHero.OnHit(_owner, _attackIndex, _skillStats);
-                        _ignoreList.Add(currentHero);
-                    }
+                    currentHero.PreHit(_owner, _attackIndex, _skillStats, 0);
+                    currentHero.OnHit(_owner, _attackIndex, _skillStats);
+                    _ignoreList.Add(currentHero);
                 }
             }
         }

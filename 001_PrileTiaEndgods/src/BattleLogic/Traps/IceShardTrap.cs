@@ -126,12 +126,9 @@ namespace PrileTia.Endgods.BattleLogic.Traps
                 // not cause a second hit.
                 if (isInRange && isMatchTarget && isMatchLane && isMatchInvisibility && !_ignoreList.Contains(currentHero))
                 {
-                    if (!_ignoreList.Contains(currentHero))
-                    {
-                        currentHero.PreHit(_owner, _attackIndex, _skillStats, 0);
-                        currentHero.OnHit(_owner, _attackIndex, _skillStats);
-                        _ignoreList.Add(currentHero);
-                    }
+                    currentHero.PreHit(_owner, _attackIndex, _skillStats, 0);
+                    currentHero.OnHit(_owner, _attackIndex, _skillStats);
+                    _ignoreList.Add(currentHero);
                 }
             }
         }
