@@ -13,10 +13,10 @@ using static PrileTia.Tests.BattleTestData;
 namespace PrileTia.Tests
 {
     /// <summary>
-    /// Regression tests for the battle rules mended after the first commit; each fails on the
-    /// first commit's code.
+    /// Regression tests for battle rules that once went wrong: trap timing and counts, a dead
+    /// charger's reach, the end of a quit match, projectiles on a long frame.
     /// </summary>
-    public class BattleRuleMendTests
+    public class BattleRuleRegressionTests
     {
         /// <summary>
         /// With Extra, the trap hits at each listed fraction of its cycle: 0.25 s and 0.5 s here.
