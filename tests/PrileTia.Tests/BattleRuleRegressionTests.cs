@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PrileTia.Endgods.BattleLogic;
 using PrileTia.Endgods.BattleLogic.Heroes;
+using PrileTia.Endgods.BattleLogic.Skills;
 using PrileTia.Endgods.Domain;
 using PrileTia.Endgods.Domain.Battle;
 using PrileTia.Endgods.Domain.Enum;
@@ -14,7 +15,8 @@ namespace PrileTia.Tests
 {
     /// <summary>
     /// Regression tests for battle rules that once went wrong: trap timing and counts, a dead
-    /// charger's reach, the end of a quit match, projectiles on a long frame.
+    /// charger's reach, the end of a quit match, projectiles on a long frame, the end of a pull,
+    /// skill uses, hit marks and projectile counts, and teammates in a team match.
     /// </summary>
     public class BattleRuleRegressionTests
     {
@@ -116,6 +118,127 @@ namespace PrileTia.Tests
 
                 Assert.Equal(90, target.Health);
                 Assert.Empty(match.ActiveProjectiles);
+            }
+        }
+
+        /// <summary>
+        /// A pull holds its target stunned while it draws it 0.1 of the owner's lane ahead of the
+        /// owner; when its duration ends the target goes on.
+        /// </summary>
+        [Fact]
+        public void Pull_AtTheEndOfItsDuration_LetsTheTargetGoOn()
+        {
+            var match = Arena(1, null, Dummy(1), Dummy(2));
+            var owner = Place(match, 0, 1, 0.5f);
+            var target = Place(match, 1, 2, 0.2f);
+            Run(match, 0.1f);
+
+            target.ApplySkillEffect(owner, 0, 0, new SkillEffectStats { ClassName = "Pull", Type = BattleSkillEffectType.Pull, Damage = 100, Duration = 1f });
+            Assert.Equal(HeroStatus.Stun, target.CurrentState);
+            Run(match, 1.5f);
+
+            Assert.InRange(target.LanePosition, 0.38f, 0.42f);
+            Assert.Equal(HeroStatus.Idle, target.CurrentState);
+        }
+
+        /// <summary>
+        /// Each cast is one use: with MaxUses 2, Chomp swallows the nearest enemy, and once it has
+        /// died, the next one.
+        /// </summary>
+        [Fact]
+        public void Chomp_ACastWithACaptive_UsesOneOfMaxUses()
+        {
+            var chomp = Skill("Chomp", -100, range: 3f);
+            chomp.MaxUses = 2;
+            var oni = Dummy(1, 100, chomp);
+            oni.AttackClass = "Attack";
+            var match = Arena(1, null, oni, Dummy(2));
+            Place(match, 0, 1, 0.5f);
+            var first = Place(match, 1, 2, 0.5f);
+            var second = Place(match, 1, 2, 0.46f);
+
+            Run(match, 3f);
+
+            Assert.Equal(new[] { 0, 0 }, new[] { first.Health, second.Health });
+        }
+
+        /// <summary>
+        /// A jump strikes at each hit mark of its cycle, not only when the cycle ends.
+        /// </summary>
+        [Fact]
+        public void Jump_HitsAtItsHitMark_WithinTheCycle()
+        {
+            var jumpStats = Skill("Jump", -10);
+            jumpStats.Extra = new Hashtable { { "Range", 3 } };
+            var match = Arena(1, null, Dummy(1), Dummy(2));
+            var owner = Place(match, 0, 1, 0.5f);
+            var target = Place(match, 1, 2, 0.5f);
+            var jump = new Jump();
+            jump.Setup(0, jumpStats, owner);
+
+            jump.Enter();
+            for (float time = 0; time < 0.75f; time += Tick)
+                jump.Simulate(Tick);
+
+            Assert.Equal(90, target.Health);
+        }
+
+        /// <summary>
+        /// At a projectile hit mark the combo fires all of its ProjectileAmount at 30 frames a second.
+        /// </summary>
+        [Fact]
+        public void Helsing2ComboRange_FiresEveryProjectileOfAHitMark()
+        {
+            var combo = Skill("Helsing2ComboRange", -10, range: 5f);
+            combo.SpawnType = BattleSpawnType.Projectile;
+            combo.SpawnId = 1;
+            combo.Extra = new Hashtable { { "ProjectileCycleLenght", 1f }, { "Hits", new List<float> { 0.5f } }, { "Range", 20f }, { "ProjectileAmount", 3 } };
+            var projectiles = new Dictionary<int, ProjectileStats>
+            {
+                { 1, new ProjectileStats { ProjectileId = 1, Class = "Projectile", Speed = 1f, CollisionRadius = 1f, MaxHits = 1 } }
+            };
+            var match = NewMatch(new[] { Dummy(1, 100, combo), Dummy(2) }, projectiles: projectiles);
+            Start(match, new List<HeroStats>(), new List<HeroStats>());
+            var owner = Place(match, 0, 1, 0.5f);
+            for (int i = 0; i < 3; i++)
+                Place(match, 1, 2, 0.55f + i * 0.05f);
+            var skill = new Helsing2ComboRange();
+            skill.Setup(0, combo, owner);
+
+            Assert.True(skill.WantsExecute());
+            skill.Enter();
+            for (int frame = 0; frame < 24; frame++)
+                skill.Simulate(1 / 30f);
+
+            Assert.Equal(3, match.ActiveProjectiles.Count);
+        }
+
+        /// <summary>
+        /// In a team match the other player's hero is an enemy only on the other team: Possess and
+        /// the artifact trap take it then, and pass over a teammate.
+        /// </summary>
+        [Fact]
+        public void TeamMatch_EnemyFilters_PassOverATeammateOfAnotherPlayer()
+        {
+            var info = new TrapInfo { TrapId = 61, ClassName = "ArtifactTrap", IsCountBased = true, TargetCount = 1, CollisionRadius = 2f };
+            foreach (int secondTeam in new[] { 0, 1 })
+            {
+                var match = NewMatch(new[] { Dummy(1, 100, Skill("Melee", -10)), Dummy(2) }, traps: new Dictionary<int, TrapInfo> { { 61, info } });
+                match.AddPlayer(0, 100, 10, new List<HeroStats>(), new List<ComboInfo>());
+                match.AddPlayer(secondTeam, 100, 10, new List<HeroStats>(), new List<ComboInfo>());
+                match.Ready(0);
+                match.Ready(1);
+                var owner = Place(match, 0, 1, 0.5f);
+                var other = Place(match, 1, 2, 1f);
+                var possess = new Possess();
+                possess.Setup(0, Skill("Possess", -10, range: 30f), owner);
+
+                Assert.Equal(secondTeam == 1, possess.WantsExecute());
+
+                var trap = match.SpawnTrap(owner, 0, 61, 0);
+                trap.LaneIndex = 0;
+                Run(match, 0.5f);
+                Assert.Equal(secondTeam == 1 ? 90 : 100, other.Health);
             }
         }
 

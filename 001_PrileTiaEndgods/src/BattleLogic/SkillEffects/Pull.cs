@@ -62,10 +62,13 @@ namespace PrileTia.Endgods.BattleLogic.SkillEffects
         public void Simulate(float deltaTime)
         {
             _timePassed += deltaTime;
-            // Delay is not used here. The pull starts at Apply.
+            // Delay is not used here. The pull starts at Apply. At its end the target leaves the
+            // stun it was put in, unless something else has changed its state since.
             if (_timePassed > Stats.Duration)
             {
                 WantsRemove = true;
+                if (_target.CurrentState == HeroStatus.Stun)
+                    _target.GotoNextState();
                 return;
             }
 

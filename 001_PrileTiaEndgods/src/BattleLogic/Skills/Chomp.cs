@@ -183,10 +183,6 @@ namespace PrileTia.Endgods.BattleLogic.Skills
                         _captive.CurrentInvisibility = BattleAttackType.Undetectable;
                         _captive.OnStateChange += TargetOnStateChange;
                     }
-                    
-                    // Use count is increased again here on top of Enter, so one cast with a
-                    // captive counts at least twice toward MaxUses.
-                    _useCount++;
 
                     if (_stats.SpawnId != 0)
                     {

@@ -39,6 +39,7 @@ public class Helsing2ComboRangeInfo {
         private int _nextProjectileHitIndex;
         private float _extraCycleLenght=0;
         private float _timeToSpawn;
+        private int _projectilesLeft;
         private List<IHero> _TargetsForProjectle = new List<IHero>();
 
         public void Setup(byte index, HeroSkillStats stats, IHero owner) {
@@ -252,20 +253,21 @@ public class Helsing2ComboRangeInfo {
             }
             if (_nextProjectileHitIndex < _extra.Hits.Count
                 && _extraCycleLenght > _extra.Hits[_nextProjectileHitIndex]* _extra.ProjectileCycleLenght) {
-                float tempInterval = 0;
                 _nextProjectileHitIndex++;
-                // _timeToSpawn keeps running across frames. The first projectile spawns once any
-                // time has passed; later ones in the same loop need more than 0.05 s, which one
-                // frame's delta rarely reaches.
-                for (int i =0;i < _extra.ProjectileAmount; i++) {
-                    _timeToSpawn+= deltaTime;
+                _projectilesLeft = _extra.ProjectileAmount;
+            }
+            // A hit's projectiles go out one per frame at most: the first at once, each later
+            // one more than 0.05 s after the one before, so the rest wait for later frames.
+            if (_projectilesLeft > 0) {
+                float tempInterval = 0;
+                int i = _extra.ProjectileAmount - _projectilesLeft;
+                _timeToSpawn+= deltaTime;
 
-                    if (i>=1)tempInterval = 0.05f;
-                    if (_timeToSpawn > tempInterval) {
-                        tempInterval = 0;
-                        _timeToSpawn = 0;
-                        SpawnObject(i);
-                    }
+                if (i>=1)tempInterval = 0.05f;
+                if (_timeToSpawn > tempInterval) {
+                    _timeToSpawn = 0;
+                    _projectilesLeft--;
+                    SpawnObject(i);
                 }
             }
         }

@@ -183,27 +183,27 @@ namespace PrileTia.Endgods.BattleLogic.Skills {
 
             // The owner moves forward every frame until the cycle ends.
             _owner.SetPosition(newPos); 
+
+            // Each hit fires once the cycle reaches its fraction, before the cycle end below
+            // restarts the cycle.
+            if (_nextHitIndex < _stats.Hits.Count && _currentCycleTime >= _stats.Hits[_nextHitIndex] * _stats.CycleLength) {
+                _nextHitIndex++;
+                FindTargets();
+                for (ushort i = 0; i < _targets.Count; i++) {
+                    _targets[i].PreHit(_owner, _index, _stats, 0f);
+                    _targets[i].OnHit(_owner, _index, _stats);
+                }
+            }
+
             if (_currentCycleTime >= _stats.CycleLength) {
 
                 
-                // Re-entering restarts the cooldown and resets _currentCycleTime, which must
-                // happen before the hit test below.
+                // Re-entering restarts the cooldown and resets _currentCycleTime.
                 if (CanExecute() && WantsExecute()) {
                     Enter();
                 }
                 else {
                     _owner.GotoNextState();
-                }
-
-                // The hit check sits inside the cycle-end block and runs after Enter has reset
-                // _currentCycleTime to 0. So only a hit at fraction 0 can fire at this point.
-                if (_nextHitIndex < _stats.Hits.Count && _currentCycleTime >= _stats.Hits[_nextHitIndex] * _stats.CycleLength) {
-                    _nextHitIndex++;
-                    FindTargets();
-                    for (ushort i = 0; i < _targets.Count; i++) {
-                        _targets[i].PreHit(_owner, _index, _stats, 0f);
-                        _targets[i].OnHit(_owner, _index, _stats);
-                    }
                 }
             }
         }

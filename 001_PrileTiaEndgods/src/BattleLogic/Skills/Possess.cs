@@ -69,7 +69,7 @@ namespace PrileTia.Endgods.BattleLogic.Skills
 
         private bool CanAttack(IHero other)
         {
-            var isOpponent = other.PlayerIndex != _owner.PlayerIndex;
+            var isOpponent = other.TeamIndex != _owner.TeamIndex;
             var isEnemyTarget = isOpponent && _stats.TargetType == BattleTargetFilter.Enemy;
             // Because && binds tighter than ||, NoLaneCheck on the target skips both the lane
             // match and the lane filter.

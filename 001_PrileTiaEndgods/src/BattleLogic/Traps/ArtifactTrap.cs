@@ -113,7 +113,7 @@ namespace PrileTia.Endgods.BattleLogic.Traps
                 bool teamMatch = _skillStats.TargetType == BattleTargetFilter.All ||
                                  _skillStats.TargetType == BattleTargetFilter.Self && hero == _owner ||
                                  _skillStats.TargetType == BattleTargetFilter.Ally && hero.PlayerIndex == _owner.PlayerIndex ||
-                                 _skillStats.TargetType == BattleTargetFilter.Enemy && hero.PlayerIndex != _owner.PlayerIndex;
+                                 _skillStats.TargetType == BattleTargetFilter.Enemy && hero.TeamIndex != _owner.TeamIndex;
 
                 bool laneTypeMatch = _skillStats.LaneFilterType == BattleTargetLaneFilter.None ||
                                      (_skillStats.LaneFilterType == BattleTargetLaneFilter.Same && hero.LaneIndex == _laneIndex) ||
