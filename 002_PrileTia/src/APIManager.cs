@@ -3557,6 +3557,15 @@ public class APIManager : MonoBehaviour
         }   
     }
     
+    /// <summary>
+    /// Called once the lobby is joined, so the next disconnect opens the reconnect popup and gets
+    /// its three retries again.
+    /// </summary>
+    public static void ResetRetryCount()
+    {
+        _retryCount = 0;
+    }
+    
     private IEnumerator RetryConnectCoroutine()
     {
         // Waits 10 seconds, then fully disconnects and leaves the game server before reconnecting

@@ -2488,7 +2488,7 @@ public static class GameClientMgr
 	public static void ResetFriendPVPSeries(long userId, GameClientMgrCallback _callback, object _callbackParm = null)
 	{
 		AddToRemoveOnCallbackDictionary(CallbackType.CBT_FRIENDPVP_RESETSERIES, _callback, _callbackParm);
-		serverMgr.FriendPvpReject(userId);
+		serverMgr.ResetFriendPVPSeries(userId);
 	}
 	
 	/// <summary>

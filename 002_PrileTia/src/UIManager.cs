@@ -264,12 +264,12 @@ public class UIManager : MonoBehaviour {
 			{
 				if( _previousPage[ _previousPage.Count - 1 ].ID != UIPage.CurrentPage.ID )
 				{
-					_previousPage.Add( new PrevPageInfo{ ID = UIPage.CurrentPage.ID, Parm = parm });
+					_previousPage.Add( new PrevPageInfo{ ID = UIPage.CurrentPage.ID, Parm = UIPage.CurrentPage.InputParameter });
 				} // if
 			} // if
 			else
 			{
-				_previousPage.Add( new PrevPageInfo{ ID = UIPage.CurrentPage.ID, Parm = parm });
+				_previousPage.Add( new PrevPageInfo{ ID = UIPage.CurrentPage.ID, Parm = UIPage.CurrentPage.InputParameter });
 			}
 		} // if
 	

@@ -161,14 +161,20 @@ public class UITweenTransfomToThrone : UITween
                 if(t != null)
 				    GameObject.Destroy(t.gameObject);
 			}
+			// _onDestroy also takes the handlers off.
 			_onDestroy();	
             if(FXInThrone != null)
                 GameObject.Destroy(FXInThrone.gameObject);
-			
-            // Removal must come last, after the objects are destroyed.
-            ClientHero.RemoveEvent -= new ClientHero.ClientHeroEventHandler(_onHeroRemove);
-            ClientHero.PlayerIndexChangedEvent -= new ClientHero.ClientHeroEventHandler(playerIndexChanged);
 		}
+	}
+
+	protected override void _onDestroy()
+	{
+		base._onDestroy();
+		// A component destroyed before its hero is removed, or a vertical tween, is still
+		// subscribed; the static events must not call it once it is gone.
+		ClientHero.RemoveEvent -= new ClientHero.ClientHeroEventHandler(_onHeroRemove);
+		ClientHero.PlayerIndexChangedEvent -= new ClientHero.ClientHeroEventHandler(playerIndexChanged);
 	}
 
     public void SetTargetIsOppnentThorne(object parm)

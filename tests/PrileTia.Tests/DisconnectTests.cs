@@ -28,7 +28,7 @@ namespace PrileTia.Tests
         }
 
         [Fact]
-        public void ServerStoppedMidSession_ClientShowsTheRetryAndLogsInAgainOnceItIsBack()
+        public void ServerStoppedMidSession_ClientShowsTheRetryAndLogsInAgainOnceItIsBack_EachTime()
         {
             ServerTestHost.Host host = _env.StartHost();
             host.LogIn("APIManager.RegisterAsGuest {\"nickname\":\"Tester\"}\n");
@@ -50,6 +50,13 @@ namespace PrileTia.Tests
             Assert.Contains("= {\"comparebool\":true}", retry);
             lock (_env.Server.Sync)
                 Assert.NotNull(_env.Server.Photon.LobbySession(uid));
+
+            // Back online, the player closes the popup; the next loss is met the same way.
+            host.Run("UIPopup.CloseAllPopup\n");
+            _env.Server.Stop();
+            mark = host.Output.Length;
+            host.Run("wait 2\n");
+            Assert.Contains("popup 38 {", host.Output.Substring(mark));
         }
 
         [Fact]

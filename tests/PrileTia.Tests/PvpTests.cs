@@ -125,7 +125,7 @@ namespace PrileTia.Tests
         }
 
         [Fact]
-        public void FriendMatch_InviteAccepted_BothPlayTheMatchToAResult()
+        public void FriendMatch_InviteAccepted_BothPlayTheMatchToAResult_ThenTheSeriesEndsForBoth()
         {
             ServerTestHost.Host[] hosts = Players("Alice", "Bob");
             ServerTestHost.Host alice = hosts[0], bob = hosts[1];
@@ -142,6 +142,10 @@ namespace PrileTia.Tests
             alice.Send("wait 2\n" + Battle + "UIActionManager.InGameSelectHero {\"id\":101}\nUIActionManager.InGameSelectLane {\"id\":1}\nwait 2\n" + Quit);
             bob.Run("wait 2\n" + Battle + "wait 5\n");
             alice.Join();
+            // Alice ends the series: Bob is told and leaves it too.
+            alice.Send("APIManager.ResetFriendPVPSeries\nwait 2\n");
+            bob.Run("wait 2\n");
+            alice.Join();
 
             string aliceMatch = alice.Output.Substring(aliceMark), bobMatch = bob.Output.Substring(bobMark);
             Assert.Contains("FriendInvitePVPOperation::Request " + bobId + " 1", aliceMatch);
@@ -153,6 +157,7 @@ namespace PrileTia.Tests
             Assert.Contains("OnBattleEnd. Lose Reward: Gold, 20, exp: 10", aliceMatch);
             Assert.Contains("OnBattleEnd. Win Reward: Gold, 100, exp: 50", bobMatch);
             Assert.DoesNotContain("ERR ", aliceMatch + bobMatch);
+            Assert.Contains("event 115", ServerTestHost.After(bobMatch, "wait 5"));
             lock (_servers.Server.Sync)
             {
                 Assert.Equal(1, _servers.Account("Bob").Wins);

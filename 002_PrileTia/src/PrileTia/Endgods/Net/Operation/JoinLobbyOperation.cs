@@ -6,9 +6,9 @@ namespace PrileTia.Endgods.Net.Operation
 {
 	/// <summary>
 	/// Connects to the lobby server, leaving the game server if connected to one, and registers
-	/// the session's token there. Once registered, the player data cache is requested and the
-	/// lobby's pushes (data changes, match offers) start to arrive. A failed connection is
-	/// reported as the result.
+	/// the session's token there. Once registered, the player data cache is requested, the
+	/// reconnect retries start over and the lobby's pushes (data changes, match offers) start to
+	/// arrive. A failed connection is reported as the result.
 	/// </summary>
 	public class JoinLobbyOperation : BaseOperation
 	{
@@ -37,6 +37,7 @@ namespace PrileTia.Endgods.Net.Operation
 				Logger.Debug ("JoinLobbyOperation::RegisterResult:" + result);
 				if (result == ServerResult.Success) {
 					Manager.DataManager.Request ();
+					global::APIManager.ResetRetryCount ();
 				}
 				Response (result);
 			}
