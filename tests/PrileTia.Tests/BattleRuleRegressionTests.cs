@@ -224,10 +224,7 @@ namespace PrileTia.Tests
             foreach (int secondTeam in new[] { 0, 1 })
             {
                 var match = NewMatch(new[] { Dummy(1, 100, Skill("Melee", -10)), Dummy(2) }, traps: new Dictionary<int, TrapInfo> { { 61, info } });
-                match.AddPlayer(0, 100, 10, new List<HeroStats>(), new List<ComboInfo>());
-                match.AddPlayer(secondTeam, 100, 10, new List<HeroStats>(), new List<ComboInfo>());
-                match.Ready(0);
-                match.Ready(1);
+                Start(match, new List<HeroStats>(), new List<HeroStats>(), team1: secondTeam);
                 var owner = Place(match, 0, 1, 0.5f);
                 var other = Place(match, 1, 2, 1f);
                 var possess = new Possess();

@@ -101,13 +101,13 @@ namespace PrileTia.Tests
         }
 
         /// <summary>
-        /// Adds player 0 (team 0) and player 1 (team 1) with these decks, readies both and so
-        /// starts the battle.
+        /// Adds player 0 (team 0) and player 1 (team 1, or the team given) with these decks,
+        /// readies both and so starts the battle.
         /// </summary>
-        public static void Start(Match match, List<HeroStats> deck0, List<HeroStats> deck1, int health = 100, int mana = 10)
+        public static void Start(Match match, List<HeroStats> deck0, List<HeroStats> deck1, int health = 100, int mana = 10, int team1 = 1)
         {
             match.AddPlayer(0, health, mana, deck0, new List<ComboInfo>());
-            match.AddPlayer(1, health, mana, deck1, new List<ComboInfo>());
+            match.AddPlayer(team1, health, mana, deck1, new List<ComboInfo>());
             match.Ready(0);
             match.Ready(1);
         }
